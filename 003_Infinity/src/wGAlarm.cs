@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Threading;
 using GapiDrawNet;
-using InfinityForm;
 using System.Collections.Generic;
 
 namespace Infinity
@@ -364,8 +363,8 @@ namespace Infinity
                 Installed = false;
 
             // Redraws happen only while the desktop page is showing.
-            if (frmM.CurrentPage != null)
-                if (frmM.CurrentPage.Name == "pDesktop")
+            if (InfinityForm.frmM.CurrentPage != null)
+                if (InfinityForm.frmM.CurrentPage.Name == "pDesktop")
                     Owner.DoInvalidate();
         }
 
@@ -488,7 +487,7 @@ namespace Infinity
             if (ShowTimeToNextAlarm)
                 neededheight += 17;
 
-            ASubPage SubPage = frmM.CurrentSubpage;
+            ASubPage SubPage = InfinityForm.frmM.CurrentSubpage;
             if (neededheight + Top > SubPage.MovableRect.Bottom)
                 neededheight = SubPage.MovableRect.Bottom - Top;
             if (neededheight != Height)

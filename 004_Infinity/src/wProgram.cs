@@ -205,7 +205,7 @@ namespace Infinity {
                 GapiDrawNet.BltFX fx = new GapiDrawNet.BltFX();
                 // Colour-keyed blit for file icons without an alpha channel. The whole source
                 // surface is stretched into the widget rectangle.
-                Surface.Blt(SGDRect(TopLeft), Icon, new GapiDrawNet.GDRect(0, 0, Icon.Width, Icon.Height), GapiDrawNet.BltOptions.GDBLT_KEYSRC, ref fx);
+                Surface.Blt(SGDRect(TopLeft), Icon, new GapiDrawNet.GDRect(0, 0, Icon.Width, Icon.Height), GapiDrawNet.BltOptions.KeySource, ref fx);
             }
             else if(NoIcon != null) {
                 GapiDrawNet.GDRect r = SGDRect(TopLeft);

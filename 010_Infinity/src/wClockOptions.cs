@@ -39,7 +39,7 @@ namespace Infinity
 
       lblLayout = new CLabel();
       lblLayout.Text = Translations[0];
-      lblLayout.VAlign = TextVAlignment.Center;
+      lblLayout.VAlign = TextVAlignment.Middle;
 
       imgLayout = new CImage();
 
@@ -50,7 +50,7 @@ namespace Infinity
 
       lblDatePattern = new CLabel();
       lblDatePattern.Text = Translations[2];
-      lblDatePattern.VAlign = TextVAlignment.Center;
+      lblDatePattern.VAlign = TextVAlignment.Middle;
 
       drpDatePattern = new CDropDown();
 

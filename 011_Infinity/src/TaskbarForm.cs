@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using APlugin;
 using GapiDrawNet;
 
 namespace Infinity
@@ -138,7 +137,7 @@ namespace Infinity
             sPage.Sticky.Add(btnStartmenu);
             lblTitle = new CLabel();
             lblTitle.Text = "";
-            lblTitle.VAlign = TextVAlignment.Center;
+            lblTitle.VAlign = TextVAlignment.Middle;
             lblTitle.HAlign = TextHAlignment.Left;
             lblTitle.Font = new Font("Tahoma", 9F, FontStyle.Bold);
             // Starts right after the 26-wide start button and ends at FullWidth/2 - 2. With width
@@ -150,7 +149,7 @@ namespace Infinity
             sPage.Sticky.Add(lblTitle);
             lblTime = new CLabel();
             lblTime.Text = DateTime.Now.ToShortTimeString();
-            lblTime.VAlign = TextVAlignment.Center;
+            lblTime.VAlign = TextVAlignment.Middle;
             lblTime.HAlign = TextHAlignment.Center;
             lblTime.Font = new Font("Tahoma", 9F, FontStyle.Bold);
             // Clock is 58 wide and centred: x = FullWidth/2 - 29.

@@ -161,6 +161,7 @@ namespace Infinity
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.ClientSize = new System.Drawing.Size(240, 320);
             this.Location = new System.Drawing.Point(0, 0);
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Name = "frmMain";
             this.Text = "Infinity";
             this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
@@ -720,7 +721,7 @@ namespace Infinity
                     BltFastFX fx = new BltFastFX();
                     fx.Opacity = (uint)(255 - Anim_Transp);
                     Display.BackBuffer.BltFast(0, 0, Anim_NewPage, new GDRect(0, 0, Anim_NewPage.Width, Anim_NewPage.Height),
-                        BltFastOptions.ALPHABLEND, ref fx);
+                        BltFastOptions.Opacity, ref fx);
                 }
                 IntPtr hdc = e.Graphics.GetHdc();
                 IntPtr bufhdc = Display.BackBuffer.GetDC();
@@ -1055,7 +1056,7 @@ namespace Infinity
                 frmM.TopMost.Add(Dock);
                 lblTime = new CLabel();
                 lblTime.Text = DateTime.Now.ToShortTimeString();
-                lblTime.VAlign = TextVAlignment.Center;
+                lblTime.VAlign = TextVAlignment.Middle;
                 lblTime.HAlign = TextHAlignment.Center;
                 lblTime.Font = new Font("Tahoma", 9, FontStyle.Bold);
                 lblTime.Rectangle = new Rectangle(AScale.FullWidth / 2 - 29, 0, 58, ASkin.TaskbarHeight);
@@ -1227,7 +1228,7 @@ namespace Infinity
                 fx = new BltFastFX();
                 fx.Opacity = 128;
                 LoadingBarBackground.BltFast(0, 0, shad, new GDRect(0, 0, shad.Width, shad.Height),
-                    BltFastOptions.ALPHABLEND, ref fx);
+                    BltFastOptions.Opacity, ref fx);
             }
             LoadingBar.Max = MaxValue;
             LoadingBar.Value = 0;

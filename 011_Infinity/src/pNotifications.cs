@@ -1202,7 +1202,7 @@ namespace Infinity
                     {
                         GDRect dest = new GDRect(DLeft + TopLeft.X + AScale.Scale(10), DTop + TopLeft.Y, DLeft + TopLeft.X + AScale.Scale(40), DTop + TopLeft.Y + AScale.Scale(30));
                         BltFX fx = new BltFX();
-                        Surface.Blt(dest, Icon, new GDRect(0, 0, Icon.Width, Icon.Height), BltOptions.DDBLTFAST_SRCCOLORKEY, ref fx);
+                        Surface.Blt(dest, Icon, new GDRect(0, 0, Icon.Width, Icon.Height), BltOptions.KeySource, ref fx);
                     }
 
                     Surface.BltFast(DRight + TopLeft.X - SharedGraphics.Close.Width - AScale.Scale(20), DTop + TopLeft.Y, SharedGraphics.Close);

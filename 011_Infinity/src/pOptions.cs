@@ -131,7 +131,7 @@ namespace Infinity
 				lblExit = new CLabel();
 			lblExit.Text = Variables.Languages[24];
 			lblExit.Font = new Font("Tahoma", 11f, FontStyle.Bold);
-			lblExit.VAlign = TextVAlignment.Center;
+			lblExit.VAlign = TextVAlignment.Middle;
 			lblExit.HAlign = TextHAlignment.Center;
 			// Handlers are attached on every Load that gets past the guard. After an UnloadPage,
 			// the next Load subscribes them a second time.

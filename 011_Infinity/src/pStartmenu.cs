@@ -136,7 +136,7 @@ namespace Infinity
 								BltFX FX = new BltFX();
 								Icon.Blt(new GDRect(Button.Width / 2 - (AScale.Scale(45) / 2), Button.Height / 2 - (AScale.Scale(45) / 2),
 									Button.Width / 2 + (AScale.Scale(45) / 2), Button.Height / 2 + (AScale.Scale(45) / 2)), TempIcon,
-									new GDRect(0, 0, TempIcon.Width, TempIcon.Height), BltOptions.UseAlpha, ref FX);
+									new GDRect(0, 0, TempIcon.Width, TempIcon.Height), BltOptions.KeySource, ref FX);
 							}
 							else
 							{
@@ -298,7 +298,7 @@ namespace Infinity
 							BltFX FX = new BltFX();
 							Surface.Blt(new GDRect(DLeft + TopLeft.X + DWidth / 2 - (AScale.Scale(45) / 2), DTop + TopLeft.Y + Button.Height / 2 - (AScale.Scale(45) / 2),
 								DLeft + TopLeft.X + DWidth / 2 + (AScale.Scale(45) / 2), DTop + TopLeft.Y + Button.Height / 2 + (AScale.Scale(45) / 2)),
-								Icon, new GDRect(0, 0, Icon.Width, Icon.Height), BltOptions.UseAlpha, ref FX);
+								Icon, new GDRect(0, 0, Icon.Width, Icon.Height), BltOptions.KeySource, ref FX);
 						}
 						else
 							if (NoIcon != null)

@@ -143,4 +143,72 @@ namespace AMessaging
         public int dwLowDateTime;
         public int dwHighDateTime;
     } 
+
+    public interface IMAPIMsgStore : IMAPIProp
+    {
+        IMAPIFolderID ReceiveFolder { get; }
+        IMAPIFolderID SentMailFolder { get; }
+        EEventMask EventNotifyMask { get; set; }
+        event MessageEventHandler MessageEvent;
+    }
+
+    public interface IMAPIFolder : IMAPIProp, IEquatable<IMAPIFolderID>
+    {
+        IMAPIMsgStore ParentStore { get; }
+        IMAPIFolderID ParentFolder { get; }
+        IMAPIFolderID FolderID { get; }
+        int NumSubFolders { get; }
+        int NumSubItems { get; }
+        IMAPIFolderID[] GetSubFolders(int maxNum);
+        void SeekMessages(int position);
+        IMAPIMessage[] GetNextMessages(int maxNum);
+        int MessagesCursor();
+        void SortMessagesByDeliveryTime(TableSortOrder order);
+        void SortMessagesBySenderName(TableSortOrder order);
+        void SortMessagesBySize(TableSortOrder order);
+        void DeleteMessages(IMAPIMessageID[] msgs);
+        void DeleteMessage(IMAPIMessageID id);
+        void EmptyFolder();
+        IMAPIFolder CreateFolder(string name, bool openIfExist);
+        DeleteFolderResult DeleteFolder(IMAPIFolderID folderId, bool delSubFolders, bool delMsgs);
+        void CopyMessages(IMAPIMessageID[] messages, IMAPIFolder destFolder, bool moveMsgs);
+    }
+
+    public interface IMAPIMessage : IMAPIProp
+    {
+        void PopulateProperties(EMessageProperties properties);
+        string Subject { get; }
+        DateTime LocalDeliveryTime { get; }
+        EMessageFlags Flags { get; set; }
+        IMAPIContact Sender { get; }
+        IMAPIContact[] Recipients { get; }
+    }
+
+    /// <summary>
+    /// The MAPI session: logs on once and lists the message stores it offers.
+    /// </summary>
+    public class MAPI
+    {
+        private cemapi.IMAPISession session;
+
+        public MAPI()
+        {
+            session = cemapi.MAPIFunctions.MAPILogonEx();
+        }
+
+        public IMAPIMsgStore[] MessageStores
+        {
+            get
+            {
+                cemapi.IMAPITable table = session.GetMsgStoresTable();
+                cemapi.PropTags[] props = { cemapi.PropTags.PR_ENTRYID };
+                table.SetColumns(props);
+                cemapi.SRow[] rows = table.QueryRows((int)table.GetRowCount());
+                IMAPIMsgStore[] ret = new IMAPIMsgStore[rows.Length];
+                for (int i = 0; i < rows.Length; i++)
+                    ret[i] = new MAPIMsgStoreID(rows[i].propVals[0].AsBinary, this, session).OpenMsgStore();
+                return ret;
+            }
+        }
+    }
 }

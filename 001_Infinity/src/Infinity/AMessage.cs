@@ -1,6 +1,5 @@
 using System;
 
-using AMessaging = Microsoft.WindowsMobile.PocketOutlook;
 
 namespace Infinity
 {

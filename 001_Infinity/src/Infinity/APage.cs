@@ -18,6 +18,7 @@ namespace Infinity {
 			}
 		}
 
+		public static InfinityForm Owner { get { return AControl.Owner; } }
 		public SPArrayList SubPages = new SPArrayList();
 		public string Name = "";
 		public bool ShowPageIndicator = true;

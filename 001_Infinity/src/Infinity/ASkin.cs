@@ -24,7 +24,7 @@ namespace Infinity
             {
                 // Directory of the calling assembly's CodeBase, so the result depends on which
                 // assembly reads this property.
-                return System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetCallingAssembly().GetName().CodeBase);
+                return System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath);
             }
         }
 
@@ -368,7 +368,7 @@ namespace Infinity
                             return Output;
                         }
                         else
-                            if (WallpaperOption == WallpaperMode.Fit)
+                            if (WallpaperOption == WallpaperMode.Smart)
                             {
                                 // biggest dimension will be used here because they usually work
                                 // in both panoramic and portrait modes

@@ -38,7 +38,7 @@ namespace Infinity
                 try
                 {
                     Assembly a = Assembly.LoadFrom(s);
-                    string name = s.Replace(Variables.StartupPath + "\\softkeys\\", "").Replace(".dll", "");
+                    string name = Path.GetFileNameWithoutExtension(s);
                     Type t = a.GetType("Infinity." + name);
                     ask = (ASoftkey)Activator.CreateInstance(t);
                 }

@@ -39,7 +39,7 @@ namespace Infinity
                 try
                 {
                     Assembly a = Assembly.LoadFrom(s);
-                    string name = s.Replace(Variables.StartupPath + "\\widgets\\", "").Replace(".dll", "");
+                    string name = Path.GetFileNameWithoutExtension(s);
                     Type t = a.GetType("Infinity." + name);
                     ac = (APlugin)Activator.CreateInstance(t);
                     // Reading and writing back WidgetHasOptions runs both accessors inside the

@@ -9,7 +9,7 @@ namespace Infinity
 
 	public enum WallpaperMode
 	{
-		Moving = 0,
+		Smart = 0,
 		Stretched = 1,
 		Centered = 2,
 		Tiled = 3

@@ -24,7 +24,6 @@ namespace Infinity
 
         public bool ShowPercent = true;
 
-        public delegate void ValueChangedHandler(object sender);
         public event ValueChangedHandler ValueChanged;
 
         private int _Value = 0;

@@ -380,7 +380,7 @@ namespace Infinity
             }
         }
 
-        private static RegistryKey RegKeyStore()
+        public static RegistryKey RegKeyStore()
         {
             RegistryKey OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\Infinity", true);
             if (OpenWebInfo == null)
@@ -402,7 +402,7 @@ namespace Infinity
             return OpenWebInfo;
         }
 
-        private static RegistryKey RegKeyRead()
+        public static RegistryKey RegKeyRead()
         {
             RegistryKey OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\Infinity", false);
             if (OpenWebInfo == null)

@@ -30,7 +30,7 @@ namespace Infinity
         public static bool Animations = true;
         public static string RegKey = "";
         public static bool TB_ShowWindowName = false;
-        public static WallpaperMode WallpaperOption = WallpaperMode.Moving;
+        public static WallpaperMode WallpaperOption = WallpaperMode.Smart;
         public static WallpaperMode LockedWallpaperOption = WallpaperMode.Stretched;
         public static bool SMS_UseTMail = true;
         public static bool Startmenu_Cache = false;
@@ -47,7 +47,7 @@ namespace Infinity
         {
             // This is the folder of the calling assembly's code base, so the result depends on
             // which assembly calls it.
-            get { return Path.GetDirectoryName(Assembly.GetCallingAssembly().GetName().CodeBase); }
+            get { return Path.GetDirectoryName(new Uri(Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath); }
         }
 
         public static string Version

@@ -1,0 +1,57 @@
+// Stand-in glue for the device: gives the native coredll stand-in access to Mono's forms (show,
+// bring to front, window text, the shell as the default foreground window) and feeds the X
+// keyboard's keys to the low-level keyboard hook, as the device's hardware keys would.
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace GapiDrawNet
+{
+    internal static class DeviceHost
+    {
+        delegate IntPtr WindowHandler(int op, IntPtr hwnd, int arg, IntPtr buf, int len);
+        static WindowHandler window = OnWindow;
+
+        [DllImport("coredll.dll")]
+        static extern void CoreDll_SetWindowHandler(WindowHandler handler);
+
+        [DllImport("coredll.dll")]
+        static extern int Device_KeyPress(int vk, int down);
+
+        public static void Init()
+        {
+            try
+            {
+                CoreDll_SetWindowHandler(window);
+                Application.AddMessageFilter(new KeyFilter());
+            }
+            catch (Exception) { }
+        }
+
+        static IntPtr OnWindow(int op, IntPtr hwnd, int arg, IntPtr buf, int len)
+        {
+            if (op == 4) return Infinity.InfinityForm.hWnd;
+            Control c = Control.FromHandle(hwnd);
+            if (c == null) return IntPtr.Zero;
+            if (op == 1) c.Visible = arg != 0;
+            if (op == 2 && c is Form) { c.Visible = true; ((Form)c).Activate(); }
+            if (op == 3)
+            {
+                byte[] text = System.Text.Encoding.UTF8.GetBytes(c.Text + "\0");
+                Marshal.Copy(text, 0, buf, Math.Min(text.Length, len));
+                Marshal.WriteByte(buf, len - 1, 0);
+            }
+            return c.Visible ? new IntPtr(1) : IntPtr.Zero;
+        }
+
+        /// <summary>A key the hook procedure handles is not passed on to the form.</summary>
+        class KeyFilter : IMessageFilter
+        {
+            public bool PreFilterMessage(ref Message m)
+            {
+                if (m.Msg != 0x100 && m.Msg != 0x101) return false;
+                return Device_KeyPress(m.WParam.ToInt32() & 0xFF, m.Msg == 0x100 ? 1 : 0) != 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,66 @@
+/* Stand-in for the device's aygshell.dll: sound profiles and pending notifications. The
+ * notifications' data lives in notifications.txt in the device folder, one a line:
+ * "{clsid}<TAB>id<TAB>title<TAB>html". The registry keys under
+ * HKLM\System\State\Shell\Notifications are written by whoever raises one. */
+#include "device.h"
+#include <ctype.h>
+
+typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
+
+uint32_t SndSetSound(int evt, void *info, int suppress) { return 1; }
+
+static void guid_text(const GUID *g, char *s)
+{
+    sprintf(s, "{%08x-%04x-%04x-%02x%02x-%02x%02x%02x%02x%02x%02x}", g->d1, g->d2, g->d3,
+        g->d4[0], g->d4[1], g->d4[2], g->d4[3], g->d4[4], g->d4[5], g->d4[6], g->d4[7]);
+}
+
+static int same(const char *a, const char *b)
+{
+    for (; *a && *b; a++, b++) if (tolower(*a) != tolower(*b)) return 0;
+    return *a == *b;
+}
+
+static uint16_t *title_w, *html_w;
+
+int SHNotificationGetData(const GUID *clsid, uint32_t id, uint8_t *d)
+{
+    char p[1024], line[2048], g[40];
+    int found = -1;
+    guid_text(clsid, g);
+    FILE *f = fopen(device_path("notifications.txt", p, sizeof p), "r");
+    while (f && found && fgets(line, sizeof line, f)) {
+        char *v[4];
+        if (split(line, '\t', v, 4) < 4 || !same(v[0], g) || (uint32_t)atol(v[1]) != id) continue;
+        free(title_w); free(html_w);
+        title_w = utf16(v[2]);
+        html_w = utf16(v[3]);
+        *(uint32_t *)(d + 4) = id;
+        memcpy(d + 28, clsid, 16);
+        *(uint16_t **)(d + 56) = html_w;
+        *(uint16_t **)(d + 64) = title_w;
+        found = 0;
+    }
+    if (f) fclose(f);
+    return found;
+}
+
+int SHNotificationUpdate(uint32_t mask, void *d) { return 0; }
+
+int SHNotificationRemove(const GUID *clsid, uint32_t id)
+{
+    char p[1024], tmp[1100], line[2048], copy[2048], g[40];
+    guid_text(clsid, g);
+    device_path("notifications.txt", p, sizeof p);
+    snprintf(tmp, sizeof tmp, "%s.tmp", p);
+    FILE *in = fopen(p, "r"), *out = in ? fopen(tmp, "w") : 0;
+    while (out && fgets(line, sizeof line, in)) {
+        char *v[4];
+        strcpy(copy, line);
+        if (split(copy, '\t', v, 4) >= 2 && same(v[0], g) && (uint32_t)atol(v[1]) == id) continue;
+        fputs(line, out);
+    }
+    if (in) fclose(in);
+    if (out) { fclose(out); rename(tmp, p); }
+    return 0;
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Infinity.Tests
+{
+    /// <summary>
+    /// Starts Infinity once through Program.Main, with an empty device folder and no saved
+    /// settings, and waits for the home screen; the tests then act on its UI thread.
+    /// </summary>
+    public class ProgramFixture : IDisposable
+    {
+        public static readonly string Device = Path.Combine(Path.GetTempPath(), "infinity-device-" + Guid.NewGuid().ToString("N"));
+        public frmMain Form;
+        readonly Thread ui;
+
+        public ProgramFixture()
+        {
+            Directory.CreateDirectory(Device);
+            Environment.SetEnvironmentVariable("INFINITY_DEVICE", Device);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\syvarel\Infinity", false);
+            ui = new Thread(() => typeof(frmMain).Assembly.EntryPoint.Invoke(null, null));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            WaitFor(() => InfinityForm.MyEvents != null && !IsLoading, 60000);
+            Form = (frmMain)AControl.Owner;
+            Thread.Sleep(300);
+        }
+
+        bool IsLoading
+        {
+            get
+            {
+                frmMain f = AControl.Owner as frmMain;
+                return f == null || (bool)typeof(frmMain).GetField("IsLoading", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(f);
+            }
+        }
+
+        public static void WaitFor(Func<bool> done, int ms = 5000)
+        {
+            for (int t = 0; !done(); t += 50)
+            {
+                if (t > ms) throw new TimeoutException();
+                Thread.Sleep(50);
+            }
+        }
+
+        public T Run<T>(Func<T> f) { return (T)Form.Invoke(f); }
+        public void Run(Action a) { Form.Invoke(a); }
+
+        /// <summary>Waits until the page animation and the form's pending work are done.</summary>
+        public void Settle()
+        {
+            Thread.Sleep(100);
+            WaitFor(() => Run(() => !InfinityForm.IsAnimating));
+            Run(() => Application.DoEvents());
+        }
+
+        static void Raise(Control c, string method, MouseEventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+        }
+
+        /// <summary>A finger on the screen: down, an optional move, held for holdMs, up.</summary>
+        public void Tap(int x, int y, int holdMs = 50, int toX = -1, int toY = -1)
+        {
+            Run(() => Raise(Form, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)));
+            if (toX >= 0)
+                for (int i = 1; i <= 8; i++)
+                {
+                    int mx = x + (toX - x) * i / 8, my = y + (toY - y) * i / 8;
+                    Run(() => Raise(Form, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, mx, my, 0)));
+                    Thread.Sleep(20);
+                }
+            Thread.Sleep(holdMs);
+            Run(() => Raise(Form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, toX >= 0 ? toX : x, toY >= 0 ? toY : y, 0)));
+            Settle();
+        }
+
+        /// <summary>What the form shows, painted through its own OnPaint.</summary>
+        public Bitmap Screen()
+        {
+            return Run(() =>
+            {
+                Bitmap b = new Bitmap(Form.ClientSize.Width, Form.ClientSize.Height);
+                Form.DrawToBitmap(b, new Rectangle(Point.Empty, Form.ClientSize));
+                return b;
+            });
+        }
+
+        public APage Page { get { return Run(() => InfinityForm.frmM.CurrentPage); } }
+
+        public void Dispose()
+        {
+            try
+            {
+                Run(() => { InfinityForm.IsClosing = true; Form.Close(); });
+                ui.Join(10000);
+            }
+            catch (Exception) { }
+            try { Directory.Delete(Device, true); } catch (Exception) { }
+        }
+    }
+
+    [CollectionDefinition("Program")]
+    public class ProgramCollection : ICollectionFixture<ProgramFixture> { }
+}

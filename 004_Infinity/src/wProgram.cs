@@ -268,10 +268,10 @@ namespace Infinity {
                 TitleFont.Dispose();
                 TitleFont = null;
             }
-            // The options page is shared across all instances, so it is dropped only when the
-            // static resources go.
+            // The options page is shared across all instances, so it is dropped, and taken off
+            // the form, only when the static resources go.
             if (pOptions != null) {
-                pOptions.SubPages.Clear();
+                InfinityForm.frmM.Pages.Remove(pOptions);
                 pOptions = null;
             }
         }

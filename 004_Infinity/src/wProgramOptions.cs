@@ -21,6 +21,38 @@ namespace Infinity {
         }
 
         /// <summary>
+        /// Builds the controls once; Loaded guards repeated calls.
+        /// </summary>
+        public override void Load() {
+            if (swProgramOptions.Loaded) return;
+
+            lblPath = new CLabel();
+            lblPath.Text = Translations[0];
+            txtPath = new CTextbox();
+            btnPath = new CButton();
+            btnPath.Image = ASkin.PNGFromFile(@"shared\browse");
+            btnPath.ImagePressed = ASkin.PNGFromFile(@"shared\browse_p");
+            btnPath.MouseUp += new MouseUpHandler(btnPath_MouseUp);
+
+            chkTitle = new CCheckbox();
+            chkTitle.Text = Translations[1];
+            txtTitle = new CTextbox();
+
+            lblImagePath = new CLabel();
+            lblImagePath.Text = Translations[2];
+            txtImagePath = new CTextbox();
+            btnImagePath = new CButton();
+            btnImagePath.Image = ASkin.PNGFromFile(@"shared\browse");
+            btnImagePath.ImagePressed = ASkin.PNGFromFile(@"shared\browse_p");
+            btnImagePath.MouseUp += new MouseUpHandler(btnImagePath_MouseUp);
+
+            Spacer = new CSpacer();
+
+            swProgramOptions.Loaded = true;
+            Position();
+        }
+
+        /// <summary>
         /// Fills the fields from the widget and scrolls the page back to the top.
         /// </summary>
         public void Update(wProgram _Owner) {

@@ -358,18 +358,17 @@ namespace Infinity
                     aPluginInsert.LoadStatic();
                     aPluginInsert.Load("TEMPWIDGETPATH");
                 }
-
-                // Any return from the browser leaves delete mode, so a widget just added is not
-                // removed by the next tap.
-                if (APlugin.DeleteMode)
-                {
-                    APlugin.DeleteMode = false;
-                    imgLeftButton = imgLeftEdit;
-                }
-
-                AControl.Owner.ShowPage(InfinityForm.frmM.PageID("pDesktop"));
             }
 
+            // Any return from the browser leaves delete mode, so a widget just added is not
+            // removed by the next tap.
+            if (APlugin.DeleteMode)
+            {
+                APlugin.DeleteMode = false;
+                imgLeftButton = imgLeftEdit;
+            }
+
+            AControl.Owner.ShowPage(InfinityForm.frmM.PageID("pDesktop"));
         }
 
         /// <summary>

@@ -159,15 +159,34 @@ namespace GapiDrawNet
         void Draw(Bitmap src, Rectangle dst, Rectangle srcRect, bool copy, ImageAttributes attr)
         {
             if (src == null || dst.Width <= 0 || dst.Height <= 0) return;
-            using (Graphics g = Open(copy))
+            if (dst.Size != srcRect.Size)
             {
-                if (dst.Size != srcRect.Size) g.InterpolationMode = InterpolationMode.Bilinear;
-                using (attr)
-                {
-                    if (attr != null && dst.Size != srcRect.Size) attr.SetWrapMode(WrapMode.TileFlipXY);
-                    g.DrawImage(src, dst, srcRect.X, srcRect.Y, srcRect.Width, srcRect.Height, GraphicsUnit.Pixel, attr);
-                }
+                using (Bitmap b = Stretch(src, srcRect, dst.Size))
+                    Draw(b, dst, new Rectangle(Point.Empty, dst.Size), copy, attr);
+                return;
             }
+            using (Graphics g = Open(copy))
+            using (attr)
+                g.DrawImage(src, dst, srcRect.X, srcRect.Y, srcRect.Width, srcRect.Height, GraphicsUnit.Pixel, attr);
+        }
+
+        /// <summary>Nearest-neighbour scaling, as the renderer does (GDI+ here would filter).</summary>
+        static unsafe Bitmap Stretch(Bitmap src, Rectangle srcRect, Size size)
+        {
+            Bitmap b = new Bitmap(size.Width, size.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            Rectangle whole = Whole(src);
+            BitmapData s = src.LockBits(whole, ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            BitmapData d = b.LockBits(new Rectangle(Point.Empty, size), ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            for (int y = 0; y < size.Height; y++)
+            {
+                int sy = Math.Min(whole.Height - 1, Math.Max(0, srcRect.Y + (int)((y + 0.5) * srcRect.Height / size.Height)));
+                int* row = (int*)((byte*)d.Scan0 + y * d.Stride), srow = (int*)((byte*)s.Scan0 + sy * s.Stride);
+                for (int x = 0; x < size.Width; x++)
+                    row[x] = srow[Math.Min(whole.Width - 1, Math.Max(0, srcRect.X + (int)((x + 0.5) * srcRect.Width / size.Width)))];
+            }
+            src.UnlockBits(s);
+            b.UnlockBits(d);
+            return b;
         }
 
         static ImageAttributes Opacity(int opacity, Color key)

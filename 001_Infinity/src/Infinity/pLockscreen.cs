@@ -370,14 +370,14 @@ namespace Infinity
                     myPlugin.LoadStatic();
                     myPlugin.Load("TEMPWIDGETPATH");
                 }
-                if (APlugin.DeleteMode)
-                {
-                    APlugin.DeleteMode = false;
-                    imgLeftButton = imgLeftEdit;
-                }
+            }
+            if (APlugin.DeleteMode)
+            {
+                APlugin.DeleteMode = false;
+                imgLeftButton = imgLeftEdit;
+            }
 
             Owner.ShowPage(InfinityForm.frmM.PageID("pLockscreen"), 0);
-            }
         }
 
         public static RegistryKey RegKeyStore()

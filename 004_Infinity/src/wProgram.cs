@@ -97,7 +97,7 @@ namespace Infinity {
                 Program = (string)Key.GetValue("Program", Program);
                 // Default title is the file name without its last extension. For example,
                 // "\Windows\Start Menu\Notes.lnk" gives "Notes".
-                string v = Program.Substring(Program.LastIndexOf("\\") + 1);
+                string v = Path.GetFileName(Program);
                 // Strips the extension only when the name contains a dot, because Substring with
                 // LastIndexOf returning -1 would throw.
                 if (v.Replace(".", "") != v) v = v.Substring(0, v.LastIndexOf("."));

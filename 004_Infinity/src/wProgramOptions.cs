@@ -102,7 +102,7 @@ namespace Infinity {
             txtPath.Text = Files[0];
             string title = "";
             try {
-                title = txtPath.Text.Substring(txtPath.Text.LastIndexOf("\\") + 1);
+                title = Path.GetFileName(txtPath.Text);
                 title = title.Substring(0, title.LastIndexOf("."));
             }
             catch { }

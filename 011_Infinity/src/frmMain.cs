@@ -162,6 +162,8 @@ namespace Infinity
             this.ClientSize = new System.Drawing.Size(240, 320);
             this.Location = new System.Drawing.Point(0, 0);
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+            this.DoubleBuffered = true;
             this.Name = "frmMain";
             this.Text = "Infinity";
             this.WindowState = System.Windows.Forms.FormWindowState.Maximized;

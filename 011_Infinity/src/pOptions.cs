@@ -175,9 +175,9 @@ namespace Infinity
 			// file name is shown. When no file matches, the first file is selected.
 			foreach (string picFile in Directory.GetFiles(Variables.StartupPath + "\\wallpaper"))
             {
-				if (picFile == Variables.Wallpaper)
+				if (Path.GetFullPath(picFile) == Path.GetFullPath(Variables.Wallpaper))
 					di = c;
-				drpWallpaperImage.Items.Add(new CDropDown.CDropDownItem(picFile, picFile.Replace(Variables.StartupPath + "\\wallpaper\\", "")));
+				drpWallpaperImage.Items.Add(new CDropDown.CDropDownItem(picFile, Path.GetFileName(picFile)));
 				c++;
 			}
 			drpWallpaperImage.SelectedIndex = di;
@@ -229,9 +229,9 @@ namespace Infinity
 			c = 0; di = 0;
 			foreach (string picFile in Directory.GetFiles(Variables.StartupPath + "\\wallpaper"))
             {
-				if (picFile == Variables.WallpaperLock)
+				if (Path.GetFullPath(picFile) == Path.GetFullPath(Variables.WallpaperLock))
 					di = c;
-				drpLockedImage.Items.Add(new CDropDown.CDropDownItem(picFile, picFile.Replace(Variables.StartupPath + "\\wallpaper\\", "")));
+				drpLockedImage.Items.Add(new CDropDown.CDropDownItem(picFile, Path.GetFileName(picFile)));
 				c++;
 			}
 			drpLockedImage.SelectedIndex = di;

@@ -246,7 +246,7 @@ namespace Infinity
 					IsFolder = false;
 				Program = s;
 				// The display name is the file name without ".lnk".
-				Name = s.Substring(s.LastIndexOf("\\") + 1).Replace(".lnk", "");
+				Name = Path.GetFileName(s).Replace(".lnk", "");
 			}
 
 			public override void Dispose()

@@ -106,7 +106,7 @@ namespace Infinity
                     // The sub-page name is "sTheme_" plus the folder name. Position and
                     // RightButton recover the folder by removing this prefix, so the prefix must
                     // stay the same.
-                    SubPage.Name = "sTheme_" + Skin.Replace(Variables.StartupPath + "\\skins\\", "");
+                    SubPage.Name = "sTheme_" + Path.GetFileName(Skin);
                     SubPages.Add(SubPage);
 
                     // The preview image has an empty Name, which is how Position tells it apart

@@ -16,8 +16,16 @@ namespace Microsoft.WindowsMobile.PocketOutlook
         public void ShowDialog() { }
     }
 
+    /// <summary>Unset text properties are empty, as on the device.</summary>
     public class Contact : PimItem
     {
+        public Contact()
+        {
+            FileAs = MobileTelephoneNumber = HomeTelephoneNumber = Home2TelephoneNumber = HomeFaxNumber = BusinessTelephoneNumber =
+                Business2TelephoneNumber = AssistantTelephoneNumber = CarTelephoneNumber = RadioTelephoneNumber =
+                Email1Address = Email2Address = Email3Address = "";
+        }
+
         public string FileAs { get; set; }
         public string MobileTelephoneNumber { get; set; }
         public string HomeTelephoneNumber { get; set; }
@@ -76,17 +84,17 @@ namespace Microsoft.WindowsMobile.PocketOutlook
                 c.CarTelephoneNumber = Get(r, "Car"); c.RadioTelephoneNumber = Get(r, "Radio");
                 c.Email1Address = Get(r, "Email1"); c.Email2Address = Get(r, "Email2"); c.Email3Address = Get(r, "Email3");
                 string pic = Get(r, "Picture");
-                if (pic != null && File.Exists(Path.Combine(Device.Folder, pic)))
+                if (pic != "" && File.Exists(Path.Combine(Device.Folder, pic)))
                     c.Picture = new Bitmap(Path.Combine(Device.Folder, pic));
                 Contacts.Items.Add(c);
             }
             foreach (Dictionary<string, string> r in Records("tasks.txt"))
             {
                 Task t = new Task();
-                t.Subject = Get(r, "Subject") ?? "";
+                t.Subject = Get(r, "Subject");
                 t.Complete = Get(r, "Complete") == "True";
-                t.DueDate = Get(r, "Due") == null ? new DateTime(4501, 1, 1) : DateTime.Parse(Get(r, "Due"));
-                t.Importance = Get(r, "Importance") == null ? Importance.Normal : (Importance)Enum.Parse(typeof(Importance), Get(r, "Importance"));
+                t.DueDate = Get(r, "Due") == "" ? new DateTime(4501, 1, 1) : DateTime.Parse(Get(r, "Due"));
+                t.Importance = Get(r, "Importance") == "" ? Importance.Normal : (Importance)Enum.Parse(typeof(Importance), Get(r, "Importance"));
                 Tasks.Items.Add(t);
             }
         }
@@ -94,7 +102,7 @@ namespace Microsoft.WindowsMobile.PocketOutlook
         static string Get(Dictionary<string, string> r, string key)
         {
             string v;
-            return r.TryGetValue(key, out v) ? v : null;
+            return r.TryGetValue(key, out v) ? v : "";
         }
 
         static List<Dictionary<string, string>> Records(string file)

@@ -146,7 +146,7 @@ namespace cemapi
                 case PropTags.PR_SUBJECT: return Text;
                 case PropTags.PR_MESSAGE_DELIVERY_TIME: return Time;
                 case PropTags.PR_MESSAGE_FLAGS: return Flags;
-                case PropTags.PR_SENDER_NAME: return Name;
+                case PropTags.PR_SENDER_NAME: return Name == "" ? Address : Name;
                 case PropTags.PR_SENDER_EMAIL_ADDRESS: return Address;
                 case PropTags.PR_CONTENT_LENGTH: return (uint)Text.Length;
                 default: return "";

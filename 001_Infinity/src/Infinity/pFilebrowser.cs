@@ -858,7 +858,7 @@ namespace Infinity
                     IsFolder = false;
 
                 Program = s;
-                Name = s.Substring(s.LastIndexOf("\\") + 1).Replace(".lnk", "");
+                Name = Path.GetFileName(s).Replace(".lnk", "");
             }
 
             public override void Dispose()
@@ -1103,7 +1103,7 @@ namespace Infinity
                 Program = s;
                 // The name after the last separator, for example "\Windows\calc.exe" gives
                 // "calc.exe". Folders keep Name unchanged.
-                LinkName = s.Substring(s.LastIndexOf("\\") + 1);
+                LinkName = Path.GetFileName(s);
                 if (!IsFolder) Name = LinkName;
             }
 

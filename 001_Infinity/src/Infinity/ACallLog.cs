@@ -43,10 +43,10 @@ namespace Infinity
 		}
 
         /// <summary>
-        /// The offsets assume 4-byte pointers, and the 48 bytes fix what cbSize reports to the
+        /// The offsets fit 8-byte pointers, and the 64 bytes fix what cbSize reports to the
         /// native side.
         /// </summary>
-        [StructLayout(LayoutKind.Explicit, Size = 48)]
+        [StructLayout(LayoutKind.Explicit, Size = 64)]
 		private struct CALLLOGENTRY
 		{
 			[FieldOffset(0)] public UInt32 cbSize;
@@ -56,9 +56,9 @@ namespace Infinity
 			[FieldOffset(24)] public byte flags;        // I'm too lazy to break this into 8 pieces...
 			[FieldOffset(28)] public CALLERIDTYPE cidt;
 			[FieldOffset(32)] public IntPtr pszNumber;
-			[FieldOffset(36)] public IntPtr pszName;
-			[FieldOffset(40)] public IntPtr pszNameType;
-			[FieldOffset(44)] public IntPtr pszNote;
+			[FieldOffset(40)] public IntPtr pszName;
+			[FieldOffset(48)] public IntPtr pszNameType;
+			[FieldOffset(56)] public IntPtr pszNote;
 		}
 		#endregion
 
@@ -119,9 +119,9 @@ namespace Infinity
                     // non-null for callers.
                     if (log.Name == null) { log.Name = string.Empty; }
                     log.IOM = entry.iom;
-                    // Call log times are FILETIME values taken as UTC.
-                    log.StartTime = DateTime.FromFileTimeUtc(entry.ftStartTime);
-                    log.EndTime = DateTime.FromFileTimeUtc(entry.ftEndTime);
+                    // Call log times are FILETIME values in UTC, kept in local time.
+                    log.StartTime = DateTime.FromFileTimeUtc(entry.ftStartTime).ToLocalTime();
+                    log.EndTime = DateTime.FromFileTimeUtc(entry.ftEndTime).ToLocalTime();
                     MyLog.Add(log);
                     Count++;
                     InfinityForm.LoadingBar.Value += 1;

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -18,16 +19,18 @@ namespace Infinity.Tests
         public static readonly string Device = Path.Combine(Path.GetTempPath(), "infinity-device-" + Guid.NewGuid().ToString("N"));
         public frmMain Form;
         readonly Thread ui;
+        string failure;
 
         public ProgramFixture()
         {
             Directory.CreateDirectory(Device);
             Environment.SetEnvironmentVariable("INFINITY_DEVICE", Device);
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\syvarel\Infinity", false);
-            ui = new Thread(() => typeof(frmMain).Assembly.EntryPoint.Invoke(null, null));
+            ui = new Thread(() => { try { typeof(frmMain).Assembly.EntryPoint.Invoke(null, null); } catch (Exception e) { failure = e.ToString(); } });
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
-            WaitFor(() => InfinityForm.MyEvents != null && !IsLoading, 60000);
+            try { WaitFor(() => InfinityForm.MyEvents != null && !IsLoading, 60000); }
+            catch (TimeoutException) { throw new TimeoutException("start: owner " + AControl.Owner + " stage " + (AControl.Owner == null ? -1 : Field<int>(AControl.Owner, "LoadingStage")) + " thread " + ui.ThreadState + failure); }
             Form = (frmMain)AControl.Owner;
             Thread.Sleep(300);
         }
@@ -94,6 +97,56 @@ namespace Infinity.Tests
         }
 
         public APage Page { get { return Run(() => InfinityForm.frmM.CurrentPage); } }
+
+        public string SubPage { get { return Run(() => InfinityForm.frmM.CurrentSubpage.Name); } }
+
+        /// <summary>Back to the desktop's page "000", out of every edit mode.</summary>
+        public void Home()
+        {
+            Run(() =>
+            {
+                if (pLockscreen.IsLocked) Form.Unlock();
+                APlugin.EditMode = APlugin.DeleteMode = false;
+                Form.ShowPage(InfinityForm.frmM.PageID("pDesktop"), frmMain.pDesktop.SubPageID("000"), false);
+            });
+            Settle();
+        }
+
+        /// <summary>Runs an action that opens a message box; returns its text once it is closed.</summary>
+        public string Modal(Action a)
+        {
+            Form.BeginInvoke(a);
+            Form box = null;
+            WaitFor(() => (box = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"))) != null);
+            string text = Run(() => (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+            Run(() => box.Close());
+            Settle();
+            return text;
+        }
+
+        public static T Field<T>(object o, string name)
+        {
+            Type t = o as Type ?? o.GetType();
+            for (; t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+                if (f != null) return (T)f.GetValue(o is Type ? null : o);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        [System.Runtime.InteropServices.DllImport("coredll.dll")]
+        static extern int Device_KeyPress(int vk, int down);
+
+        [System.Runtime.InteropServices.DllImport("coredll.dll")]
+        public static extern void Device_PowerButton();
+
+        /// <summary>A hardware key pressed and released, as the device's keyboard would.</summary>
+        public void Key(int vk)
+        {
+            Run(() => { Device_KeyPress(vk, 1); Device_KeyPress(vk, 0); });
+            Settle();
+        }
 
         public void Dispose()
         {

@@ -63,6 +63,10 @@ namespace Infinity
             WifiState.Changed -= new ChangeEventHandler(this.WifiState_Changed);
             BTState.Changed -= new ChangeEventHandler(this.BTState_Changed);
             VolumeModeState.Changed -= new ChangeEventHandler(this.VolumeModeState_Changed);
+            SMSState.Changed -= new ChangeEventHandler(this.SMSState_Changed);
+            MMSState.Changed -= new ChangeEventHandler(this.MMSState_Changed);
+            EMailState.Changed -= new ChangeEventHandler(this.EMailState_Changed);
+            PhoneState.Changed -= new ChangeEventHandler(this.PhoneState_Changed);
         }
 
         /// <summary>
@@ -132,6 +136,10 @@ namespace Infinity
             WifiState.Changed += new ChangeEventHandler(this.WifiState_Changed);
             BTState.Changed += new ChangeEventHandler(this.BTState_Changed);
             VolumeModeState.Changed += new ChangeEventHandler(this.VolumeModeState_Changed);
+            SMSState.Changed += new ChangeEventHandler(this.SMSState_Changed);
+            MMSState.Changed += new ChangeEventHandler(this.MMSState_Changed);
+            EMailState.Changed += new ChangeEventHandler(this.EMailState_Changed);
+            PhoneState.Changed += new ChangeEventHandler(this.PhoneState_Changed);
         }
 
         /// <summary>

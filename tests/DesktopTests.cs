@@ -1,0 +1,123 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Infinity.Tests
+{
+    [Collection("Program")]
+    public class DesktopTests
+    {
+        readonly ProgramFixture p;
+        public DesktopTests(ProgramFixture p) { this.p = p; p.Home(); }
+
+        APlugin Widget(string name)
+        {
+            return p.Run(() => frmMain.pDesktop.CurrentSubpage.Movable.List.OfType<APlugin>().FirstOrDefault(w => w.Name == name));
+        }
+
+        void TapControl(AControl c, int holdMs = 50)
+        {
+            Rectangle r = p.Run(() => c.SRectangle(InfinityForm.frmM.CurrentSubpage.MouseMoveTopLeft));
+            p.Tap(r.X + r.Width / 2, r.Y + r.Height / 2, holdMs);
+        }
+
+        string[] Stored()
+        {
+            using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\syvarel\Infinity\Desktop\000"))
+                return k.GetSubKeyNames().Select(n => { using (RegistryKey w = k.OpenSubKey(n)) return w.GetValue("Type") + "@" + w.GetValue("Position"); }).ToArray();
+        }
+
+        [Fact]
+        public void SwipeMovesToTheNextSubpageAndHoldingTheDockReturnsHome()
+        {
+            p.Tap(200, 220, 50, 20, 220);
+            Assert.Equal("001", p.SubPage);
+            p.Tap(120, 295, 900);
+            Assert.Equal("000", p.SubPage);
+        }
+
+        [Fact]
+        public void WidgetDraggedInEditModeKeepsItsPlaceAfterReload()
+        {
+            p.Tap(120, 240, 900);
+            Assert.True(APlugin.EditMode);
+            APlugin clock = Widget("wClock");
+            Rectangle r = p.Run(() => clock.DRectangle);
+            p.Tap(r.X + 20, r.Y + 20, 50, r.X + 20, r.Y + 60);
+            p.Tap(120, 240, 900);
+            Assert.False(APlugin.EditMode);
+            int top = p.Run(() => clock.Top);
+            Assert.InRange(top, r.Y + 30, r.Y + 50);
+            Assert.Contains(Stored(), s => s.StartsWith("wClock@" + clock.Left + "," + top + ","));
+            pDesktop reloaded = p.Run(() => new pDesktop());
+            Assert.Equal(top, p.Run(() => reloaded.SubPages.List[reloaded.SubPageID("000")].Movable.List.OfType<APlugin>().First(w => w.Name == "wClock").Top));
+        }
+
+        [Fact]
+        public void WidgetAddedFromTheBrowserAndDeletedAreStored()
+        {
+            p.Tap(120, 240, 900);
+            p.Tap(215, 295);
+            Assert.Equal("pWidgetBrowser", p.Page.Name);
+            Assert.Equal(5, p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.Count(c => c != null && c.Name.StartsWith("w"))));
+            TapControl(p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.Name == "wTasks")));
+            Assert.Equal("pDesktop", p.Page.Name);
+            p.Tap(120, 240, 900);
+            Assert.Contains(Stored(), s => s.StartsWith("wTasks@"));
+
+            p.Tap(120, 240, 900);
+            p.Tap(25, 295);
+            Assert.True(APlugin.DeleteMode);
+            TapControl(Widget("wTasks"));
+            Assert.Null(Widget("wTasks"));
+            p.Tap(120, 240, 900);
+            Assert.DoesNotContain(Stored(), s => s.StartsWith("wTasks@"));
+        }
+
+        [Fact]
+        public void GeneralOptionsMoveAndResizeTheWidget()
+        {
+            p.Tap(120, 240, 900);
+            APlugin clock = Widget("wClock");
+            TapControl(clock);
+            Assert.Equal("pWidgetOptions", p.Page.Name);
+            p.Run(() =>
+            {
+                ProgramFixture.Field<CNumeric>(InfinityForm.frmM.CurrentPage, "nmrLeft").Value = 7;
+                ProgramFixture.Field<CNumeric>(InfinityForm.frmM.CurrentPage, "nmrHeight").Value = 90;
+            });
+            p.Tap(215, 295);
+            Assert.Equal("pDesktop", p.Page.Name);
+            Assert.Equal(new[] { 7, 90 }, p.Run(() => new[] { clock.DLeft, clock.DHeight }));
+            p.Tap(120, 240, 900);
+        }
+
+        [Fact]
+        public void ProgramWidgetOptionsSetPathTitleAndImage()
+        {
+            APlugin shortcut = p.Run(() =>
+            {
+                APlugin w = (APlugin)Activator.CreateInstance(AWidgets.Widgets.Cast<APlugin>().First(x => x.Name == "wProgram").GetType());
+                w.LoadStatic();
+                w.Load("TEMPWIDGETPATH");
+                w.ShowOptions();
+                return w;
+            });
+            p.Settle();
+            Assert.Equal("wProgramOptions", p.Page.Name);
+            APage page = p.Page;
+            p.Run(() =>
+            {
+                ProgramFixture.Field<CTextbox>(page, "txtPath").Text = @"\Windows\calc.exe";
+                ProgramFixture.Field<CTextbox>(page, "txtTitle").Text = "Calc";
+                ProgramFixture.Field<CCheckbox>(page, "chkTitle").Checked = false;
+            });
+            p.Tap(215, 295);
+            Assert.Equal(@"\Windows\calc.exe", ProgramFixture.Field<string>(shortcut, "Program"));
+            Assert.Equal("Calc", (string)shortcut.GetType().GetProperty("ProgramTitle").GetValue(shortcut));
+            Assert.False(ProgramFixture.Field<bool>(shortcut, "ShowTitle"));
+        }
+    }
+}

@@ -159,7 +159,7 @@ namespace Infinity
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
-            this.ClientSize = new System.Drawing.Size(240, 320);
+            this.ClientSize = Screen.PrimaryScreen.Bounds.Size;
             this.Location = new System.Drawing.Point(0, 0);
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;

@@ -60,7 +60,7 @@ namespace Infinity.Tests
         public void Settle()
         {
             Thread.Sleep(100);
-            WaitFor(() => Run(() => !InfinityForm.IsAnimating));
+            WaitFor(() => Run(() => !InfinityForm.IsAnimating && (InfinityForm.LoadingBar == null || !InfinityForm.LoadingBar.Visible)));
             Run(() => Application.DoEvents());
         }
 
@@ -112,14 +112,17 @@ namespace Infinity.Tests
             Settle();
         }
 
-        /// <summary>Runs an action that opens a message box; returns its text once it is closed.</summary>
-        public string Modal(Action a)
+        Form lastBox;
+
+        /// <summary>Runs an action that opens a message box, answers it; returns its text.</summary>
+        public string Modal(Action a, DialogResult answer = DialogResult.OK)
         {
             Form.BeginInvoke(a);
             Form box = null;
-            WaitFor(() => (box = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"))) != null);
+            WaitFor(() => (box = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f != lastBox && f.Visible))) != null);
+            lastBox = box;
             string text = Run(() => (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
-            Run(() => box.Close());
+            Run(() => box.DialogResult = answer);
             Settle();
             return text;
         }

@@ -147,19 +147,25 @@ namespace Infinity
         }
 
         /// <summary>
-        /// frmMain calls these for the control under the finger. A press shows the control
-        /// pressed until the release.
+        /// frmMain calls these for the control under the finger, with the point in the same
+        /// coordinates as the control's D* values; the events get it relative to the control. A
+        /// press shows the control pressed until the release.
         /// </summary>
         public virtual void OnMouseDown(MouseEventArgs e, bool Movable)
         {
             Pressed = true;
-            if (MouseDown != null) MouseDown(this, e, Movable);
+            if (MouseDown != null) MouseDown(this, Relative(e), Movable);
         }
 
         public virtual void OnMouseUp(MouseEventArgs e, bool Movable)
         {
             Pressed = false;
-            if (MouseUp != null) MouseUp(this, e, Movable);
+            if (MouseUp != null) MouseUp(this, Relative(e), Movable);
+        }
+
+        private MouseEventArgs Relative(MouseEventArgs e)
+        {
+            return new MouseEventArgs(e.Button, e.Clicks, e.X - DLeft, e.Y - DTop, e.Delta);
         }
     }
 }

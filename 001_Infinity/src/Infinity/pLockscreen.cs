@@ -51,7 +51,7 @@ namespace Infinity
                 Rectangle MovingRect = new Rectangle(e.X, e.Y, 1, 1);
                 // Only a press on the knob, which is 46 logical units wide, around its current
                 // position starts a slide.
-                Rectangle AllowedSlideRegion = new Rectangle(DWidth / 2 - AScale.Scale(SlideLeft - AScale.FullWidth / 2) - AScale.Scale(46) / 2, DTop, AScale.Scale(46), DHeight);
+                Rectangle AllowedSlideRegion = new Rectangle(DWidth / 2 - AScale.Scale(SlideLeft - AScale.FullWidth / 2) - AScale.Scale(46) / 2, 0, AScale.Scale(46), DHeight);
                 IsValidMove = MovingRect.IntersectsWith(AllowedSlideRegion);
             }
 

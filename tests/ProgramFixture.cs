@@ -105,6 +105,7 @@ namespace Infinity.Tests
         {
             Run(() =>
             {
+                SetForegroundWindow(InfinityForm.hWnd);
                 if (pLockscreen.IsLocked) Form.Unlock();
                 APlugin.EditMode = APlugin.DeleteMode = false;
                 Form.ShowPage(InfinityForm.frmM.PageID("pDesktop"), frmMain.pDesktop.SubPageID("000"), false);
@@ -143,6 +144,9 @@ namespace Infinity.Tests
 
         [System.Runtime.InteropServices.DllImport("coredll.dll")]
         public static extern void Device_PowerButton();
+
+        [System.Runtime.InteropServices.DllImport("coredll.dll")]
+        static extern int SetForegroundWindow(IntPtr h);
 
         /// <summary>A hardware key pressed and released, as the device's keyboard would.</summary>
         public void Key(int vk)

@@ -1,6 +1,7 @@
 // Stand-in glue for the device: gives the native coredll stand-in access to Mono's forms (show,
-// bring to front, window text, the shell as the default foreground window) and feeds the X
-// keyboard's keys to the low-level keyboard hook, as the device's hardware keys would.
+// bring to front, window text, the shell as the default foreground window), brings a tapped window
+// to the front and feeds the X keyboard's keys to the low-level keyboard hook, as the device's
+// hardware keys would.
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -17,6 +18,9 @@ namespace GapiDrawNet
 
         [DllImport("coredll.dll")]
         static extern int Device_KeyPress(int vk, int down);
+
+        [DllImport("coredll.dll")]
+        static extern int SetForegroundWindow(IntPtr hWnd);
 
         public static void Init()
         {
@@ -44,11 +48,16 @@ namespace GapiDrawNet
             return c.Visible ? new IntPtr(1) : IntPtr.Zero;
         }
 
-        /// <summary>A key the hook procedure handles is not passed on to the form.</summary>
+        /// <summary>
+        /// A tap brings the tapped window to the front; a key the hook procedure handles is not
+        /// passed on to the form.
+        /// </summary>
         class KeyFilter : IMessageFilter
         {
             public bool PreFilterMessage(ref Message m)
             {
+                Control c = m.Msg == 0x201 ? Control.FromHandle(m.HWnd) : null;
+                if (c != null && c.FindForm() != null) SetForegroundWindow(c.FindForm().Handle);
                 if (m.Msg != 0x100 && m.Msg != 0x101) return false;
                 return Device_KeyPress(m.WParam.ToInt32() & 0xFF, m.Msg == 0x100 ? 1 : 0) != 0;
             }

@@ -78,6 +78,7 @@ int SetForegroundWindow(void *h)
 int ShowWindow(void *h, int cmd)
 {
     int i = sim(h);
+    if (i < 0 && cmd == 0 && fg == h) fg = 0;   /* the window behind a hidden one comes to the front */
     if (i < 0) return window ? (int)window(1, h, cmd, 0, 0) : 1;
     sims[i].minimized = cmd == 6 || cmd == 0;
     if (sims[i].minimized && fg == h) fg = 0;

@@ -23,7 +23,15 @@ namespace Infinity.Tests
 
         public ProgramFixture()
         {
-            Directory.CreateDirectory(Device);
+            Directory.CreateDirectory(Path.Combine(Device, "sms"));
+            long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+            File.WriteAllText(Path.Combine(Device, "contacts.txt"), "FileAs=Berg, Anna\nMobile=+49 170 1234567\nEmail1=anna@example.org\n\nFileAs=Meier, Tom\nHome=030 7654321\n");
+            File.WriteAllText(Path.Combine(Device, "tasks.txt"), "Subject=Buy milk\nImportance=High\n\nSubject=Done already\nComplete=True\n");
+            File.WriteAllText(Path.Combine(Device, "sms", "inbox.txt"), "i1\t0\t" + (now - 3600) + "\t+491701234567\tAnna Berg\tHello from Anna\n" +
+                "i2\t0\t" + (now - 600) + "\t+4915000000\t\tWho is this?\n");
+            File.WriteAllText(Path.Combine(Device, "sms", "sent.txt"), "s1\t33\t" + (now - 3000) + "\t+491701234567\t\tHi Anna!\n");
+            File.WriteAllText(Path.Combine(Device, "calllog.txt"), "0\t" + (now - 500) + "\t" + (now - 500) + "\t+491701234567\tAnna Berg\n" +
+                "1\t" + (now - 90000) + "\t" + (now - 89900) + "\t0307654321\t\n2\t" + (now - 300) + "\t" + (now - 240) + "\t+4915000000\t\n");
             Environment.SetEnvironmentVariable("INFINITY_DEVICE", Device);
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\syvarel\Infinity", false);
             ui = new Thread(() => { try { typeof(frmMain).Assembly.EntryPoint.Invoke(null, null); } catch (Exception e) { failure = e.ToString(); } });

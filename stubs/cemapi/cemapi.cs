@@ -203,26 +203,38 @@ namespace cemapi
             return b.ToString();
         }
 
-        /// <summary>Reads the file when it changed; returns the messages as they were before, or null.</summary>
-        public List<Message> Reload()
+        /// <summary>
+        /// Reads the file when it changed, keeping the objects of messages already known, and
+        /// reports what was created, modified or deleted.
+        /// </summary>
+        public void Reload()
         {
             DateTime now = File.Exists(FileName) ? File.GetLastWriteTimeUtc(FileName) : DateTime.MinValue;
-            if (now == stamp) return null;
+            if (now == stamp) return;
             stamp = now;
             List<Message> old = Messages;
             Messages = new List<Message>();
-            if (!File.Exists(FileName)) return old;
-            foreach (string line in File.ReadAllLines(FileName, Encoding.UTF8))
+            foreach (string line in File.Exists(FileName) ? File.ReadAllLines(FileName, Encoding.UTF8) : new string[0])
             {
                 string[] p = line.Split('\t');
                 if (p.Length < 6) continue;
-                Messages.Add(new Message
+                Message m = old.Find(x => x.ID == p[0]);
+                Message n = new Message
                 {
                     ID = p[0], Flags = uint.Parse(p[1]), Time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(long.Parse(p[2])),
                     Address = p[3], Name = p[4], Text = Unescape(p[5]), Folder = this
-                });
+                };
+                if (m == null)
+                    Store.Raise(n.ID, EEventMask.fnevObjectCreated);
+                else if (m.Flags != n.Flags || m.Text != n.Text || m.Time != n.Time)
+                {
+                    m.Flags = n.Flags; m.Text = n.Text; m.Time = n.Time;
+                    Store.Raise(n.ID, EEventMask.fnevObjectModified);
+                }
+                Messages.Add(m ?? n);
             }
-            return old;
+            foreach (Message o in old)
+                if (!Messages.Exists(x => x.ID == o.ID)) Store.Raise(o.ID, EEventMask.fnevObjectDeleted);
         }
 
         public void Save()
@@ -289,6 +301,7 @@ namespace cemapi
             Sent = new Folder(this, "sent");
             Inbox.Reload();
             Sent.Reload();
+            pending.Clear();
         }
 
         public IPropValue[] GetProps(PropTags[] tags)
@@ -320,8 +333,8 @@ namespace cemapi
             List<KeyValuePair<string, EEventMask>> events;
             lock (this)
             {
-                Diff(Inbox);
-                Diff(Sent);
+                Inbox.Reload();
+                Sent.Reload();
                 events = new List<KeyValuePair<string, EEventMask>>(pending);
                 pending.Clear();
             }
@@ -331,20 +344,6 @@ namespace cemapi
                     byte[] id = Encoding.UTF8.GetBytes(e.Key);
                     sink(id, id, e.Value);
                 }
-        }
-
-        void Diff(Folder f)
-        {
-            List<Message> old = f.Reload();
-            if (old == null) return;
-            foreach (Message m in f.Messages)
-            {
-                Message o = old.Find(x => x.ID == m.ID);
-                if (o == null) Raise(m.ID, EEventMask.fnevObjectCreated);
-                else if (o.Flags != m.Flags || o.Text != m.Text || o.Time != m.Time) Raise(m.ID, EEventMask.fnevObjectModified);
-            }
-            foreach (Message o in old)
-                if (!f.Messages.Exists(x => x.ID == o.ID)) Raise(o.ID, EEventMask.fnevObjectDeleted);
         }
     }
 

@@ -119,5 +119,17 @@ namespace Infinity.Tests
             Assert.Equal("Calc", (string)shortcut.GetType().GetProperty("ProgramTitle").GetValue(shortcut));
             Assert.False(ProgramFixture.Field<bool>(shortcut, "ShowTitle"));
         }
+
+        [Fact]
+        public void EachWallpaperModeBuildsItsImage()
+        {
+            string file = System.IO.Path.Combine(Variables.StartupPath, "wallpaper", "lock.jpg");
+            int side = Math.Max(AScale.DFullWidth, AScale.DFullHeight);
+            foreach (WallpaperMode mode in new[] { WallpaperMode.Smart, WallpaperMode.Stretched, WallpaperMode.Centered, WallpaperMode.Tiled })
+            {
+                Size size = p.Run(() => { using (GapiDrawNet.GapiSurface w = ASkin.InitWallpaper(file, false, mode)) return new Size(w.Width, w.Height); });
+                Assert.Equal(mode == WallpaperMode.Smart ? new Size(side, side) : new Size(AScale.DFullWidth, AScale.DFullHeight), size);
+            }
+        }
     }
 }

@@ -176,5 +176,20 @@ namespace Infinity.Tests
                 File.Delete(widgetLang);
             }
         }
+
+        [Fact]
+        public void StartMenuItemsAreRearrangedByDragInEditModeAndStored()
+        {
+            Pin("Contacts.lnk", "Settings.lnk", "Accessories/Calculator.lnk");
+            p.Tap(120, 295);
+            p.Tap(120, 250, 900);
+            Assert.True(p.Page.EditMode);
+            System.Drawing.Rectangle first = p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.Name == "Contacts").SRectangle(InfinityForm.frmM.CurrentSubpage.MouseMoveTopLeft));
+            System.Drawing.Rectangle last = p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.Name == "Calculator").SRectangle(InfinityForm.frmM.CurrentSubpage.MouseMoveTopLeft));
+            p.Tap(first.X + first.Width / 2, first.Y + first.Height / 2, 50, last.X + last.Width / 2, last.Y + last.Height / 2);
+            using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\syvarel\Infinity\startmenu"))
+                Assert.Equal(new[] { "Settings.lnk", "Contacts.lnk", "Calculator.lnk" }, k.GetValueNames().OrderBy(n => n).Select(n => Path.GetFileName((string)k.GetValue(n))).ToArray());
+            p.Tap(120, 250, 900);
+        }
     }
 }

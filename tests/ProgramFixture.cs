@@ -29,6 +29,8 @@ namespace Infinity.Tests
             File.WriteAllText(Path.Combine(Device, "tasks.txt"), "Subject=Buy milk\nImportance=High\n\nSubject=Done already\nComplete=True\n");
             File.WriteAllText(Path.Combine(Device, "sms", "inbox.txt"), "i1\t0\t" + (now - 3600) + "\t+491701234567\tAnna Berg\tHello from Anna\n" +
                 "i2\t0\t" + (now - 600) + "\t+4915000000\t\tWho is this?\n");
+            Directory.CreateDirectory(Path.Combine(Device, "sms", "inbox"));
+            File.WriteAllText(Path.Combine(Device, "sms", "inbox", "archive.txt"), "a1\t1\t" + (now - 7200) + "\t0307654321\t\tArchived hello\n");
             File.WriteAllText(Path.Combine(Device, "sms", "sent.txt"), "s1\t33\t" + (now - 3000) + "\t+491701234567\t\tHi Anna!\n");
             File.WriteAllText(Path.Combine(Device, "calllog.txt"), "0\t" + (now - 500) + "\t" + (now - 500) + "\t+491701234567\tAnna Berg\n" +
                 "1\t" + (now - 90000) + "\t" + (now - 89900) + "\t0307654321\t\n2\t" + (now - 300) + "\t" + (now - 240) + "\t+4915000000\t\n");

@@ -41,6 +41,8 @@ namespace Infinity.Tests
         public void ThreadsAreGroupedPerCorrespondentWithLastTextAndUnreadCount()
         {
             Assert.Equal("Hi Anna!", Last(Thread("Berg, Anna")));
+            ProgramFixture.WaitFor(() => Threads().Any(t => Of(t).FileAs == "Meier, Tom"));
+            Assert.Equal("Archived hello", Last(Thread("Meier, Tom")));
             AControl stranger = Thread("+4915000000");
             Assert.Equal("Who is this?", Last(stranger));
             Assert.Equal(1, Of(stranger).UnreadMessages);

@@ -187,7 +187,7 @@ namespace cemapi
         DateTime stamp;
 
         public Folder(Store store, string name) { Store = store; Name = name; }
-        string FileName { get { return Path.Combine(Store.Path, Name + ".txt"); } }
+        public string FileName { get { return Path.Combine(Store.Path, Name + ".txt"); } }
 
         static string Escape(string s) { return s.Replace("\\", "\\\\").Replace("\r", "").Replace("\n", "\\n").Replace("\t", "\\t"); }
 
@@ -253,7 +253,19 @@ namespace cemapi
             return Array.ConvertAll(tags, t => (IPropValue)new Value(t == PropTags.PR_DISPLAY_NAME ? Name : (object)Encoding.UTF8.GetBytes(Name)));
         }
 
-        public IMAPITable GetHierarchyTable() { return new Table(new List<Func<PropTags, object>>()); }
+        /// <summary>A folder's subfolders are the .txt files in the directory of its name.</summary>
+        public IMAPITable GetHierarchyTable()
+        {
+            string dir = Path.Combine(Store.Path, Name);
+            List<Func<PropTags, object>> rows = new List<Func<PropTags, object>>();
+            if (Directory.Exists(dir))
+                foreach (string f in Directory.GetFiles(dir, "*.txt"))
+                {
+                    byte[] id = Encoding.UTF8.GetBytes(Name + "/" + Path.GetFileNameWithoutExtension(f));
+                    rows.Add(t => id);
+                }
+            return new Table(rows);
+        }
 
         public IMAPITable GetContentsTable()
         {
@@ -280,7 +292,13 @@ namespace cemapi
         }
 
         public void EmptyFolder() { lock (Store) { Messages.Clear(); Save(); } }
-        public IMAPIFolder CreateFolder(string name, bool openIfExists) { throw new NotSupportedException("The SMS store has no subfolders."); }
+        public IMAPIFolder CreateFolder(string name, bool openIfExists)
+        {
+            Folder f = Store.Open(Name + "/" + name);
+            Directory.CreateDirectory(Path.Combine(Store.Path, Name));
+            if (!File.Exists(f.FileName)) f.Save();
+            return f;
+        }
         public DeleteFolderResult DeleteFolder(byte[] entryID, bool delSubFolders, bool delMessages) { throw new NotSupportedException("The SMS store has no subfolders."); }
         public void CopyMessages(byte[][] entryIDs, IMAPIFolder destFolder, bool move) { throw new NotSupportedException("Copying is not offered."); }
     }
@@ -289,6 +307,7 @@ namespace cemapi
     {
         public readonly string Path;
         public readonly Folder Inbox, Sent;
+        readonly List<Folder> folders = new List<Folder>();
         readonly List<KeyValuePair<string, EEventMask>> pending = new List<KeyValuePair<string, EEventMask>>();
         EEventMask mask;
         AdviseSink sink;
@@ -297,11 +316,8 @@ namespace cemapi
         public Store()
         {
             Path = System.IO.Path.Combine(Microsoft.WindowsMobile.PocketOutlook.Device.Folder, "sms");
-            Inbox = new Folder(this, "inbox");
-            Sent = new Folder(this, "sent");
-            Inbox.Reload();
-            Sent.Reload();
-            pending.Clear();
+            Inbox = Open("inbox");
+            Sent = Open("sent");
         }
 
         public IPropValue[] GetProps(PropTags[] tags)
@@ -311,8 +327,27 @@ namespace cemapi
         }
 
         public byte[] GetReceiveFolder() { return Encoding.UTF8.GetBytes("inbox"); }
-        public IMAPIFolder OpenEntryAsFolder(byte[] entryID) { return Encoding.UTF8.GetString(entryID) == "sent" ? Sent : Inbox; }
-        public IMessage OpenEntryAsMessage(byte[] entryID) { return Inbox.OpenEntryAsMessage(entryID) ?? Sent.OpenEntryAsMessage(entryID); }
+        public IMAPIFolder OpenEntryAsFolder(byte[] entryID) { return Open(Encoding.UTF8.GetString(entryID)); }
+
+        public Folder Open(string name)
+        {
+            lock (this)
+            {
+                Folder f = folders.Find(x => x.Name == name);
+                if (f == null)
+                {
+                    folders.Add(f = new Folder(this, name));
+                    f.Reload();
+                    pending.Clear();
+                }
+                return f;
+            }
+        }
+        public IMessage OpenEntryAsMessage(byte[] entryID)
+        {
+            lock (this) foreach (Folder f in folders) { IMessage m = f.OpenEntryAsMessage(entryID); if (m != null) return m; }
+            return null;
+        }
 
         /// <summary>Events are delivered by a UI-thread timer, which also watches the files.</summary>
         public void Advise(EEventMask mask, AdviseSink sink)
@@ -333,8 +368,7 @@ namespace cemapi
             List<KeyValuePair<string, EEventMask>> events;
             lock (this)
             {
-                Inbox.Reload();
-                Sent.Reload();
+                foreach (Folder f in folders) f.Reload();
                 events = new List<KeyValuePair<string, EEventMask>>(pending);
                 pending.Clear();
             }

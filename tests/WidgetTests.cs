@@ -109,7 +109,6 @@ namespace Infinity.Tests
             APlugin shortcut = Make("wProgram");
             p.Run(() =>
             {
-                ProgramFixture.Field<object>(shortcut, "Program");
                 shortcut.GetType().GetField("Program").SetValue(shortcut, link);
                 shortcut.OnMouseUp(new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, shortcut.DLeft + 5, shortcut.DTop + 5, 0), true);
             });

@@ -20,6 +20,19 @@ namespace Infinity.Tests
             return Process.Start(info);
         }
 
+        static string Xdotool(string args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("xdotool", args);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            using (Process x = Process.Start(info))
+            {
+                string output = x.StandardOutput.ReadToEnd();
+                x.WaitForExit();
+                return output.Trim();
+            }
+        }
+
         static int[] Infinities()
         {
             return Directory.GetDirectories("/proc").Select(d => Path.GetFileName(d)).Where(n => n.All(char.IsDigit))
@@ -32,12 +45,17 @@ namespace Infinity.Tests
         {
             string device = Path.Combine(ProgramFixture.Device, "second");
             Directory.CreateDirectory(device);
+            int windows = Xdotool("search --onlyvisible --name ^Infinity$").Split('\n').Length;
             Process shell = Start("Infinity.exe", "", device);
-            Thread.Sleep(15000);
+            ProgramFixture.WaitFor(() => Xdotool("search --onlyvisible --name ^Infinity$").Split('\n').Length > windows, 60000);
             Process helper = Start("InfinityBug.exe", "restart", device);
-            Thread.Sleep(1000);
-            Process.Start("xdotool", "mousemove 215 295 click 1").WaitForExit();
-            Assert.True(shell.WaitForExit(10000), "the end soft key closes the program");
+            // Taps on the dock's right soft key until the program, done loading, takes it.
+            for (int i = 0; i < 30 && !shell.HasExited; i++)
+            {
+                Xdotool("mousemove 215 295 click 1");
+                shell.WaitForExit(2000);
+            }
+            Assert.True(shell.HasExited, "the end soft key closes the program");
             Assert.True(helper.WaitForExit(10000));
             int[] again = Infinities();
             foreach (int id in again) Process.GetProcessById(id).Kill();

@@ -17,9 +17,10 @@ namespace InfinityBug
             string Folder = Path.GetDirectoryName(typeof(Program).Assembly.Location);
             if (args.Length > 0 && args[0] == "restart")
             {
+                // Polled, because a wait on a process this one did not start may return at once.
                 foreach (Process p in Process.GetProcesses())
-                    if (p.Id != Process.GetCurrentProcess().Id && IsInfinity(p))
-                        p.WaitForExit();
+                    while (p.Id != Process.GetCurrentProcess().Id && IsInfinity(p))
+                        System.Threading.Thread.Sleep(250);
                 Process.Start(Path.Combine(Folder, "Infinity.exe"), "");
             }
             else
@@ -33,8 +34,9 @@ namespace InfinityBug
         {
             try
             {
-                return p.ProcessName == "Infinity" || p.MainModule.FileName.EndsWith("Infinity.exe") ||
-                    File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("Infinity.exe");
+                // Under Mono the process is "mono", with Infinity.exe on its command line.
+                p.Refresh();
+                return p.ProcessName == "Infinity" || File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("Infinity.exe");
             }
             catch
             {

@@ -1522,7 +1522,8 @@ namespace Infinity
         /// </summary>
         private void frmMain_MouseMove(object sender, MouseEventArgs e)
         {
-            if ((tmrStart.Enabled) || IsAnimating)
+            // A pointer can move without a press (a touch screen cannot), so only a held finger counts.
+            if ((tmrStart.Enabled) || IsAnimating || !IsMouseDown)
                 return;
             APage CurP = frmM.CurrentPage;
             ASubPage CurS = frmM.CurrentSubpage;

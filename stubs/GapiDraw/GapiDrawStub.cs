@@ -141,10 +141,35 @@ namespace GapiDrawNet
             lock (dcs) if (!dcBitmaps.TryGetValue(src, out b)) return 0;
             using (Graphics g = Graphics.FromHdc(dst))
             {
+                g.SetClip(PaintClip(dst));
                 g.CompositingMode = CompositingMode.SourceCopy;
                 g.DrawImage(b, new Rectangle(x, y, w, h), sx, sy, w, h, GraphicsUnit.Pixel);
             }
             return 1;
+        }
+
+        [DllImport("gdiplus.dll")]
+        static extern int GdipReleaseDC(IntPtr graphics, IntPtr hdc);
+
+        [DllImport("gdiplus.dll")]
+        static extern int GdipGetDC(IntPtr graphics, out IntPtr hdc);
+
+        [DllImport("gdiplus.dll")]
+        static extern int GdipGetClipBounds(IntPtr graphics, out RectangleF rect);
+
+        /// <summary>
+        /// A device context copies only into the region being painted. Under Mono the HDC is the
+        /// GDI+ graphics it came from, whose clip is that region; it is read with the DC let go
+        /// for a moment, as GDI+ refuses while a DC is out.
+        /// </summary>
+        static RectangleF PaintClip(IntPtr hdc)
+        {
+            RectangleF clip = new RectangleF(-100000, -100000, 200000, 200000);
+            IntPtr again;
+            if (GdipReleaseDC(hdc, hdc) != 0) return clip;
+            GdipGetClipBounds(hdc, out clip);
+            GdipGetDC(hdc, out again);
+            return clip;
         }
 
         Graphics Open(bool copy)

@@ -185,6 +185,7 @@ namespace cemapi
         public readonly Store Store;
         public List<Message> Messages = new List<Message>();
         DateTime stamp;
+        static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         public Folder(Store store, string name) { Store = store; Name = name; }
         public string FileName { get { return Path.Combine(Store.Path, Name + ".txt"); } }
@@ -204,10 +205,10 @@ namespace cemapi
         }
 
         /// <summary>
-        /// Reads the file when it changed, keeping the objects of messages already known, and
-        /// reports what was created, modified or deleted.
+        /// Reads the file when it changed, keeping the objects of messages already known; with
+        /// report, it raises what was created, modified or deleted.
         /// </summary>
-        public void Reload()
+        public void Reload(bool report)
         {
             DateTime now = File.Exists(FileName) ? File.GetLastWriteTimeUtc(FileName) : DateTime.MinValue;
             if (now == stamp) return;
@@ -221,27 +222,32 @@ namespace cemapi
                 Message m = old.Find(x => x.ID == p[0]);
                 Message n = new Message
                 {
-                    ID = p[0], Flags = uint.Parse(p[1]), Time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(long.Parse(p[2])),
+                    ID = p[0], Flags = uint.Parse(p[1]), Time = Epoch.AddSeconds(long.Parse(p[2])),
                     Address = p[3], Name = p[4], Text = Unescape(p[5]), Folder = this
                 };
                 if (m == null)
-                    Store.Raise(n.ID, EEventMask.fnevObjectCreated);
+                    Raise(report, n.ID, EEventMask.fnevObjectCreated);
                 else if (m.Flags != n.Flags || m.Text != n.Text || m.Time != n.Time)
                 {
                     m.Flags = n.Flags; m.Text = n.Text; m.Time = n.Time;
-                    Store.Raise(n.ID, EEventMask.fnevObjectModified);
+                    Raise(report, n.ID, EEventMask.fnevObjectModified);
                 }
                 Messages.Add(m ?? n);
             }
             foreach (Message o in old)
-                if (!Messages.Exists(x => x.ID == o.ID)) Store.Raise(o.ID, EEventMask.fnevObjectDeleted);
+                if (!Messages.Exists(x => x.ID == o.ID)) Raise(report, o.ID, EEventMask.fnevObjectDeleted);
+        }
+
+        void Raise(bool report, string id, EEventMask e)
+        {
+            if (report) Store.Raise(id, e);
         }
 
         public void Save()
         {
             StringBuilder b = new StringBuilder();
             foreach (Message m in Messages)
-                b.Append(m.ID + "\t" + m.Flags + "\t" + (long)(m.Time - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds +
+                b.Append(m.ID + "\t" + m.Flags + "\t" + (long)(m.Time - Epoch).TotalSeconds +
                     "\t" + m.Address + "\t" + m.Name + "\t" + Escape(m.Text) + "\n");
             Directory.CreateDirectory(Store.Path);
             File.WriteAllText(FileName, b.ToString(), new UTF8Encoding(false));
@@ -306,7 +312,6 @@ namespace cemapi
     class Store : IMsgStore
     {
         public readonly string Path;
-        public readonly Folder Inbox, Sent;
         readonly List<Folder> folders = new List<Folder>();
         readonly List<KeyValuePair<string, EEventMask>> pending = new List<KeyValuePair<string, EEventMask>>();
         EEventMask mask;
@@ -316,8 +321,8 @@ namespace cemapi
         public Store()
         {
             Path = System.IO.Path.Combine(Microsoft.WindowsMobile.PocketOutlook.Device.Folder, "sms");
-            Inbox = Open("inbox");
-            Sent = Open("sent");
+            Open("inbox");
+            Open("sent");
         }
 
         public IPropValue[] GetProps(PropTags[] tags)
@@ -337,8 +342,7 @@ namespace cemapi
                 if (f == null)
                 {
                     folders.Add(f = new Folder(this, name));
-                    f.Reload();
-                    pending.Clear();
+                    f.Reload(false);
                 }
                 return f;
             }
@@ -368,7 +372,7 @@ namespace cemapi
             List<KeyValuePair<string, EEventMask>> events;
             lock (this)
             {
-                foreach (Folder f in folders) f.Reload();
+                foreach (Folder f in folders) f.Reload(true);
                 events = new List<KeyValuePair<string, EEventMask>>(pending);
                 pending.Clear();
             }

@@ -72,6 +72,7 @@ namespace Infinity.Tests
             Assert.True(APlugin.DeleteMode);
             TapControl(Widget("wTasks"));
             Assert.Null(Widget("wTasks"));
+            p.Run(() => { using (Bitmap b = new Bitmap(1, 1)) using (Graphics g = Graphics.FromImage(b)) g.FillRectangle(ASkin.ForeColor2, 0, 0, 1, 1); });
             p.Tap(120, 240, 900);
             Assert.DoesNotContain(Stored(), s => s.StartsWith("wTasks@"));
         }
@@ -114,10 +115,22 @@ namespace Infinity.Tests
                 ProgramFixture.Field<CTextbox>(page, "txtTitle").Text = "Calc";
                 ProgramFixture.Field<CCheckbox>(page, "chkTitle").Checked = false;
             });
+            string png = System.IO.Path.Combine(ProgramFixture.Device, "pics", "icon.png");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(png));
+            using (Bitmap b = new Bitmap(8, 8)) b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+            TapControl(ProgramFixture.Field<CButton>(page, "btnImagePath"));
+            foreach (string folder in (ProgramFixture.Device + "/pics/../pics/icon.png").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                AControl item = p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.GetType().Name == "CFilebrowserItem" && ProgramFixture.Field<string>(c, "LinkName") == folder));
+                p.Run(() => item.OnMouseUp(new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 0, 0, 0), true));
+                p.Settle();
+            }
+            Assert.Equal("wProgramOptions", p.Page.Name);
             p.Tap(215, 295);
             Assert.Equal(@"\Windows\calc.exe", ProgramFixture.Field<string>(shortcut, "Program"));
             Assert.Equal("Calc", (string)shortcut.GetType().GetProperty("ProgramTitle").GetValue(shortcut));
             Assert.False(ProgramFixture.Field<bool>(shortcut, "ShowTitle"));
+            Assert.Equal(png, ProgramFixture.Field<string>(shortcut, "ImagePath").Replace('\\', '/'));
         }
 
         [Fact]

@@ -20,6 +20,7 @@ namespace Infinity.Tests
             File.WriteAllText(Path.Combine(programs, "Contacts.lnk"), "19#:infinitycontacts\r\n");
             File.WriteAllText(Path.Combine(programs, "Settings.lnk"), "19#:infinitysettings\r\n");
             File.WriteAllText(Path.Combine(programs, "Accessories", "Calculator.lnk"), "23#\"\\Windows\\calc.exe\"\r\n");
+            File.WriteAllText(Path.Combine(programs, "Accessories", "icon.lnk"), "23#\"\\Windows\\calc.exe\"\r\n");
             p.Home();
         }
 

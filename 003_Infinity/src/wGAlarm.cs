@@ -450,7 +450,6 @@ namespace Infinity
             }
             if (Color != null)
             {
-                Color.Dispose();
                 Color = null;
             }
             if (NextAlarmState != null)

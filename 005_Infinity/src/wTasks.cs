@@ -330,7 +330,6 @@ namespace Infinity
 
             if (Color != null)
             {
-                Color.Dispose();
                 Color = null;
             }
 

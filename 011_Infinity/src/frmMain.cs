@@ -1408,6 +1408,7 @@ namespace Infinity
                     (MouseRect.IntersectsWith(Alphabet.DRectangle)))
                 {
                     Alphabet.OnMouseDown(e, false);
+                    Invalidate();
                     MouseDownCtrl = Alphabet;
                     RemoveTextbox();
                     return;
@@ -2244,7 +2245,7 @@ namespace Infinity
         public override void CTextbox_GotFocus(object sender)
         {
             if ((FocusedControl != sender) && (FocusedControl is CTextbox))
-                ((CTextbox)FocusedControl).focused = false;
+                ((CTextbox)FocusedControl).Focused = false;
             FocusedControl = (AControl)sender;
                    
             try

@@ -44,6 +44,7 @@ namespace Infinity
             pFilebrowser.CStartmenuItem.Multiple = Multiple;
             fb.Show(fDelegate, Selected, imgOverrideRightButton, imgOverrideLeftButton, fLeftDelegate, Filter);
             AControl.Owner.ShowPage(InfinityForm.frmM.PageID("pFilebrowser"));
+            AControl.Owner.DoInvalidate();
         }
     }
 }

@@ -310,7 +310,8 @@ namespace Infinity
                 foreach (String dc in Directory.GetDirectories(CurrentPath))
                 {
                     CFilebrowserItem item = new CFilebrowserItem();
-                    item.Load(dc);
+                    // Host mend: Mono gives "\/etc" at the root and "\tmp/sub" below it.
+                    item.Load(dc.Replace('/', '\\').Replace("\\\\", "\\"));
                     item.MouseUp += CFilebrowserItem_MouseUp;
                     Dirs.Add(item);
                 }
@@ -342,7 +343,7 @@ namespace Infinity
                 }
 
                 CFilebrowserItem item = new CFilebrowserItem();
-                item.Load(fc);
+                item.Load(fc.Replace('/', '\\').Replace("\\\\", "\\"));
                 item.MouseUp += CFilebrowserItem_MouseUp;
                 Files.Add(item);
             }
@@ -505,7 +506,7 @@ namespace Infinity
                             item.Load(lnk);
                             item.MouseUp += CStartmenuItem_MouseUp;
                             // Shortcuts named icon.lnk are loaded but never listed.
-                            if (!lnk.ToLower().EndsWith("\\icon.lnk")) al.Add(item);
+                            if (Path.GetFileName(lnk).ToLower() != "icon.lnk") al.Add(item);
                         }
                     }
                     catch

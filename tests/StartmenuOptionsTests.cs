@@ -133,16 +133,20 @@ namespace Infinity.Tests
             string skin = Path.Combine(Variables.StartupPath, "skins", "testnight");
             Directory.CreateDirectory(skin);
             File.WriteAllText(Path.Combine(skin, "settings.txt"), "name=Night\r\nby=Tests\r\nwallpapermode=2\r\n");
+            Directory.CreateDirectory(Path.Combine(skin, "screenshots"));
+            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(8, 8)) b.Save(Path.Combine(skin, "screenshots", "one.png"));
             try
             {
                 APage theme = p.Run(() => { pTheme t = new pTheme(); InfinityForm.frmM.Pages.Add(t); t.Load(); return (APage)t; });
                 Assert.Equal(new[] { "sTheme_default", "sTheme_testnight" }, p.Run(() => theme.SubPages.List.Where(s => s != null).Select(s => s.Name).OrderBy(n => n).ToArray()));
+                Assert.NotNull(p.Run(() => theme.SubPages.List[theme.SubPageID("sTheme_testnight")].Movable.List.OfType<CImage>().Single(i => i.Name.EndsWith("one.png")).BImage));
                 p.Run(() => { AControl.Owner.ShowPage(InfinityForm.frmM.PageID("pTheme"), 0, false); theme.CurSPage = theme.SubPageID("sTheme_testnight"); });
                 Assert.Equal(Variables.Languages[37], p.Modal(() => theme.RightButton(), DialogResult.Yes));
                 Assert.Equal(Variables.Languages[36], p.Modal(() => { }, DialogResult.No));
                 Assert.Equal(WallpaperMode.Centered, Variables.WallpaperOption);
                 using (RegistryKey k = Functions.RegKeyRead())
                     Assert.Equal("testnight", k.GetValue("Skin"));
+                Assert.True(p.Run(() => ASkin.PNGFromFile("sLock") != null), "the soft keys' images under another skin");
             }
             finally
             {

@@ -19,24 +19,34 @@ namespace InfinityBug
             {
                 // Polled, because a wait on a process this one did not start may return at once.
                 foreach (Process p in Process.GetProcesses())
-                    while (p.Id != Process.GetCurrentProcess().Id && IsInfinity(p))
+                    while (p.Id != Process.GetCurrentProcess().Id && IsInfinity(p, Path.Combine(Folder, "Infinity.exe")))
                         System.Threading.Thread.Sleep(250);
                 Process.Start(Path.Combine(Folder, "Infinity.exe"), "");
             }
             else
             {
                 string Report = Path.Combine(Folder, "bug.txt");
-                MessageBox.Show(File.Exists(Report) ? File.ReadAllText(Report) : "No error report found.", "Infinity error");
+                // The version and message lines; the stack, indented, stays in bug.txt so the box fits the screen.
+                MessageBox.Show(File.Exists(Report) ? string.Join("\r\n", Array.FindAll(File.ReadAllLines(Report), l => !l.StartsWith(" "))) : "No error report found.", "Infinity error");
             }
         }
 
-        private static bool IsInfinity(Process p)
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        /// <summary>Whether p runs the Infinity.exe given by its full path.</summary>
+        private static bool IsInfinity(Process p, string Exe)
         {
             try
             {
-                // Under Mono the process is "mono", with Infinity.exe on its command line.
-                p.Refresh();
-                return p.ProcessName == "Infinity" || File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("Infinity.exe");
+                // Under Mono the process is "mono", with the path of Infinity.exe, relative to its
+                // working folder, on its command line.
+                byte[] Cwd = new byte[4096];
+                string Dir = System.Text.Encoding.UTF8.GetString(Cwd, 0, readlink("/proc/" + p.Id + "/cwd", Cwd, Cwd.Length));
+                foreach (string Arg in File.ReadAllText("/proc/" + p.Id + "/cmdline").Split('\0'))
+                    if (Arg.EndsWith("Infinity.exe") && Path.GetFullPath(Path.Combine(Dir, Arg)) == Exe)
+                        return true;
+                return false;
             }
             catch
             {

@@ -2325,6 +2325,8 @@ namespace Infinity
             else
                 pSMS.txtSMSSend.Top = AScale.FullHeight - pSMS.txtSMSSend.Height;
             ASubPage CurS = frmM.CurrentSubpage;
+            // The box is also cleared before the SMS view is shown; another page keeps its layout.
+            if (CurS.Name != "sSMSView") return;
             CurS.MovableRect = new Rectangle(0, ASkin.TaskbarHeight + 40, AScale.FullWidth,
                 pSMS.txtSMSSend.Top - ASkin.TaskbarHeight - 40);
             CurS.MouseMoveTopLeft.Y = CurS.DMovableRect.Top - CurS.DGetNextMovableY + CurS.DMovableRect.Height;

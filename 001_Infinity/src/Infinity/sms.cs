@@ -113,8 +113,8 @@ namespace Infinity
             }
 
             // Received and sent folders load on two background threads at BelowNormal priority,
-            // which favours the UI thread. Both threads share Contacts and coordinate only through
-            // pSMS.IsSMSLoading and UpdatingView.
+            // which favours the UI thread. Both threads share Contacts, read and added to under its
+            // lock, and otherwise coordinate only through pSMS.IsSMSLoading and UpdatingView.
             LoadRcvdThread = new System.Threading.Thread(new System.Threading.ThreadStart(DoLoadRcvdMessages));
             LoadRcvdThread.Priority = System.Threading.ThreadPriority.BelowNormal;
             LoadRcvdThread.Start();
@@ -555,7 +555,11 @@ namespace Infinity
                         bool ContactMatch = false;
 
                         bool FromMe = ((msg.Flags & EMessageFlags.MSGFLAG_FROMME) == EMessageFlags.MSGFLAG_FROMME);
-                        foreach (CContact Contact in Contacts)
+                        // A copy, taken under the lock: the other folder's thread adds unknown senders
+                        // to Contacts meanwhile, which would end this enumeration.
+                        object[] Known;
+                        lock (Contacts) Known = Contacts.ToArray();
+                        foreach (CContact Contact in Known)
                         {
                             if (FromMe)
                             {
@@ -640,7 +644,7 @@ namespace Infinity
                                 NewContact.UnreadMessages++;
                             }
 
-                            Contacts.Add(NewContact);
+                            lock (Contacts) Contacts.Add(NewContact);
 
                             UpdateMessageView(NewContact, AM, true);
                         }

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -14,6 +15,14 @@ namespace Infinity.Tests
         void LockWithSoftkey()
         {
             p.Run(() => ASoftkeys.Softkeys.Cast<ASoftkey>().First(s => s.Name == "sLock").Action());
+            p.Settle();
+        }
+
+        /// <summary>A key of the X keyboard, pressed on the program's window.</summary>
+        void XKey(string key)
+        {
+            using (Process x = Process.Start(new ProcessStartInfo("xdotool", "windowfocus --sync " + p.Run(() => p.Form.Handle) + " key " + key) { UseShellExecute = false }))
+                x.WaitForExit();
             p.Settle();
         }
 
@@ -55,12 +64,12 @@ namespace Infinity.Tests
             Assert.True(system.Value > before || system.Value == system.Max);
             p.Key(0x73);
             Assert.Equal(new[] { "pDesktop", "000" }, new[] { p.Page.Name, p.SubPage });
-            p.Key(0x5B);
+            XKey("super");
             Assert.Contains(p.Page.Name, new[] { "pStartmenu", "pFilebrowser" });
             p.Home();
 
             LockWithSoftkey();
-            p.Key(0x5B);
+            XKey("super");
             Assert.Equal("pLockscreen", p.Page.Name);
         }
 

@@ -72,12 +72,18 @@ namespace Infinity.Tests
         public void SmsNotificationOpensTheMessagesAndDismissingRemovesIt()
         {
             const string sms = "{a877d65b-239c-47a7-9304-0d347f580408}";
-            File.WriteAllText(Path.Combine(ProgramFixture.Device, "notifications.txt"), sms + "\t7\tNew text message\t<b>Anna</b>: Hi\n");
+            const string other = "{0b1e2c3d-4e5f-4a6b-8c7d-9e0f1a2b3c4d}";
+            File.WriteAllText(Path.Combine(ProgramFixture.Device, "notifications.txt"), sms + "\t7\tNew text message\t<b>Anna</b>: Hi\n" + other + "\t8\tSecond message\tTom: Yo\n");
             Registry.LocalMachine.DeleteSubKeyTree(@"System\State\Shell\Notifications\" + sms, false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"System\State\Shell\Notifications\" + other, false);
             Registry.LocalMachine.CreateSubKey(@"System\State\Shell\Notifications\" + sms + @"\7").Close();
+            Registry.LocalMachine.CreateSubKey(@"System\State\Shell\Notifications\" + other + @"\8").Close();
             Open();
             pNotifications.CBar bar = Bar("barNotifications");
-            ProgramFixture.WaitFor(() => p.Run(() => { Notifications.ReloadNotifications(); return bar.Movable.List.Any(m => m != null && m.Name == "New text message"); }), 10000);
+            ProgramFixture.WaitFor(() => p.Run(() => { Notifications.ReloadNotifications(); return bar.Movable.List.Count(m => m != null && m.GetType().Name == "CNotification") == 2; }), 10000);
+            Assert.Equal(new[] { "New text message:Anna: Hi", "Second message:Tom: Yo" }, p.Run(() => bar.Movable.List.Where(m => m != null && m.GetType().Name == "CNotification")
+                .Select(m => m.Name + ":" + ProgramFixture.Field<string>(m, "Description")).OrderBy(t => t).ToArray()));
+            TapChild(bar, "Second message", -5);
             TapChild(bar, "New text message", 20);
             Assert.Equal("pSMS", p.Page.Name);
 
@@ -132,6 +138,7 @@ namespace Infinity.Tests
             p.Run(() => SetForegroundWindow(calc));
             ProgramFixture.WaitFor(() => p.Run(() => overlay.Visible));
             Assert.Equal(calc, ProgramFixture.Field<IntPtr>(overlay, "LastWindow"));
+            Assert.Equal(AScale.Scale(ASkin.TaskbarHeight), p.Run(() => overlay.ClientSize.Height));
             p.Run(() => SetForegroundWindow(overlay.Handle));
             p.Run(() => typeof(System.Windows.Forms.Control).GetMethod("OnMouseUp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .Invoke(overlay, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, AScale.DFullWidth - 5, 1, 0) }));

@@ -1,7 +1,7 @@
 // Stand-in glue for the device: gives the native coredll stand-in access to Mono's forms (show,
 // bring to front, window text, the shell as the default foreground window), brings a tapped window
 // to the front and feeds the X keyboard's keys to the low-level keyboard hook, as the device's
-// hardware keys would.
+// hardware keys would. Mono's registry gets the keys of the device's registry that the shell needs.
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -27,6 +27,8 @@ namespace GapiDrawNet
             try
             {
                 CoreDll_SetWindowHandler(window);
+                // The device's registry has the ring volume's key, which AVolume writes only where it exists.
+                Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"ControlPanel\SoundCategories\Ring").Close();
                 Application.AddMessageFilter(new KeyFilter());
             }
             catch (Exception) { }
@@ -59,7 +61,9 @@ namespace GapiDrawNet
                 Control c = m.Msg == 0x201 ? Control.FromHandle(m.HWnd) : null;
                 if (c != null && c.FindForm() != null) SetForegroundWindow(c.FindForm().Handle);
                 if (m.Msg != 0x100 && m.Msg != 0x101) return false;
-                return Device_KeyPress(m.WParam.ToInt32() & 0xFF, m.Msg == 0x100 ? 1 : 0) != 0;
+                // Mono gives X's Windows (Super) keys no key code, 0: they are the start key, 0x5B.
+                int vk = m.WParam.ToInt32() & 0xFF;
+                return Device_KeyPress(vk == 0 ? 0x5B : vk, m.Msg == 0x100 ? 1 : 0) != 0;
             }
         }
     }

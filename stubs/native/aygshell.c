@@ -21,7 +21,23 @@ static int same(const char *a, const char *b)
     return *a == *b;
 }
 
-static uint16_t *title_w, *html_w;
+/* Each pending notification's title and html, kept until it is removed: the shell reads them
+ * after it has asked for the other notifications. */
+#define NOTES 64
+static struct { char key[64]; uint16_t *title, *html; } notes[NOTES];
+
+static int note(const char *g, uint32_t id)
+{
+    char key[64];
+    int slot = -1;
+    snprintf(key, sizeof key, "%s%u", g, id);
+    for (int i = 0; i < NOTES; i++) {
+        if (!strcmp(notes[i].key, key)) return i;
+        if (slot < 0 && !notes[i].key[0]) slot = i;
+    }
+    if (slot >= 0) strcpy(notes[slot].key, key);
+    return slot;
+}
 
 int SHNotificationGetData(const GUID *clsid, uint32_t id, uint8_t *d)
 {
@@ -31,14 +47,13 @@ int SHNotificationGetData(const GUID *clsid, uint32_t id, uint8_t *d)
     FILE *f = fopen(device_path("notifications.txt", p, sizeof p), "r");
     while (f && found && fgets(line, sizeof line, f)) {
         char *v[4];
-        if (split(line, '\t', v, 4) < 4 || !same(v[0], g) || (uint32_t)atol(v[1]) != id) continue;
-        free(title_w); free(html_w);
-        title_w = utf16(v[2]);
-        html_w = utf16(v[3]);
+        int n;
+        if (split(line, '\t', v, 4) < 4 || !same(v[0], g) || (uint32_t)atol(v[1]) != id || (n = note(g, id)) < 0) continue;
+        if (!notes[n].title) { notes[n].title = utf16(v[2]); notes[n].html = utf16(v[3]); }
         *(uint32_t *)(d + 4) = id;
         memcpy(d + 28, clsid, 16);
-        *(uint16_t **)(d + 56) = html_w;
-        *(uint16_t **)(d + 64) = title_w;
+        *(uint16_t **)(d + 56) = notes[n].html;
+        *(uint16_t **)(d + 64) = notes[n].title;
         found = 0;
     }
     if (f) fclose(f);
@@ -51,6 +66,8 @@ int SHNotificationRemove(const GUID *clsid, uint32_t id)
 {
     char p[1024], tmp[1100], line[2048], copy[2048], g[40];
     guid_text(clsid, g);
+    int n = note(g, id);
+    if (n >= 0) { free(notes[n].title); free(notes[n].html); memset(&notes[n], 0, sizeof notes[n]); }
     device_path("notifications.txt", p, sizeof p);
     snprintf(tmp, sizeof tmp, "%s.tmp", p);
     FILE *in = fopen(p, "r"), *out = in ? fopen(tmp, "w") : 0;

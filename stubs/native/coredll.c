@@ -16,7 +16,6 @@ static bitblt_fn bitblt;
 static window_fn window;
 static hook_fn hook;
 static void *fg;
-static uint32_t volume = 0x99999999;
 
 void CoreDll_SetBitBltHandler(bitblt_fn f) { bitblt = f; }
 void CoreDll_SetWindowHandler(window_fn f) { window = f; }
@@ -158,8 +157,26 @@ void GlobalMemoryStatus(uint32_t *m)
     m[3] = (uint32_t)avail;
 }
 
-uint32_t waveOutGetVolume(void *dev, uint32_t *v) { *v = volume; return 0; }
-uint32_t waveOutSetVolume(void *dev, uint32_t v) { volume = v; return 0; }
+/* The wave volume is kept in volume.txt, so that it lasts from one start to the next, as the
+ * device keeps its level. */
+uint32_t waveOutGetVolume(void *dev, uint32_t *v)
+{
+    char p[1024];
+    FILE *f = fopen(device_path("volume.txt", p, sizeof p), "r");
+    *v = 0x99999999;
+    if (f) { if (fscanf(f, "%u", v) != 1) *v = 0x99999999; fclose(f); }
+    return 0;
+}
+
+uint32_t waveOutSetVolume(void *dev, uint32_t v)
+{
+    char p[1024];
+    mkdir(device_path("", p, sizeof p), 0755);
+    FILE *f = fopen(device_path("volume.txt", p, sizeof p), "w");
+    if (f) { fprintf(f, "%u\n", v); fclose(f); }
+    return 0;
+}
+
 uint32_t waveOutClose(void *dev) { return 0; }
 void AudioUpdateFromRegistry(void) {}
 void keybd_event(uint8_t vk, uint8_t scan, int flags, int extra) {}

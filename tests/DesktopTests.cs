@@ -109,6 +109,10 @@ namespace Infinity.Tests
             p.Settle();
             Assert.Equal("wProgramOptions", p.Page.Name);
             APage page = p.Page;
+            CTextbox image = ProgramFixture.Field<CTextbox>(page, "txtImagePath");
+            TapControl(image);
+            TapControl(ProgramFixture.Field<CTextbox>(page, "txtTitle"));
+            Assert.False(p.Run(() => p.Form.Controls.Contains(image.TextBox)), "only the focused box has its edit control");
             p.Run(() =>
             {
                 ProgramFixture.Field<CTextbox>(page, "txtPath").Text = @"\Windows\calc.exe";

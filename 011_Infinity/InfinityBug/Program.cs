@@ -15,13 +15,14 @@ namespace InfinityBug
         static void Main(string[] args)
         {
             string Folder = Path.GetDirectoryName(typeof(Program).Assembly.Location);
+            string Exe = Path.Combine(Folder, "Infinity.exe");
             if (args.Length > 0 && args[0] == "restart")
             {
                 // Polled, because a wait on a process this one did not start may return at once.
                 foreach (Process p in Process.GetProcesses())
-                    while (p.Id != Process.GetCurrentProcess().Id && IsInfinity(p, Path.Combine(Folder, "Infinity.exe")))
+                    while (p.Id != Process.GetCurrentProcess().Id && IsInfinity(p, Exe))
                         System.Threading.Thread.Sleep(250);
-                Process.Start(Path.Combine(Folder, "Infinity.exe"), "");
+                Process.Start(Exe, "");
             }
             else
             {

@@ -164,7 +164,7 @@ uint32_t waveOutGetVolume(void *dev, uint32_t *v)
     char p[1024];
     FILE *f = fopen(device_path("volume.txt", p, sizeof p), "r");
     *v = 0x99999999;
-    if (f) { if (fscanf(f, "%u", v) != 1) *v = 0x99999999; fclose(f); }
+    if (f) { fscanf(f, "%u", v); fclose(f); }
     return 0;
 }
 

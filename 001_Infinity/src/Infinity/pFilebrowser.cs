@@ -310,8 +310,7 @@ namespace Infinity
                 foreach (String dc in Directory.GetDirectories(CurrentPath))
                 {
                     CFilebrowserItem item = new CFilebrowserItem();
-                    // Host mend: Mono gives "\/etc" at the root and "\tmp/sub" below it.
-                    item.Load(dc.Replace('/', '\\').Replace("\\\\", "\\"));
+                    item.Load(dc);
                     item.MouseUp += CFilebrowserItem_MouseUp;
                     Dirs.Add(item);
                 }
@@ -343,7 +342,7 @@ namespace Infinity
                 }
 
                 CFilebrowserItem item = new CFilebrowserItem();
-                item.Load(fc.Replace('/', '\\').Replace("\\\\", "\\"));
+                item.Load(fc);
                 item.MouseUp += CFilebrowserItem_MouseUp;
                 Files.Add(item);
             }
@@ -1096,6 +1095,8 @@ namespace Infinity
 
             public void Load(String s)
             {
+                // Host mend: Mono gives "\/etc" at the root and "\tmp/sub" below it.
+                s = s.Replace('/', '\\').Replace("\\\\", "\\");
                 if (Directory.Exists(s))
                     IsFolder = true;
                 else

@@ -14,12 +14,6 @@ namespace Infinity.Tests
 
         AControl[] Rows() { return p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.Where(c => c != null).ToArray()); }
 
-        void Tap(AControl c)
-        {
-            System.Drawing.Rectangle r = p.Run(() => c.SRectangle(InfinityForm.frmM.CurrentSubpage.MouseMoveTopLeft));
-            p.Tap(r.X + r.Width / 2, r.Y + r.Height / 2);
-        }
-
         [Fact]
         public void ContactsAreListedSortedUnderLettersAndRefreshReloadsTheStore()
         {
@@ -47,13 +41,13 @@ namespace Infinity.Tests
         {
             p.Run(() => ContactList.Show());
             p.Settle();
-            Tap(Rows().OfType<CContact>().First(c => c.FileAs == "Berg, Anna"));
+            p.Tap(Rows().OfType<CContact>().First(c => c.FileAs == "Berg, Anna"));
             AControl[] rows = Rows().Where(r => r.GetType().Name == "CContactDetail").ToArray();
             Assert.Equal(new[] { "Phone:+49 170 1234567", "SMS:+49 170 1234567", "EMail:anna@example.org" },
                 rows.Select(r => ProgramFixture.Field<object>(r, "DType") + ":" + ProgramFixture.Field<string>(r, "SecondLine")).ToArray());
             string log = Path.Combine(ProgramFixture.Device, "calllog.txt");
             int calls = File.ReadAllLines(log).Length;
-            Tap(rows[0]);
+            p.Tap(rows[0]);
             string[] lines = File.ReadAllLines(log);
             Assert.Equal(calls + 1, lines.Length);
             Assert.StartsWith("2\t", lines.Last());
@@ -76,7 +70,7 @@ namespace Infinity.Tests
             Assert.InRange((DateTime.Now - anna.StartTime).TotalSeconds, 400, 700);
             ProgramFixture.WaitFor(() => { using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"System\State\Phone")) return (int)k.GetValue("Missed Call Count") == 0; });
 
-            Tap(Rows().First(r => r.GetType().Name == "CCallLogEntry" && ProgramFixture.Field<ACallLog.ACallLogEntry>(r, "calllogentry") == anna));
+            p.Tap(Rows().First(r => r.GetType().Name == "CCallLogEntry" && ProgramFixture.Field<ACallLog.ACallLogEntry>(r, "calllogentry") == anna));
             Assert.Equal("pContacts", p.Page.Name);
             Assert.Equal("Berg, Anna", p.Run(() => ProgramFixture.Field<CContact>(InfinityForm.frmM.CurrentPage, "Contact").FileAs));
         }

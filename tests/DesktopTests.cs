@@ -17,12 +17,6 @@ namespace Infinity.Tests
             return p.Run(() => frmMain.pDesktop.CurrentSubpage.Movable.List.OfType<APlugin>().FirstOrDefault(w => w.Name == name));
         }
 
-        void TapControl(AControl c, int holdMs = 50)
-        {
-            Rectangle r = p.Run(() => c.SRectangle(InfinityForm.frmM.CurrentSubpage.MouseMoveTopLeft));
-            p.Tap(r.X + r.Width / 2, r.Y + r.Height / 2, holdMs);
-        }
-
         string[] Stored()
         {
             using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\syvarel\Infinity\Desktop\000"))
@@ -62,7 +56,7 @@ namespace Infinity.Tests
             p.Tap(215, 295);
             Assert.Equal("pWidgetBrowser", p.Page.Name);
             Assert.Equal(5, p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.Count(c => c != null && c.Name.StartsWith("w"))));
-            TapControl(p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.Name == "wTasks")));
+            p.Tap(p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.Name == "wTasks")));
             Assert.Equal("pDesktop", p.Page.Name);
             p.Tap(120, 240, 900);
             Assert.Contains(Stored(), s => s.StartsWith("wTasks@"));
@@ -70,7 +64,7 @@ namespace Infinity.Tests
             p.Tap(120, 240, 900);
             p.Tap(25, 295);
             Assert.True(APlugin.DeleteMode);
-            TapControl(Widget("wTasks"));
+            p.Tap(Widget("wTasks"));
             Assert.Null(Widget("wTasks"));
             p.Run(() => { using (Bitmap b = new Bitmap(1, 1)) using (Graphics g = Graphics.FromImage(b)) g.FillRectangle(ASkin.ForeColor2, 0, 0, 1, 1); });
             p.Tap(120, 240, 900);
@@ -82,7 +76,7 @@ namespace Infinity.Tests
         {
             p.Tap(120, 240, 900);
             APlugin clock = Widget("wClock");
-            TapControl(clock);
+            p.Tap(clock);
             Assert.Equal("pWidgetOptions", p.Page.Name);
             p.Run(() =>
             {
@@ -110,8 +104,8 @@ namespace Infinity.Tests
             Assert.Equal("wProgramOptions", p.Page.Name);
             APage page = p.Page;
             CTextbox image = ProgramFixture.Field<CTextbox>(page, "txtImagePath");
-            TapControl(image);
-            TapControl(ProgramFixture.Field<CTextbox>(page, "txtTitle"));
+            p.Tap(image);
+            p.Tap(ProgramFixture.Field<CTextbox>(page, "txtTitle"));
             Assert.False(p.Run(() => p.Form.Controls.Contains(image.TextBox)), "only the focused box has its edit control");
             p.Run(() =>
             {
@@ -122,7 +116,7 @@ namespace Infinity.Tests
             string png = System.IO.Path.Combine(ProgramFixture.Device, "pics", "icon.png");
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(png));
             using (Bitmap b = new Bitmap(8, 8)) b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
-            TapControl(ProgramFixture.Field<CButton>(page, "btnImagePath"));
+            p.Tap(ProgramFixture.Field<CButton>(page, "btnImagePath"));
             foreach (string folder in (ProgramFixture.Device + "/pics/../pics/icon.png").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 AControl item = p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.GetType().Name == "CFilebrowserItem" && ProgramFixture.Field<string>(c, "LinkName") == folder));

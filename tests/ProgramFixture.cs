@@ -95,6 +95,16 @@ namespace Infinity.Tests
             Settle();
         }
 
+        /// <summary>Where a control of the current subpage is on the screen.</summary>
+        public Rectangle Place(AControl c) { return Run(() => c.SRectangle(InfinityForm.frmM.CurrentSubpage.MouseMoveTopLeft)); }
+
+        /// <summary>A finger on the middle of a control of the current subpage.</summary>
+        public void Tap(AControl c, int holdMs = 50)
+        {
+            Rectangle r = Place(c);
+            Tap(r.X + r.Width / 2, r.Y + r.Height / 2, holdMs);
+        }
+
         /// <summary>What the form shows, painted through its own OnPaint.</summary>
         public Bitmap Screen()
         {

@@ -27,17 +27,9 @@ namespace Infinity.Tests
         AControl Thread(string name) { return Threads().First(t => Of(t).FileAs == name); }
         string Last(AControl thread) { return p.Run(() => (string)thread.GetType().GetProperty("LastMessage").GetValue(thread)); }
 
-        System.Drawing.Rectangle Place(AControl c) { return p.Run(() => c.SRectangle(InfinityForm.frmM.CurrentSubpage.MouseMoveTopLeft)); }
-
-        void TapOn(AControl c)
-        {
-            System.Drawing.Rectangle r = Place(c);
-            p.Tap(r.X + r.Width / 2, r.Y + r.Height / 2);
-        }
-
         void Open(string name)
         {
-            TapOn(Thread(name));
+            p.Tap(Thread(name));
             Assert.Equal("sSMSView", p.SubPage);
         }
 
@@ -69,17 +61,17 @@ namespace Infinity.Tests
         {
             p.Run(() => ContactList.Show());
             p.Settle();
-            TapOn(Rows().OfType<CContact>().First(c => c.FileAs == "Berg, Anna"));
+            p.Tap(Rows().OfType<CContact>().First(c => c.FileAs == "Berg, Anna"));
             AControl sms = Rows().First(r => r.GetType().Name == "CContactDetail" && ProgramFixture.Field<object>(r, "DType").ToString() == "SMS");
-            System.Drawing.Rectangle before = Place(sms);
-            TapOn(sms);
+            System.Drawing.Rectangle before = p.Place(sms);
+            p.Tap(sms);
             Assert.Equal("sSMSView", p.SubPage);
             ProgramFixture.WaitFor(() => !pSMS.IsSMSLoading && Bubbles().Length >= 2);
             Assert.Equal(new[] { "Hello from Anna", "Hi Anna!" }, Bubbles().Take(2).ToArray());
             System.Drawing.Rectangle back = p.Run(() => ProgramFixture.Field<CButton>(typeof(pSMS), "btnBack").DRectangle);
             p.Tap(back.X + back.Width / 2, back.Y + back.Height / 2);
             Assert.Equal("sContactDetails", p.SubPage);
-            Assert.Equal(before, Place(sms));
+            Assert.Equal(before, p.Place(sms));
         }
 
         [Fact]

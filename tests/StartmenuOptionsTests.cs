@@ -28,8 +28,7 @@ namespace Infinity.Tests
 
         void TapNamed(string name)
         {
-            System.Drawing.Rectangle r = p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.Name == name).SRectangle(InfinityForm.frmM.CurrentSubpage.MouseMoveTopLeft));
-            p.Tap(r.X + r.Width / 2, r.Y + r.Height / 2);
+            p.Tap(p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.Name == name)));
         }
 
         void Pin(params string[] names)

@@ -65,6 +65,9 @@ namespace Infinity.Tests
             Open();
             TapChild(programs, "Notes", -5);
             Assert.DoesNotContain(p.Run(() => AListWindows.windowList.Select(w => w.Name).ToList()), n => n == "Notes");
+
+            File.AppendAllText(Path.Combine(ProgramFixture.Device, "windows.txt"), "Calculator\t\\Windows\\calc.exe\t1\n");
+            Assert.Equal(new[] { "Calculator" }, p.Run(() => { AListWindows.GetWindows(); return AListWindows.windowList.Select(w => w.Name).ToArray(); }));
             p.Run(() => SetForegroundWindow(InfinityForm.hWnd));
         }
 

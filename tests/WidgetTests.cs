@@ -41,6 +41,12 @@ namespace Infinity.Tests
             APlugin tasks = Make("wTasks");
             Tick(tasks);
             Assert.Equal(new[] { "Buy milk" }, Listed(tasks));
+
+            string file = Path.Combine(ProgramFixture.Device, "tasks.txt"), was = File.ReadAllText(file);
+            File.WriteAllText(file, "Subject=Buy milk\nComplete=True\n\nSubject=Call plumber\n");
+            Tick(tasks);
+            File.WriteAllText(file, was);
+            Assert.Equal(new[] { "Call plumber" }, Listed(tasks));
         }
 
         [Fact]

@@ -61,11 +61,32 @@ namespace Microsoft.WindowsMobile.PocketOutlook
     public class ContactCollection : List<Contact> { }
     public class TaskCollection : List<Task> { }
     public class ContactFolder { public ContactCollection Items = new ContactCollection(); }
-    public class TaskFolder { public TaskCollection Items = new TaskCollection(); }
+
+    /// <summary>The device's task folder is live: its items are the tasks as tasks.txt holds them when read.</summary>
+    public class TaskFolder
+    {
+        public TaskCollection Items
+        {
+            get
+            {
+                TaskCollection items = new TaskCollection();
+                foreach (Dictionary<string, string> r in OutlookSession.Records("tasks.txt"))
+                {
+                    Task t = new Task();
+                    t.Subject = OutlookSession.Get(r, "Subject");
+                    t.Complete = OutlookSession.Get(r, "Complete") == "True";
+                    t.DueDate = OutlookSession.Get(r, "Due") == "" ? new DateTime(4501, 1, 1) : DateTime.Parse(OutlookSession.Get(r, "Due"));
+                    t.Importance = OutlookSession.Get(r, "Importance") == "" ? Importance.Normal : (Importance)Enum.Parse(typeof(Importance), OutlookSession.Get(r, "Importance"));
+                    items.Add(t);
+                }
+                return items;
+            }
+        }
+    }
 
     /// <summary>
-    /// Reads contacts.txt and tasks.txt of the device folder when it opens: records of "Key=value"
-    /// lines, separated by a blank line. A missing file is an empty folder.
+    /// Reads contacts.txt of the device folder when it opens, tasks.txt whenever its tasks are read:
+    /// records of "Key=value" lines, separated by a blank line. A missing file is an empty folder.
     /// </summary>
     public class OutlookSession : IDisposable
     {
@@ -88,24 +109,15 @@ namespace Microsoft.WindowsMobile.PocketOutlook
                     c.Picture = new Bitmap(Path.Combine(Device.Folder, pic));
                 Contacts.Items.Add(c);
             }
-            foreach (Dictionary<string, string> r in Records("tasks.txt"))
-            {
-                Task t = new Task();
-                t.Subject = Get(r, "Subject");
-                t.Complete = Get(r, "Complete") == "True";
-                t.DueDate = Get(r, "Due") == "" ? new DateTime(4501, 1, 1) : DateTime.Parse(Get(r, "Due"));
-                t.Importance = Get(r, "Importance") == "" ? Importance.Normal : (Importance)Enum.Parse(typeof(Importance), Get(r, "Importance"));
-                Tasks.Items.Add(t);
-            }
         }
 
-        static string Get(Dictionary<string, string> r, string key)
+        internal static string Get(Dictionary<string, string> r, string key)
         {
             string v;
             return r.TryGetValue(key, out v) ? v : "";
         }
 
-        static List<Dictionary<string, string>> Records(string file)
+        internal static List<Dictionary<string, string>> Records(string file)
         {
             List<Dictionary<string, string>> list = new List<Dictionary<string, string>>();
             string path = Path.Combine(Device.Folder, file);

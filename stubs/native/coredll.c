@@ -30,15 +30,15 @@ int BitBlt(void *dst, int x, int y, int w, int h, void *src, int sx, int sy, uin
 #define SIM_MAX 32
 static struct { char title[128], path[256]; int ok, closed, minimized; } sims[SIM_MAX];
 static int nsims;
-static time_t sims_stamp;
+static struct timespec sims_stamp;
 
 static void load_sims(void)
 {
     char p[1024], line[512];
     struct stat st;
     if (stat(device_path("windows.txt", p, sizeof p), &st) != 0) { nsims = 0; return; }
-    if (st.st_mtime == sims_stamp && nsims) return;
-    sims_stamp = st.st_mtime;
+    if (st.st_mtim.tv_sec == sims_stamp.tv_sec && st.st_mtim.tv_nsec == sims_stamp.tv_nsec && nsims) return;
+    sims_stamp = st.st_mtim;
     FILE *f = fopen(p, "r");
     nsims = 0;
     while (f && nsims < SIM_MAX && fgets(line, sizeof line, f)) {
@@ -84,10 +84,26 @@ int ShowWindow(void *h, int cmd)
     return 1;
 }
 
+/* WM_CLOSE: the window is gone, so windows.txt no longer lists it. */
 int PostMessage(void *h, unsigned msg, intptr_t w, intptr_t l)
 {
+    char p[1024], tmp[1100], line[512], copy[512];
     int i = sim(h);
-    if (i >= 0 && msg == 0x10) { sims[i].closed = 1; if (fg == h) fg = 0; }
+    if (i < 0 || msg != 0x10) return 1;
+    sims[i].closed = 1;
+    if (fg == h) fg = 0;
+    device_path("windows.txt", p, sizeof p);
+    snprintf(tmp, sizeof tmp, "%s.tmp", p);
+    FILE *in = fopen(p, "r"), *out = in ? fopen(tmp, "w") : 0;
+    int gone = 0;
+    while (out && fgets(line, sizeof line, in)) {
+        char *v[3];
+        strcpy(copy, line);
+        if (!gone && split(copy, '\t', v, 3) >= 2 && !strcmp(v[0], sims[i].title) && !strcmp(v[1], sims[i].path)) { gone = 1; continue; }
+        fputs(line, out);
+    }
+    if (in) fclose(in);
+    if (out) { fclose(out); rename(tmp, p); }
     return 1;
 }
 

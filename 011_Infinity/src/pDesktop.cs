@@ -52,7 +52,7 @@ namespace Infinity
                 ASubPage subPage = new ASubPage();
                 subPage.Name = iSubPage.ToString("000");
                 if (AScale.IsLandscape)
-                    subPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
+                    subPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
                         AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 8);
                 else
                     subPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
@@ -149,7 +149,7 @@ namespace Infinity
                                 ASubPage subPageEmpty = new ASubPage();
                                 subPageEmpty.Name = iSubPageEmpty.ToString("000");
                                 if (AScale.IsLandscape)
-                                    subPageEmpty.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
+                                    subPageEmpty.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
                                        AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 8);
                                 else
                                     subPageEmpty.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
@@ -198,7 +198,7 @@ namespace Infinity
                 ASubPage subPageAdd = new ASubPage();
                 subPageAdd.Name = iMax.ToString("000");
                 if (AScale.IsLandscape)
-                    subPageAdd.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
+                    subPageAdd.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
                         AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 8);
                 else
                     subPageAdd.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
@@ -208,7 +208,7 @@ namespace Infinity
                 ASubPage subPageAdd2 = new ASubPage();
                 subPageAdd2.Name = iMin.ToString("000");
                 if (AScale.IsLandscape)
-                    subPageAdd2.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
+                    subPageAdd2.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
                         AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 8);
                 else
                     subPageAdd2.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
@@ -284,7 +284,7 @@ namespace Infinity
                 if (aSubPage == null)
                     return;
                 if (AScale.IsLandscape)
-                    aSubPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
+                    aSubPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
                         AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 8);
                 else
                     aSubPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
@@ -478,7 +478,7 @@ namespace Infinity
                         ASubPage subPage = new ASubPage();
                         subPage.Name = (iMax + 1).ToString("000");
                         if (AScale.IsLandscape)
-                            subPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
+                            subPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
                                 AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 8);
                         else
                             subPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
@@ -517,7 +517,7 @@ namespace Infinity
                         ASubPage subPage = new ASubPage();
                         subPage.Name = (iMin - 1).ToString("000");
                         if (AScale.IsLandscape)
-                            subPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
+                            subPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
                                 AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 8);
                         else
                             subPage.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,

@@ -330,8 +330,8 @@ namespace Infinity
             else
             {
                 // In edit mode the widget area stops 70 units above the bottom, where the slider
-                // would be.
-                sLockscreen.MovableRect = new Rectangle(0, ASkin.TaskbarHeight, AScale.FullWidth, AScale.FullHeight - ASkin.TaskbarHeight-70);
+                // would be, and in landscape at the dock.
+                sLockscreen.MovableRect = new Rectangle(0, ASkin.TaskbarHeight, AScale.IsLandscape ? AScale.FullWidth - 60 : AScale.FullWidth, AScale.FullHeight - ASkin.TaskbarHeight-70);
             }
 
             

@@ -57,6 +57,9 @@ namespace Infinity.Tests
         [Fact]
         public void CallLogListsNewestFirstInLocalTimeOpensTheContactAndClearsTheMissedCount()
         {
+            // The contacts page is made anew, for the card, as at the first start.
+            pContacts first = p.Run(() => ContactList.pContacts);
+            p.Run(() => { if (first != null) first.Name = ""; ContactList.pContacts = null; });
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"System\State\Phone"))
                 k.SetValue("Missed Call Count", 3, RegistryValueKind.DWord);
             p.Run(() => CallLog.Show());
@@ -73,6 +76,15 @@ namespace Infinity.Tests
             p.Tap(Rows().First(r => r.GetType().Name == "CCallLogEntry" && ProgramFixture.Field<ACallLog.ACallLogEntry>(r, "calllogentry") == anna));
             Assert.Equal("pContacts", p.Page.Name);
             Assert.Equal("Berg, Anna", p.Run(() => ProgramFixture.Field<CContact>(InfinityForm.frmM.CurrentPage, "Contact").FileAs));
+
+            // The list, the first time after the card, has its refresh key and its letter strip.
+            p.Run(() => CallLog.Show());
+            p.Settle();
+            p.Run(() => ContactList.Show());
+            p.Settle();
+            Assert.NotNull(p.Run(() => InfinityForm.frmM.CurrentPage.imgLeftButton));
+            Assert.True(p.Run(() => InfinityForm.Alphabet.Visible));
+            p.Run(() => { if (first != null) { ContactList.pContacts.Name = ""; first.Name = "pContacts"; ContactList.pContacts = first; } });
         }
     }
 }

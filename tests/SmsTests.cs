@@ -33,6 +33,12 @@ namespace Infinity.Tests
             Assert.Equal("sSMSView", p.SubPage);
         }
 
+        void Back(Type page)
+        {
+            System.Drawing.Rectangle r = p.Run(() => ProgramFixture.Field<CButton>(page, "btnBack").DRectangle);
+            p.Tap(r.X + r.Width / 2, r.Y + r.Height / 2);
+        }
+
         string[] Bubbles() { return Rows().Where(r => r.GetType().Name == "CMessage").Select(r => ProgramFixture.Field<string>(r, "Message")).ToArray(); }
 
         [Fact]
@@ -54,6 +60,14 @@ namespace Infinity.Tests
             Assert.Equal(new[] { "Hello from Anna", "Hi Anna!" }, Bubbles().Take(2).ToArray());
             ProgramFixture.WaitFor(() => File.ReadAllLines(inbox).First().StartsWith("i1\t1\t"));
             Assert.Equal(0, Of(Thread("Berg, Anna")).UnreadMessages);
+
+            // Its top bar opens the contact card, whose "Send SMS" opens it again; back twice is the conversation, whole.
+            p.Tap(100, 47);
+            p.Tap(Rows().First(r => r.GetType().Name == "CContactDetail" && ProgramFixture.Field<object>(r, "DType").ToString() == "SMS"));
+            Back(typeof(pSMS));
+            Back(typeof(pContacts));
+            Assert.Equal("sSMSView", p.SubPage);
+            ProgramFixture.WaitFor(() => !pSMS.IsSMSLoading && Bubbles().Length >= 2);
         }
 
         [Fact]
@@ -68,8 +82,7 @@ namespace Infinity.Tests
             Assert.Equal("sSMSView", p.SubPage);
             ProgramFixture.WaitFor(() => !pSMS.IsSMSLoading && Bubbles().Length >= 2);
             Assert.Equal(new[] { "Hello from Anna", "Hi Anna!" }, Bubbles().Take(2).ToArray());
-            System.Drawing.Rectangle back = p.Run(() => ProgramFixture.Field<CButton>(typeof(pSMS), "btnBack").DRectangle);
-            p.Tap(back.X + back.Width / 2, back.Y + back.Height / 2);
+            Back(typeof(pSMS));
             Assert.Equal("sContactDetails", p.SubPage);
             Assert.Equal(before, p.Place(sms));
         }

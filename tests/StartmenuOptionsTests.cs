@@ -26,6 +26,8 @@ namespace Infinity.Tests
 
         string[] Names() { return p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.Where(c => c != null && c.Name != "").Select(c => c.Name).ToArray()); }
 
+        bool Strip() { return p.Run(() => InfinityForm.Alphabet.Visible); }
+
         void TapNamed(string name)
         {
             p.Tap(p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.Name == name)));
@@ -49,10 +51,21 @@ namespace Infinity.Tests
         public void AllProgramsListsEveryShortcutAndThePickedOnesArePinnedAndStored()
         {
             Pin();
+            p.Run(() => ContactList.Show());
+            p.Settle();
+            p.Key(0x5B);
+            Assert.Equal("pFilebrowser", p.Page.Name);
+            Assert.True(Strip());
+            p.Key(0x5B);
             p.Tap(120, 295);
             Assert.Equal("pStartmenu", p.Page.Name);
+            Assert.False(Strip());
             p.Tap(215, 295);
             Assert.Equal(new[] { "Calculator", "Contacts", "Settings" }, Names().OrderBy(n => n).ToArray());
+            p.Tap(120, 10);
+            p.Tap(120, 300);
+            Assert.Equal("pFilebrowser", p.Page.Name);
+            Assert.True(Strip());
             p.Tap(25, 295);
             foreach (string name in new[] { "Calculator", "Contacts", "Settings" })
                 TapNamed(name);
@@ -70,6 +83,20 @@ namespace Infinity.Tests
             p.Tap(120, 295);
             TapNamed("Contacts");
             Assert.Equal("pContacts", p.Page.Name);
+            p.Home();
+            Variables.Animations = false;
+            try
+            {
+                p.Tap(120, 295);
+                p.Tap(215, 295);
+                TapNamed("Contacts");
+                Assert.Equal("pContacts", p.Page.Name);
+                Assert.True(Strip());
+            }
+            finally
+            {
+                Variables.Animations = true;
+            }
             p.Home();
             p.Tap(120, 295);
             TapNamed("Settings");

@@ -793,7 +793,8 @@ namespace Infinity
 					{
 						pStartmenu.IsActive = false;
 						SharedFunctions.Launch(Files[0], "");
-						Owner.ShowPage(InfinityForm.frmM.PageID("pDesktop"), false);
+						if (InfinityForm.frmM.CurrentPage.Name == "pFilebrowser")
+							Owner.ShowPage(InfinityForm.frmM.PageID("pDesktop"), false);
 					}
 				}
 				catch { }

@@ -26,8 +26,9 @@ namespace Infinity
             {
                 return;
             }
-            pContacts.Show();
+            // The strip is shown once the list is current, as the page being left hides it.
             AControl.Owner.ShowPage(InfinityForm.frmM.PageID("pContacts"), 0);
+            pContacts.Show();
         }
 
         public static void ShowContact(CContact _Contact)
@@ -35,6 +36,7 @@ namespace Infinity
             if (pContacts == null)
             {
                 pContacts = new pContacts();
+                pContacts.Load();
                 InfinityForm.frmM.Pages.Add(pContacts);
 
             }

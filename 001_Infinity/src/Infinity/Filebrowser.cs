@@ -44,6 +44,9 @@ namespace Infinity
             pFilebrowser.CStartmenuItem.Multiple = Multiple;
             fb.Show(fDelegate, Selected, imgOverrideRightButton, imgOverrideLeftButton, fLeftDelegate, Filter);
             AControl.Owner.ShowPage(InfinityForm.frmM.PageID("pFilebrowser"));
+            // The strip is shown again once the browser is current, as the page being left hides it.
+            if (InfinityForm.Alphabet != null)
+                InfinityForm.Alphabet.Visible = true;
             AControl.Owner.DoInvalidate();
         }
     }

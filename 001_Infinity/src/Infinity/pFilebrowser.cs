@@ -114,9 +114,6 @@ namespace Infinity
                 imgRightButton = SharedGraphics.DockOK;
             else
                 imgRightButton = null;
-
-            if (InfinityForm.Alphabet != null)
-                InfinityForm.Alphabet.Visible = true;
         }
 
 
@@ -215,6 +212,8 @@ namespace Infinity
 
             LoadStartmenu();
             LoadFilebrowser();
+            if (InfinityForm.Alphabet != null)
+                InfinityForm.Alphabet.Visible = true;
 
             Cursor.Current = Cursors.Default;
         }

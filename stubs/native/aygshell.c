@@ -62,22 +62,21 @@ int SHNotificationGetData(const GUID *clsid, uint32_t id, uint8_t *d)
 
 int SHNotificationUpdate(uint32_t mask, void *d) { return 0; }
 
+struct removed { char g[40]; uint32_t id; };
+
+static int removed_line(char **v, int n, void *ctx)
+{
+    struct removed *r = ctx;
+    return n >= 2 && same(v[0], r->g) && (uint32_t)atol(v[1]) == r->id;
+}
+
 int SHNotificationRemove(const GUID *clsid, uint32_t id)
 {
-    char p[1024], tmp[1100], line[2048], copy[2048], g[40];
-    guid_text(clsid, g);
-    int n = note(g, id);
+    struct removed r;
+    guid_text(clsid, r.g);
+    r.id = id;
+    int n = note(r.g, id);
     if (n >= 0) { free(notes[n].title); free(notes[n].html); memset(&notes[n], 0, sizeof notes[n]); }
-    device_path("notifications.txt", p, sizeof p);
-    snprintf(tmp, sizeof tmp, "%s.tmp", p);
-    FILE *in = fopen(p, "r"), *out = in ? fopen(tmp, "w") : 0;
-    while (out && fgets(line, sizeof line, in)) {
-        char *v[4];
-        strcpy(copy, line);
-        if (split(copy, '\t', v, 4) >= 2 && same(v[0], g) && (uint32_t)atol(v[1]) == id) continue;
-        fputs(line, out);
-    }
-    if (in) fclose(in);
-    if (out) { fclose(out); rename(tmp, p); }
+    remove_lines("notifications.txt", removed_line, &r);
     return 0;
 }

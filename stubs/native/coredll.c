@@ -84,26 +84,23 @@ int ShowWindow(void *h, int cmd)
     return 1;
 }
 
+/* The first line of windows.txt for the closed window *ctx; then *ctx is -1. */
+static int closed_line(char **v, int n, void *ctx)
+{
+    int *i = ctx;
+    if (*i < 0 || n < 2 || strcmp(v[0], sims[*i].title) || strcmp(v[1], sims[*i].path)) return 0;
+    *i = -1;
+    return 1;
+}
+
 /* WM_CLOSE: the window is gone, so windows.txt no longer lists it. */
 int PostMessage(void *h, unsigned msg, intptr_t w, intptr_t l)
 {
-    char p[1024], tmp[1100], line[512], copy[512];
     int i = sim(h);
     if (i < 0 || msg != 0x10) return 1;
     sims[i].closed = 1;
     if (fg == h) fg = 0;
-    device_path("windows.txt", p, sizeof p);
-    snprintf(tmp, sizeof tmp, "%s.tmp", p);
-    FILE *in = fopen(p, "r"), *out = in ? fopen(tmp, "w") : 0;
-    int gone = 0;
-    while (out && fgets(line, sizeof line, in)) {
-        char *v[3];
-        strcpy(copy, line);
-        if (!gone && split(copy, '\t', v, 3) >= 2 && !strcmp(v[0], sims[i].title) && !strcmp(v[1], sims[i].path)) { gone = 1; continue; }
-        fputs(line, out);
-    }
-    if (in) fclose(in);
-    if (out) { fclose(out); rename(tmp, p); }
+    remove_lines("windows.txt", closed_line, &i);
     return 1;
 }
 

@@ -60,3 +60,20 @@ static __attribute__((unused)) int split(char *line, char sep, char **f, int max
         if (*p == sep) { *p = 0; f[n++] = p + 1; }
     return n;
 }
+
+/* Rewrites a file of the device folder without the lines that drop(fields, count, ctx) picks; it
+ * sees each line split at tabs into at most four fields. */
+static __attribute__((unused)) void remove_lines(const char *file, int (*drop)(char **, int, void *), void *ctx)
+{
+    char p[1024], tmp[1100], line[2048], copy[2048];
+    device_path(file, p, sizeof p);
+    snprintf(tmp, sizeof tmp, "%s.tmp", p);
+    FILE *in = fopen(p, "r"), *out = in ? fopen(tmp, "w") : 0;
+    while (out && fgets(line, sizeof line, in)) {
+        char *v[4];
+        strcpy(copy, line);
+        if (!drop(v, split(copy, '\t', v, 4), ctx)) fputs(line, out);
+    }
+    if (in) fclose(in);
+    if (out) { fclose(out); rename(tmp, p); }
+}

@@ -421,6 +421,16 @@ namespace Infinity
                 Icon.Dispose();
                 Icon = null;
             }
+            if (imgEnabled != null)
+            {
+                imgEnabled.Dispose();
+                imgEnabled = null;
+            }
+            if (imgDisabled != null)
+            {
+                imgDisabled.Dispose();
+                imgDisabled = null;
+            }
 
             if (sf != null)
             {

@@ -137,14 +137,16 @@ namespace Infinity {
             // For shortcuts, looks up the Start menu entry by "Folder\Name" first, then by the
             // bare name.
             if (AlphaIcon == null && Program.ToLower().EndsWith(".lnk")) {
-                string Program2 = Program.Substring(Program.LastIndexOf("\\") + 1).Replace(".lnk", "");
+                // The extension is cut by its length, so ".LNK" goes as well as ".lnk".
+                string NoExtension = Program.Substring(0, Program.Length - 4);
+                string Program2 = NoExtension.Substring(NoExtension.LastIndexOf("\\") + 1);
                 string Program3 = Program2;
                 if (Program.ToLower().EndsWith(".lnk")) {
                     try {
                         // For "\Windows\Start Menu\Programs\Games\Solitaire.lnk" this gives
                         // "Games\Solitaire". With only one backslash, LastIndexOf gets -1 as its
                         // start index and throws, so the catch falls back to the bare name.
-                        string defect = Program.Substring(Program.LastIndexOf("\\", Program.LastIndexOf("\\") - 1) + 1).Replace(".lnk", "");
+                        string defect = NoExtension.Substring(NoExtension.LastIndexOf("\\", NoExtension.LastIndexOf("\\") - 1) + 1);
                         Program3 = defect;
                     }
                     catch {

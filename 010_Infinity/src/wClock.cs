@@ -13,7 +13,8 @@ namespace Infinity
     {
         /// <summary>
         /// Shared by every clock instance. It holds the Environment.TickCount of the last weather
-        /// poll, so the first tick always polls because the difference from 0 is large.
+        /// poll, so the first tick always polls because the difference from 0, read unsigned, is
+        /// large.
         /// </summary>
         private static int LastWeatherUpdate = 0;
         /// <summary>
@@ -144,8 +145,9 @@ namespace Infinity
             }
             // Weather is polled at most once per 60000 ms. The int subtraction still gives the
             // elapsed time after TickCount wraps to negative, because the project does not use
-            // checked arithmetic.
-            if (Environment.TickCount - LastWeatherUpdate > 60000)
+            // checked arithmetic; read unsigned, a TickCount already negative at the first tick
+            // counts as elapsed too.
+            if ((uint)(Environment.TickCount - LastWeatherUpdate) > 60000)
             {
                 LastWeatherUpdate = Environment.TickCount;
                 GWeather.City[] Cities = GWeather.GetCities();

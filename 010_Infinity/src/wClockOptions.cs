@@ -192,7 +192,7 @@ namespace Infinity
 
       swClockOptions.Movable.Add(imgLayout);
 
-      drpLayout.Rectangle = new Rectangle(21, swClockOptions.GetNextMovableY + 7, AScale.FullWidth - 42, 30);
+      drpLayout.Rectangle = new Rectangle(21, swClockOptions.GetNextMovableY + 7, i - 42, 30);
 
       swClockOptions.Movable.Add(drpLayout);
 
@@ -200,7 +200,7 @@ namespace Infinity
 
       swClockOptions.Movable.Add(lblDatePattern);
 
-      drpDatePattern.Rectangle = new Rectangle(21, swClockOptions.GetNextMovableY, AScale.FullWidth - 42, 30);
+      drpDatePattern.Rectangle = new Rectangle(21, swClockOptions.GetNextMovableY, i - 42, 30);
 
       swClockOptions.Movable.Add(drpDatePattern);
 

@@ -58,16 +58,20 @@ namespace Infinity {
 					Append("_InfinityDebug.txt").
 					ToString(), true
 				);
-				F.WriteLine(
-					new StringBuilder().
-					Append(DateTime.Now.ToShortDateString()).
-					Append(" ").
-					Append(DateTime.Now.ToLongTimeString()).
-					Append(": ").
-					Append(line).
-					ToString()
-				);
-				F.Close();
+				// The file is closed also when the write fails, so later lines can still be written.
+				try {
+					F.WriteLine(
+						new StringBuilder().
+						Append(DateTime.Now.ToShortDateString()).
+						Append(" ").
+						Append(DateTime.Now.ToLongTimeString()).
+						Append(": ").
+						Append(line).
+						ToString()
+					);
+				} finally {
+					F.Close();
+				}
 				F = null;
 			} catch {
 			}
@@ -88,8 +92,7 @@ namespace Infinity {
 		/// <param name="part">Кто кидает эту ошибку? (например LoadPage)</param>
 		/// <param name="E">Исключение</param>
 		public static void W(string part, Exception E) {
-			// SB is never reset, so each inner exception's entry also repeats the text of all the
-			// outer ones.
+			// SB is emptied after each entry, so each exception's entry holds only its own text.
 			StringBuilder SB = new StringBuilder();
 			while (E != null) {
 				W(part, SB.Append(
@@ -97,6 +100,7 @@ namespace Infinity {
 					Append(E.Message).Append("\r\n").
 					Append(E.StackTrace).ToString()
 				);
+				SB.Length = 0;
 
 				E = E.InnerException;
 			}

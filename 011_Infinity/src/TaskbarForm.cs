@@ -326,10 +326,10 @@ namespace Infinity
             
             this.Location = new Point(0, 0);
 
-            // These are written as plain window styles. WS_EX_* values are extended-style bits,
-            // yet they are applied through GWL_STYLE here.
-            uint styles1 = (uint)(WS_POPUP | WS_EX_ABOVESTARTUP | WS_EX_TOPMOST);
+            // The window style and the extended style are written each through its own index.
+            uint styles1 = (uint)WS_POPUP;
             SetWindowLong(this.Handle, GWL_STYLE, styles1);
+            SetWindowLong(this.Handle, GWL_EXSTYLE, (uint)(WS_EX_ABOVESTARTUP | WS_EX_TOPMOST));
         }
 
         /// <summary>

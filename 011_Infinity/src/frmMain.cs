@@ -362,9 +362,9 @@ namespace Infinity
                     int NTickCount = System.Environment.TickCount;
                     // Speed is a pixel delta sampled over SpeedUnit ms, so Speed / SpeedUnit is
                     // pixels per ms. For example, Speed 95 over SpeedUnit 50 is 1.9 px/ms, and 30
-                    // ms since the last step moves the content 57 px. SpeedUnit of zero is not
-                    // guarded here.
-                    double y = Speed / (double)SpeedUnit * (double)(NTickCount - LastSpeedCheck);
+                    // ms since the last step moves the content 57 px. Without a speed sample yet
+                    // (SpeedUnit zero) the step is zero.
+                    double y = SpeedUnit == 0 ? 0 : Speed / (double)SpeedUnit * (double)(NTickCount - LastSpeedCheck);
                     // Friction: every 85 ms or more the speed drops to 82 % of its value. From 95
                     // that gives about 78, then 64, then 52.
                     if (NTickCount - LastSpeedReduce >= 85)
@@ -465,7 +465,7 @@ namespace Infinity
                     if ((LastSpeedCheck < LastSpeed) || (LastSpeed == 0))
                         LastSpeedCheck = LastSpeed;
                     int NTickCount = System.Environment.TickCount;
-                    double y = Speed / (double)SpeedUnit * (double)(NTickCount - LastSpeedCheck);
+                    double y = SpeedUnit == 0 ? 0 : Speed / (double)SpeedUnit * (double)(NTickCount - LastSpeedCheck);
                     if (NTickCount - LastSpeedReduce >= 85)
                     {
                         // Horizontal friction is milder than vertical: 90 % every 85 ms.
@@ -592,8 +592,8 @@ namespace Infinity
         protected override void OnPaint(PaintEventArgs e)
         {
             // During a resize the display and wallpapers are being rebuilt, so nothing may be
-            // drawn from them. IsInvalidating is not released on this path.
-            if (Resizing) return;
+            // drawn from them. The pending paint still ends, so the next invalidation runs.
+            if (Resizing) { IsInvalidating = false; return; }
             
             if (Display != null)
             {
@@ -1548,7 +1548,7 @@ namespace Infinity
             if (MouseDownCtrl is CSlider)
             {
                 ((CSlider)MouseDownCtrl).MouseMove(e);
-                Invalidate(new Rectangle(CurS.MouseMoveTopLeft.X, MouseDownCtrl.DTop + CurS.MouseMoveTopLeft.Y, AScale.DFullWidth, MouseDownCtrl.Height));
+                Invalidate(new Rectangle(CurS.MouseMoveTopLeft.X, MouseDownCtrl.DTop + CurS.MouseMoveTopLeft.Y, AScale.DFullWidth, MouseDownCtrl.DHeight));
                 return;
             }
             if (MouseDownCtrl is pNotifications.CBar)
@@ -1786,6 +1786,7 @@ namespace Infinity
             if (pLockscreen.IsLocked)
             {
                 pLockscreen.CLockSlider.SlideLeft = AScale.FullWidth / 2;
+                tmrLongTap.Enabled = false;
                 DoInvalidate();
                 return;
             }

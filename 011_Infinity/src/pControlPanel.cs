@@ -343,6 +343,7 @@ namespace Infinity
                             }
                         }
                     }
+                    MyCpl.Close();
                 }
 
                 // Sorting happens before the spacers are added, because CompareTo throws on

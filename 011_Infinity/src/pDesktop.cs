@@ -390,16 +390,20 @@ namespace Infinity
             }
             root.Close();
 
+            root = Functions.RegKeyRead().OpenSubKey("Desktop");
             RegistryKey registryKeySubpage =
-                Functions.RegKeyRead().OpenSubKey("Desktop").OpenSubKey(aSubPage.Name, true);
+                root.OpenSubKey(aSubPage.Name, true);
+            root.Close();
             if (registryKeySubpage == null)
             {
                 registryKeySubpage =
                     Functions.RegKeyRead().OpenSubKey("Desktop", true);
-                registryKeySubpage.CreateSubKey(aSubPage.Name);
+                registryKeySubpage.CreateSubKey(aSubPage.Name).Close();
                 registryKeySubpage.Close();
+                root = Functions.RegKeyRead().OpenSubKey("Desktop");
                 registryKeySubpage =
-                    Functions.RegKeyRead().OpenSubKey("Desktop").OpenSubKey(aSubPage.Name, true);
+                    root.OpenSubKey(aSubPage.Name, true);
+                root.Close();
             }
 
 
@@ -424,7 +428,7 @@ namespace Infinity
 
             for (int i = 0; i < aSubPage.Movable.Count; i++)
             {
-                registryKeySubpage.CreateSubKey(i.ToString("000"));
+                registryKeySubpage.CreateSubKey(i.ToString("000")).Close();
                 ((APlugin)aSubPage.Movable.List[i]).Save("Desktop\\" + aSubPage.Name + "\\" + i.ToString("000"));
             }
 
@@ -547,9 +551,13 @@ namespace Infinity
                         try
                         {
                             // Mirror of the right-edge case: the empty neighbour to the left is
-                            // removed. Index -1 throws and is ignored.
+                            // removed, which shifts this page down one index. Index -1 throws and
+                            // is ignored.
                             if (((ASubPage)SubPages.List[iSubPage - 1]).Movable.Count < 1)
+                            {
                                 SubPages.RemoveAt(iSubPage - 1);
+                                CurSPage--;
+                            }
                         }
                         catch { };
                     }

@@ -263,8 +263,9 @@ namespace Infinity
                 {
                     CBar.CProgram tmpProgram = (barPrograms.Movable.List[i] as CBar.CProgram);
                     // A row is matched on icon file and name, not on handle. A window that got a
-                    // new handle keeps its row and just has the handle updated.
-                    if (tmpProgram != null && tmpProgram.IconFilename == inf.Icon && tmpProgram.Name == inf.Name)
+                    // new handle keeps its row and just has the handle updated; a row already
+                    // taken in this pass is left to the window that found it.
+                    if (tmpProgram != null && !tmpProgram.Found && tmpProgram.IconFilename == inf.Icon && tmpProgram.Name == inf.Name)
                     {
                         if (tmpProgram.Handle != inf.Handle)
                             tmpProgram.Handle = inf.Handle;
@@ -998,14 +999,17 @@ namespace Infinity
             }
 
             /// <summary>
-            /// Only imgRight is released here. imgRight2 and the static header images are left as
+            /// The rows in the bar are released with it, and imgRight unless it is the taskbar's
+            /// shared battery or signal image. imgRight2 and the static header images are left as
             /// they are.
             /// </summary>
             public override void Dispose()
             {
+                Movable.Clear(true);
                 if (imgRight != null)
                 {
-                    imgRight.Dispose();
+                    if (imgRight != CTaskbar.imgBattery && imgRight != CTaskbar.imgSignal)
+                        imgRight.Dispose();
                     imgRight = null;
                 }
             }
@@ -1111,6 +1115,7 @@ namespace Infinity
                 private static StringFormat sf;
                 private static System.Threading.Thread LoadThread;
                 private bool AlreadyTried = false;
+                private bool Disposed = false;
                 public bool Found;
 
                 [DllImport("coredll.dll", EntryPoint = "SetForegroundWindow", SetLastError = true)]
@@ -1156,10 +1161,14 @@ namespace Infinity
 
                 public override void Dispose()
                 {
-                    if (Icon != null)
+                    lock (this)
                     {
-                        Icon.Dispose();
-                        Icon = null;
+                        Disposed = true;
+                        if (Icon != null)
+                        {
+                            Icon.Dispose();
+                            Icon = null;
+                        }
                     }
                 }
 
@@ -1171,7 +1180,13 @@ namespace Infinity
                 public void DoLoad()
                 {
                     if (Icon == null)
-                        Icon = ASkin.IconFromFile(IconFilename);
+                    {
+                        GapiSurface Loaded = ASkin.IconFromFile(IconFilename);
+                        // A row disposed meanwhile takes no icon: the loader frees it instead.
+                        lock (this)
+                            if (Disposed) { if (Loaded != null) Loaded.Dispose(); }
+                            else Icon = Loaded;
+                    }
 
                     // AlreadyTried is set even when the load returns null, so a missing icon is
                     // not retried on every draw.

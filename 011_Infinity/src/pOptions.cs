@@ -99,12 +99,12 @@ namespace Infinity
 			// di stays 0 when no softkey matches the saved name, so the first entry is selected
 			// instead of leaving no selection.
 			int c = 0, di = 0;
+			// Load can run again after UnloadPage, so both softkey lists are cleared first.
+			drpLeftSoftkey.Items.Clear();
 			foreach (ASoftkey psoft in ASoftkeys.Softkeys)
 			{
 				if (psoft.Name == Variables.LeftSoftkey)
 					di = c;
-				// This list is not cleared before refilling, so a repeated Load appends the
-				// softkeys again.
 				drpLeftSoftkey.Items.Add(new CDropDown.CDropDownItem(psoft.Name, psoft.Title));
 				c++;
 			}
@@ -118,6 +118,7 @@ namespace Infinity
 				drpRightSoftkey = new CDropDown();
 
 			c = 0; di = 0;
+			drpRightSoftkey.Items.Clear();
 			foreach (ASoftkey psoft in ASoftkeys.Softkeys)
 			{
 				if (psoft.Name == Variables.RightSoftkey)
@@ -133,8 +134,9 @@ namespace Infinity
 			lblExit.Font = new Font("Tahoma", 11f, FontStyle.Bold);
 			lblExit.VAlign = TextVAlignment.Middle;
 			lblExit.HAlign = TextHAlignment.Center;
-			// Handlers are attached on every Load that gets past the guard. After an UnloadPage,
-			// the next Load subscribes them a second time.
+			// Handlers are attached on every Load that gets past the guard, so each is taken off
+			// first: after an UnloadPage the controls come back with their handlers.
+			lblExit.MouseUp -= lblExit_MouseUp;
 			lblExit.MouseUp += lblExit_MouseUp;
 			
 			sOptions.Loaded = true;
@@ -152,6 +154,7 @@ namespace Infinity
 			if (btnTheme.Icon == null)
 				btnTheme.Icon = ASkin.PNGFromFile("options\\theme");
 			btnTheme.Text = Variables.Languages[27];
+			btnTheme.MouseUp -= btnTheme_MouseUp;
 			btnTheme.MouseUp += btnTheme_MouseUp;
 			
 			if (lblWallpaper == null)
@@ -217,6 +220,7 @@ namespace Infinity
 			if (btnLock.Icon == null)
 				btnLock.Icon = ASkin.PNGFromFile("options\\lock");
 			btnLock.Text = Variables.Languages[68];
+			btnLock.MouseUp -= btnLock_MouseUp;
 			btnLock.MouseUp += btnLock_MouseUp;
 			
 			if (lblLockedImage == null)

@@ -656,7 +656,7 @@ namespace Infinity
 				AControl C = (AControl)sStartmenu.Movable.List[j];
 				if (C == null)
 					break;
-				int TempWidthOfItems = (int)((double)AScale.FullWidth / (double)C.Width);
+				int TempWidthOfItems = (int)((double)sStartmenu.MovableRect.Width / (double)C.Width);
 				C.Top = iTop;
 				C.Left = (iCount % TempWidthOfItems) * C.Width;
 				iCount++;
@@ -860,7 +860,7 @@ namespace Infinity
 							AControl C = (AControl)sStartmenu.Movable.List[j];
 							if (C == null)
 								break;
-							int TempWidthOfItems = (int)((double)AScale.FullWidth / (double)C.Width);
+							int TempWidthOfItems = (int)((double)sStartmenu.MovableRect.Width / (double)C.Width);
 							C.Top = iTop;
 							if (C is CSpacer)
 								C.Top += 86;

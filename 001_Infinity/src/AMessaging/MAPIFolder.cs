@@ -113,9 +113,8 @@ namespace AMessaging
 
         public void SeekMessages(int position)
         {
-            // Has no effect until another member has opened the contents table.
-            if (contents != null)
-                contents.SeekRow((uint)position);
+            // Opens the contents table first when no other member has yet.
+            Contents.SeekRow((uint)position);
         }
 
         public IMAPIMessage[] GetNextMessages(int maxNum)

@@ -25,13 +25,19 @@ namespace AMessaging
 		public override int Read(byte[] buffer, int offset, int count)
 		{
 			// The native call writes the byte count into this 4-byte block, so it has to be
-			// unmanaged memory and freed afterwards.
+			// unmanaged memory and freed afterwards, also when the call fails.
 			IntPtr cb = Marshal.AllocHGlobal(4);
 			byte[] write = new byte[count];
-			s.Read(write, count, cb);
-
-			int read = Marshal.ReadInt32(cb);
-			Marshal.FreeHGlobal(cb);
+			int read;
+			try
+			{
+				s.Read(write, count, cb);
+				read = Marshal.ReadInt32(cb);
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(cb);
+			}
 
 			// All count bytes are copied even when fewer were read, so buffer must have room for
 			// count bytes after offset.
@@ -45,10 +51,16 @@ namespace AMessaging
 			// The new 64-bit position is returned through this 8-byte block. The cast relies on
 			// Begin, Current and End being 0, 1 and 2 in both enums.
 			IntPtr pos = Marshal.AllocHGlobal(8);
-			s.Seek(offset, (int) origin, pos);
-
-			long p = Marshal.ReadInt64(pos);
-			Marshal.FreeHGlobal(pos);
+			long p;
+			try
+			{
+				s.Seek(offset, (int) origin, pos);
+				p = Marshal.ReadInt64(pos);
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(pos);
+			}
 
 			return p;
 		}
@@ -63,9 +75,14 @@ namespace AMessaging
 			// The native call takes no offset, so the slice is copied to start at index 0.
 			Array.Copy(buffer, offset, write, 0, count);
 
-			s.Write(write, count, written);
-
-			Marshal.FreeHGlobal(written);
+			try
+			{
+				s.Write(write, count, written);
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(written);
+			}
 		}
 
 		#region Implementation stuff

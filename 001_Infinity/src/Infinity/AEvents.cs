@@ -52,8 +52,8 @@ namespace Infinity
         public int VolumeMode = 0;
 
         /// <summary>
-        /// Removes the handlers that Start attached. Removing a handler that was never added does
-        /// nothing, so this may run before Start.
+        /// Removes the handlers that Start attached and releases the registry notifications.
+        /// Removing a handler that was never added does nothing, so this may run before Start.
         /// </summary>
         public void Dispose()
         {
@@ -67,6 +67,16 @@ namespace Infinity
             MMSState.Changed -= new ChangeEventHandler(this.MMSState_Changed);
             EMailState.Changed -= new ChangeEventHandler(this.EMailState_Changed);
             PhoneState.Changed -= new ChangeEventHandler(this.PhoneState_Changed);
+            ACCState.Dispose();
+            PhoneRadioState.Dispose();
+            ASState.Dispose();
+            WifiState.Dispose();
+            BTState.Dispose();
+            VolumeModeState.Dispose();
+            SMSState.Dispose();
+            MMSState.Dispose();
+            EMailState.Dispose();
+            PhoneState.Dispose();
         }
 
         /// <summary>

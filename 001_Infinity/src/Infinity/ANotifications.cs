@@ -204,11 +204,11 @@ namespace Infinity
                                 // The subkey name is parsed as a GUID and the single ID subkey as
                                 // a number; a parse failure lands in the catch and the entry is
                                 // skipped.
-                                Guid clsid = new Guid(sKey);
                                 SHNOTIFICATIONDATA shInfo = new SHNOTIFICATIONDATA();
                                 shInfo.cbStruct = (uint)Marshal.SizeOf(shInfo);
                                 try
                                 {
+                                    Guid clsid = new Guid(sKey);
                                     uint ID = Convert.ToUInt32(sSubKeys[0]);
                                     int markshit = 0;
                                     markshit = SHNotificationGetData(ref clsid, ID, ref shInfo);

@@ -232,7 +232,7 @@ namespace Infinity
             {
                 // The cast assumes the resource stream is a MemoryStream; any other stream type or
                 // a missing resource throws and returns null.
-                System.IO.MemoryStream ms = (System.IO.MemoryStream)System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(Resource);
+                System.IO.MemoryStream ms = (System.IO.MemoryStream)System.Reflection.Assembly.GetCallingAssembly().GetManifestResourceStream(Resource);
                 byte[] by = ms.ToArray();
                 GapiRgbaSurface Image = new GapiRgbaSurface(by);
                 ms.Close();
@@ -423,8 +423,10 @@ namespace Infinity
         {
             GapiSurface Image = null;
 
-            // Only the large icon is requested here.
-            Icon ico = ExtractIconFromExe(Filename, true);
+            // Only the large icon is requested here; a shortcut that does not parse gives no icon.
+            Icon ico = null;
+            try { ico = ExtractIconFromExe(Filename, true); }
+            catch { }
 
             if (ico != null)
             {
@@ -452,6 +454,7 @@ namespace Infinity
                 catch
                 {
                 }
+                ico.Dispose();
             }
 
             return Image;
@@ -578,7 +581,7 @@ namespace Infinity
                             {
                                 string file2 = ss[1].Substring(ss[1].LastIndexOf(",") + 1);
                                 // The index after the last comma must be numeric; otherwise the
-                                // exception is not caught here and reaches the caller.
+                                // exception is not caught here and reaches IconFromFile.
                                 IconIndex = Convert.ToInt32(file2);
 
                                 string icofile = ss[1].Substring(0, ss[1].LastIndexOf(","));

@@ -417,6 +417,15 @@ namespace Infinity
         /// Tries four registry values in turn, and the first one that reads 5 or less wins. The
         /// starting 500 only marks "not found yet". If nothing qualifies, the result is 3.
         /// </summary>
+        /// <summary>
+        /// Turns a packed ringer value as SetRingVolume stores it (level * 858993459) back into
+        /// the level 0..5; a missing value keeps i.
+        /// </summary>
+        static int RingLevel(object packed, int i)
+        {
+            return packed == null ? i : (int)((uint)(int)packed / 858993459);
+        }
+
         static public int GetRingVolume()
         {
             //volume levels 1..5
@@ -436,7 +445,7 @@ namespace Infinity
                 softKey = Registry.CurrentUser.OpenSubKey("ControlPanel\\Volume", false);
                 if (softKey != null)
                 {
-                    i = (int)softKey.GetValue("Ringer", i);
+                    i = RingLevel(softKey.GetValue("Ringer"), i);
                     softKey.Close();
                 }
             }
@@ -446,7 +455,7 @@ namespace Infinity
                 softKey = Registry.CurrentUser.OpenSubKey("ControlPanel\\Notifications\\ShellOverrides", false);
                 if (softKey != null)
                 {
-                    i = (int)softKey.GetValue("SavedRingerVolume", i);
+                    i = RingLevel(softKey.GetValue("SavedRingerVolume"), i);
                     softKey.Close();
                 }
             }
@@ -456,7 +465,7 @@ namespace Infinity
                 softKey = Registry.LocalMachine.OpenSubKey("Software\\HTC\\VolumeOverlay", false);
                 if (softKey != null)
                 {
-                    i = (int)softKey.GetValue("Ringer", i);
+                    i = RingLevel(softKey.GetValue("Ringer"), i);
                     softKey.Close();
                 }
             }

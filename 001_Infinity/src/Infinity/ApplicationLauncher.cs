@@ -224,6 +224,7 @@ namespace Infinity
 
             if (retValue != IntPtr.Zero)
             {
+                SimDeinitialize(hSim);
                 throw new Exception("Could not read the service provider information from the SIM");
             }
 
@@ -236,6 +237,7 @@ namespace Infinity
 
             if (retValue != IntPtr.Zero)
             {
+                SimDeinitialize(hSim);
                 throw new Exception("Could not read the service provider from the SIM");
             }
 

@@ -114,6 +114,8 @@ namespace Infinity
 					// sound\nalerts".
 					string[] strings = text.Split(new char[] { ' ' });
 					string s = "";
+					// Where the space before word i stands in text.
+					int End = -1;
 					for (int i = 0; i < strings.Length; i++)
 					{
 						string s2 = "";
@@ -127,13 +129,15 @@ namespace Infinity
 						}
 						if (SharedFunctions.GetTextHeight(Owner.CreateGraphics(), s2, fnt, DWidth - AScale.Scale(44)) > seth)
 						{
-							text = text.Replace(string.Format("{0} ", s), string.Format("{0}\n", s));
+							if (i > 0)
+								text = text.Remove(End, 1).Insert(End, "\n");
 							s = strings[i];
 						}
 						else
 						{
 							s = s2;
 						}
+						End += 1 + strings[i].Length;
 					}
 				}
 			}

@@ -221,7 +221,7 @@ namespace Infinity
                 StringFormat Frm = new StringFormat();
                 Frm.LineAlignment = StringAlignment.Center;
 
-                Gfx.DrawString(FileAs, Font, ASkin.ForeColor,
+                Gfx.DrawString(FileAs, Font, Color,
                     new Rectangle(AScale.Scale(40), 0, AScale.DFullWidth - AScale.Scale(40), DHeight), Frm);
             }
             Cached.ReleaseDC(TDC);

@@ -166,7 +166,7 @@ namespace Infinity
 
                 // Selected and Pressed rows get the highlight; a fast unscaled blit is used only
                 // when the image already matches the row width.
-                if (Selected || Pressed)
+                if ((Selected || Pressed) && PressedBG != null)
                 {
                     if (PressedBG.Width == Width)
                     {
@@ -181,7 +181,7 @@ namespace Infinity
                 }
                 // Separators are skipped for the first row and for rows scrolled into the top or
                 // bottom ObenUnten band, outside the visible list area.
-                if (First == false && DTop + TopLeft.Y > AScale.Scale(ObenUnten) && DTop + TopLeft.Y < AScale.Scale(AScale.FullHeight - ObenUnten))
+                if (First == false && Sep != null && DTop + TopLeft.Y > AScale.Scale(ObenUnten) && DTop + TopLeft.Y < AScale.Scale(AScale.FullHeight - ObenUnten))
                 {
                     if (Sep.Width == Width)
                     {

@@ -416,12 +416,15 @@ namespace Infinity
                     UpRect.Left - DownRect.Left - DownRect.Width,
                     DownRect.Height - AScale.Scale(14));
 
-            StringFormat stf = new StringFormat();
-            stf.Alignment = StringAlignment.Center;
-            stf.LineAlignment = StringAlignment.Center;
+            using (StringFormat stf = new StringFormat())
+            using (SolidBrush Background = new SolidBrush(BackgroundColor))
+            {
+                stf.Alignment = StringAlignment.Center;
+                stf.LineAlignment = StringAlignment.Center;
 
-            Gfx.FillRectangle(new SolidBrush(BackgroundColor), TextRect);
-            Gfx.DrawString(text, fnt, ForegroundColor, TextRect, stf);
+                Gfx.FillRectangle(Background, TextRect);
+                Gfx.DrawString(text, fnt, ForegroundColor, TextRect, stf);
+            }
         }
 
         public override void Dispose()

@@ -80,11 +80,11 @@ namespace Infinity
             }
             if (Value > Min)
             {
-                // The fill scales by Value/Max, not by the span from Min. For example, Value 30
-                // with Max 100 on a 160-pixel image gives 30/100*160+0.5 = 48.5, which truncates
-                // to 48 pixels.
-                GDRect imgRect = new GDRect(0, 0, (int)(Convert.ToDouble(Value) / Convert.ToDouble(Max) * imgFull.Width + 0.5), imgFull.Height);
-                GDRect destRect = new GDRect(TopLeft.X + DLeft, TopLeft.Y + DTop, TopLeft.X + DLeft + (int)(Convert.ToDouble(Value) / Convert.ToDouble(Max) * DWidth + 0.5), TopLeft.Y + DBottom);
+                // The fill scales by the share of the span from Min to Max. For example, Value 30
+                // with Min 0 and Max 100 on a 160-pixel image gives 30/100*160+0.5 = 48.5, which
+                // truncates to 48 pixels.
+                GDRect imgRect = new GDRect(0, 0, (int)(Convert.ToDouble(Value - Min) / Convert.ToDouble(Max - Min) * imgFull.Width + 0.5), imgFull.Height);
+                GDRect destRect = new GDRect(TopLeft.X + DLeft, TopLeft.Y + DTop, TopLeft.X + DLeft + (int)(Convert.ToDouble(Value - Min) / Convert.ToDouble(Max - Min) * DWidth + 0.5), TopLeft.Y + DBottom);
                 Surface.AlphaBlt(ref destRect, imgFull, ref imgRect);
             }
         }

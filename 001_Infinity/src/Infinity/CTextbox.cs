@@ -160,6 +160,8 @@ namespace Infinity
 		/// </summary>
 		public override void Dispose()
 		{
+			TextBox.Dispose();
+			Font.Dispose();
 		}
 
 
@@ -177,7 +179,7 @@ namespace Infinity
             }
             else
             {
-                this.TextBox.Location = new Point(this.TextBoxRect.Left + TopLeft.X, this.TextBoxRect.Top + TopLeft.Y + this.DHeight / 2 - this.TextBox.Height / 2);
+                this.TextBox.Location = new Point(this.TextBoxRect.Left + TopLeft.X, this.TextBoxRect.Top + TopLeft.Y + this.TextBoxRect.Height / 2 - this.TextBox.Height / 2);
                 this.TextBox.Size = new System.Drawing.Size(this.TextBoxRect.Width, this.TextBoxRect.Height);
             }
 

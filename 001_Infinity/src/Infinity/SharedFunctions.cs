@@ -24,7 +24,7 @@ namespace Infinity
                     StreamReader lnk = new StreamReader(Program,Encoding.Default);
                     string line;
                     line = lnk.ReadLine();
-                    while (line.Length < 1 || line.StartsWith(";")) line = lnk.ReadLine();
+                    while (line != null && (line.Length < 1 || line.StartsWith(";"))) line = lnk.ReadLine();
                     lnk.Close();
                     // Keeps the text after the first '#'. When there is no '#', IndexOf returns -1
                     // and the whole line is kept.
@@ -77,7 +77,10 @@ namespace Infinity
                 int size = lblSize.Height * 2;
                 while (size > lblSize.Height && overrideFont > 4)
                 {
+                    // Each font tried and found too large is freed, but never the caller's.
+                    Font tried = outFont;
                     outFont = new Font(outFont.Name, overrideFont, outFont.Style);
+                    if (tried != font) tried.Dispose();
                     // The Graphics created here is disposed inside GetTextHeight.
                     size = GetTextHeight(AControl.Owner.CreateGraphics(), lblText, outFont, lblSize.Width);
                     if (size > lblSize.Height) overrideFont -= 1f;

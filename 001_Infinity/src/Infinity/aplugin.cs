@@ -68,29 +68,35 @@ namespace Infinity
                 int ID = -1;
                 StreamReader Reader = new StreamReader(FileName, Encoding.Default);
                 string Line = "";
-                while ((Line = Reader.ReadLine()) != null)
+                try
                 {
-                    if (Line.Length > 0)
+                    while ((Line = Reader.ReadLine()) != null)
                     {
-                        ID = -1;
-                        string[] Parts = Line.Split('=');
-
-                        bool NotNumeric = false;
-                        foreach (char c in Parts[0])
+                        if (Line.Length > 0)
                         {
-                            if (!char.IsDigit(c))
-                                NotNumeric = true;
-                        }
+                            ID = -1;
+                            string[] Parts = Line.Split(new char[] { '=' }, 2);
 
-                        if (!NotNumeric)
-                        {
-                            ID = Convert.ToInt32(Parts[0]);
-                            if (ID >= 0)
-                                Translations[ID] = Parts[1].Replace("\\r\\n", "\r\n");
+                            bool NotNumeric = false;
+                            foreach (char c in Parts[0])
+                            {
+                                if (!char.IsDigit(c))
+                                    NotNumeric = true;
+                            }
+
+                            if (!NotNumeric)
+                            {
+                                ID = Convert.ToInt32(Parts[0]);
+                                if (ID >= 0)
+                                    Translations[ID] = Parts[1].Replace("\\r\\n", "\r\n");
+                            }
                         }
                     }
                 }
-                Reader.Close();
+                finally
+                {
+                    Reader.Close();
+                }
             }
         }
 

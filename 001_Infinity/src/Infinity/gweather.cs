@@ -122,10 +122,11 @@ namespace Infinity
             /// <returns></returns>
             public int DateID()
             {
-                // Each forecast day runs from 03:00 to 02:59:59 on the next calendar day, so a
-                // 02:30 entry for tomorrow's date still counts as today (ID 0).
-                DateTime Gestern = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 3, 0, 0);
-                DateTime Fertig = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 2, 59, 59).AddDays(1);
+                // Each forecast day runs from just after 03:00 to 03:00 on the next calendar day,
+                // so a 02:30 or 03:00 entry for tomorrow's date still counts as today (ID 0),
+                // whose night slot holds it.
+                DateTime Gestern = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 3, 0, 1);
+                DateTime Fertig = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 3, 0, 0).AddDays(1);
 
                 // Entries stamped exactly at midnight hold a whole day's min/max values, so they
                 // are matched against the plain calendar day instead.
@@ -366,6 +367,7 @@ namespace Infinity
                         }
                     }
                 }
+                Master.Close();
                 return true;
             }
 

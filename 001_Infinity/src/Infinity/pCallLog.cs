@@ -78,22 +78,21 @@ namespace Infinity
         {
             try
             {
-                if ( c.FileAs.ToUpper() == Name.ToUpper() )
+                if ( Name.Length > 0 && c.FileAs.ToUpper() == Name.ToUpper() )
                     return true;
 
                 string Checked = Number;
                 // Spaces are removed and a leading "+" becomes "00"; if the result starts with
                 // "00" and is longer than 5 characters, the first 5 characters are dropped.
-                // Example: "+44 7700 900123" becomes "0044770090012 3" without spaces, then
-                // "0090012 3" without spaces, i.e. "00900123".
+                // Example: "+44 7700 900123" becomes "00447700900123", then "700900123".
                 string tChecked = Checked.Replace( " ", "" ).Replace( "+", "00" );
                 if ( tChecked.StartsWith( "00" ) && ( tChecked.Length > 5 ) ) tChecked = tChecked.Substring( 5 );
                 if ( tChecked.Length < 1 ) return false;
                 foreach ( string CNumber in c.Numbers )
                 {
                     bool Failed = false;
-                    // Contact numbers get the "+" to "00" rewrite and the prefix cut, but spaces
-                    // are not removed.
+                    // Contact numbers get the "+" to "00" rewrite and the prefix cut; CContact
+                    // removed their spaces already.
                     string tCNumber = CNumber.Replace( "+", "00" );
                     if ( tCNumber.StartsWith( "00" ) && ( tCNumber.Length > 5 ) ) tCNumber = tCNumber.Substring( 5 );
 

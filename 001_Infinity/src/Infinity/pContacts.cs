@@ -105,9 +105,9 @@ namespace Infinity
                 {
                     // A header is inserted whenever the upper-cased first character differs from
                     // the previous entry's, so letters group correctly only if
-                    // ContactList.Contacts arrives sorted by FileAs. An empty FileAs throws from
-                    // Substring(0, 1).
-                    if (Contact.FileAs.ToUpper().Substring(0, 1) != Last)
+                    // ContactList.Contacts arrives sorted by FileAs. An empty FileAs adds no
+                    // header.
+                    if (Contact.FileAs.Length > 0 && Contact.FileAs.ToUpper().Substring(0, 1) != Last)
                     {
                         Last = Contact.FileAs.ToUpper().Substring(0, 1);
                         CLetter Letter = new CLetter(Last);
@@ -273,7 +273,7 @@ namespace Infinity
                 string Last = "";
                 foreach (CContact Contact in ContactList.Contacts)
                 {
-                    if (Contact.FileAs.ToUpper().Substring(0, 1) != Last)
+                    if (Contact.FileAs.Length > 0 && Contact.FileAs.ToUpper().Substring(0, 1) != Last)
                     {
                         Last = Contact.FileAs.ToUpper().Substring(0, 1);
                         CLetter Letter = new CLetter(Last);
@@ -353,8 +353,9 @@ namespace Infinity
                     if (Control is pContacts.CContactDetail)
                     {
                         ((CContactDetail)Control).Cache();
-                        // Position runs on every load and relayout, so each pass attaches one more
-                        // MouseUp handler to the same detail row.
+                        // Position runs on every load and relayout, so the handler is taken off
+                        // before it is attached and each row keeps one.
+                        Control.MouseUp -= new MouseUpHandler(CContactDetail_MouseUp);
                         Control.MouseUp += new MouseUpHandler(CContactDetail_MouseUp);
                     }
                 }
@@ -387,9 +388,8 @@ namespace Infinity
                 {
                     AControl Control = sContacts.Movable.List[i];
                     if (Control == null) break;
-                    // The loop stops at the first control that is not a CContact, so it returns at
-                    // the first letter header.
-                    if (!(Control is CContact)) return;
+                    // Letter headers are skipped; only the contact rows are cached.
+                    if (!(Control is CContact)) continue;
                     ((CContact)Control).Cache();
                 }
             }
@@ -663,7 +663,7 @@ namespace Infinity
                 Surface.AlphaBlt(ref R, imgLeft);
                 // The 1 px middle slice is stretched from x=41 to 9 scaled pixels short of the
                 // right edge, leaving room for the right cap.
-                Surface.Blt(new GDRect(AScale.Scale(41 + TopLeft.X + this.DLeft), TopLeft.Y + this.DTop, this.DWidth - AScale.Scale(9) + this.DLeft + TopLeft.X, this.DHeight + TopLeft.Y + this.DTop), imgMid);
+                Surface.Blt(new GDRect(AScale.Scale(41) + TopLeft.X + this.DLeft, TopLeft.Y + this.DTop, this.DWidth - AScale.Scale(9) + this.DLeft + TopLeft.X, this.DHeight + TopLeft.Y + this.DTop), imgMid);
             }
 
             public override void DrawText(Graphics Gfx, Point TopLeft)

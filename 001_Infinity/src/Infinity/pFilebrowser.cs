@@ -304,8 +304,8 @@ namespace Infinity
 
             try
             {
-                // Failing to read subfolders is ignored, which leaves an empty folder section.
-                // Unlike this, a GetFiles failure below is not caught.
+                // Failing to read subfolders is ignored, which leaves an empty folder section;
+                // a folder whose files cannot be read shows none.
                 foreach (String dc in Directory.GetDirectories(CurrentPath))
                 {
                     CFilebrowserItem item = new CFilebrowserItem();
@@ -320,7 +320,11 @@ namespace Infinity
 
             ArrayList Files = new ArrayList();
 
-            foreach (String fc in Directory.GetFiles(CurrentPath))
+            String[] FileNames = new String[0];
+            try { FileNames = Directory.GetFiles(CurrentPath); }
+            catch { }
+
+            foreach (String fc in FileNames)
             {
                 if (_Filter.Length > 0)
                 {
@@ -623,7 +627,7 @@ namespace Infinity
 
         /// <summary>
         /// With a non-empty multi-selection, the right button returns it. Otherwise, a right button
-        /// that is shown returns an empty list, which cancels the pick.
+        /// that is shown returns an empty list, which cancels the pick unless items were unchecked.
         /// </summary>
         public override void RightButton()
         {
@@ -649,8 +653,9 @@ namespace Infinity
                 if (imgRightButton != null)
                 {
                     // A right button can be set while _fDelegate is null. This call has no null
-                    // check, unlike the calls elsewhere in the page.
-                    _fDelegate(new String[] { }, false);
+                    // check, unlike the calls elsewhere in the page. Changed tells a selection
+                    // emptied by unchecking from a cancel.
+                    _fDelegate(new String[] { }, CStartmenuItem.Changed);
                     return;
                 }
 
@@ -735,13 +740,16 @@ namespace Infinity
                 if (AlphaIcon != null)
                 {
                     // The alpha icon is flattened onto the background colour, so only an opaque
-                    // Icon is kept.
-                    Icon = new GapiSurface(IWidth, IWidth);
-                    Icon.FillRect(ASkin.BGColor);
-                    GDRect DRect = new GDRect(0, 0, IWidth, IWidth);
-                    Icon.AlphaBlt(ref DRect, AlphaIcon);
-                    AlphaIcon.Dispose();
-                    AlphaIcon = null;
+                    // Icon is kept; the lock keeps DrawGfx from drawing either while it changes.
+                    lock (this)
+                    {
+                        Icon = new GapiSurface(IWidth, IWidth);
+                        Icon.FillRect(ASkin.BGColor);
+                        GDRect DRect = new GDRect(0, 0, IWidth, IWidth);
+                        Icon.AlphaBlt(ref DRect, AlphaIcon);
+                        AlphaIcon.Dispose();
+                        AlphaIcon = null;
+                    }
                 }
 
 
@@ -798,10 +806,13 @@ namespace Infinity
 
                     Cached.ReleaseDC(hdc);
 
-                    if (Icon != null)
+                    lock (this)
                     {
-                        Icon.Dispose();
-                        Icon = null;
+                        if (Icon != null)
+                        {
+                            Icon.Dispose();
+                            Icon = null;
+                        }
                     }
 
                     // CachedReady is set last so that the UI thread never blits a surface that is
@@ -908,15 +919,19 @@ namespace Infinity
                     else
                         dr = new GDRect(DLeft + AScale.Scale(2) + TopLeft.X, DTop + TopLeft.Y, DLeft + AScale.Scale(2) + IWidth + TopLeft.X, DTop + IWidth + TopLeft.Y);
 
-                    if (AlphaIcon == null)
+                    // The load thread frees the icons under the same lock.
+                    lock (this)
                     {
-                        if (Icon == null)
-                            Surface.BltFast(dr.Left, dr.Top, NoIcon);
+                        if (AlphaIcon == null)
+                        {
+                            if (Icon == null)
+                                Surface.BltFast(dr.Left, dr.Top, NoIcon);
+                            else
+                                Surface.BltFast(dr.Left, dr.Top, Icon);
+                        }
                         else
-                            Surface.BltFast(dr.Left, dr.Top, Icon);
+                            Surface.AlphaBlt(ref dr, AlphaIcon);
                     }
-                    else
-                        Surface.AlphaBlt(ref dr, AlphaIcon);
                 }
 
                 if (Multiple && SharedGraphics.CheckboxSmallTrue != null && SharedGraphics.CheckboxSmallFalse != null)

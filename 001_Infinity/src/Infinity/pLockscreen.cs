@@ -90,6 +90,9 @@ namespace Infinity
 
             public override void Dispose()
             {
+                if (Arrows != null) { Arrows.Dispose(); Arrows = null; }
+                if (Bg != null) { Bg.Dispose(); Bg = null; }
+                if (Button != null) { Button.Dispose(); Button = null; }
             }
 
             public override void DrawText(Graphics Gfx, Point TopLeft)
@@ -432,13 +435,17 @@ namespace Infinity
         public override void StoreSubpage()
         {
             ASubPage Page = sLockscreen;
-            RegistryKey rkPage = RegKeyRead().OpenSubKey("Lockscreen", true);
+            RegistryKey rkParent = RegKeyRead();
+            RegistryKey rkPage = rkParent.OpenSubKey("Lockscreen", true);
+            rkParent.Close();
             if (rkPage == null)
             {
                 rkPage = RegKeyStore();
-                rkPage.CreateSubKey("Lockscreen");
+                rkPage.CreateSubKey("Lockscreen").Close();
                 rkPage.Close();
-                rkPage = RegKeyRead().OpenSubKey("Lockscreen", true);
+                rkParent = RegKeyRead();
+                rkPage = rkParent.OpenSubKey("Lockscreen", true);
+                rkParent.Close();
             }
 
             //Es sollen ALLE alten Objekte entfernt werden
@@ -468,7 +475,7 @@ namespace Infinity
                 {
                     // The subkey is created before Save so the widget writes into a key that
                     // already exists.
-                    rkPage.CreateSubKey(i.ToString("000"));
+                    rkPage.CreateSubKey(i.ToString("000")).Close();
                     ((APlugin)Page.Movable.List[i]).Save("Lockscreen\\" + i.ToString("000"));
                 }
                 rkPage.Flush();

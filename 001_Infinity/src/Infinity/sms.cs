@@ -64,6 +64,7 @@ namespace Infinity
         }
 
         public static bool UpdatingView = false;
+        static readonly object ViewLock = new object();
         public static void LoadMessages()
         {
             // pSMS is created before loading, because UpdateMessageView does nothing while it is
@@ -97,9 +98,9 @@ namespace Infinity
             // Without a message store, no events are hooked and no threads start.
             if (SMSStore == null) return;
             
-            // The mask is set before the handler is attached, so only new, created, modified,
-            // moved and copied events reach SMSStore_MessageEvent.
-            SMSStore.EventNotifyMask = (EEventMask.fnevNewMail | EEventMask.fnevObjectCreated | EEventMask.fnevObjectModified | EEventMask.fnevObjectMoved | EEventMask.fnevObjectCopied);
+            // The mask is set before the handler is attached, so only new, created, deleted,
+            // modified, moved and copied events reach SMSStore_MessageEvent.
+            SMSStore.EventNotifyMask = (EEventMask.fnevNewMail | EEventMask.fnevObjectCreated | EEventMask.fnevObjectDeleted | EEventMask.fnevObjectModified | EEventMask.fnevObjectMoved | EEventMask.fnevObjectCopied);
 
             SMSStore.MessageEvent += new MessageEventHandler(SMSStore_MessageEvent);
 
@@ -161,7 +162,9 @@ namespace Infinity
         private static void SMSStore_MessageEvent(IMAPIMessageID newMessageID, IMAPIMessageID oldMessageID, EEventMask messageFlags)
         {
             AMessage DAM = null;
-            IMAPIMessage NewMessage = newMessageID.OpenMessage();
+            // A deleted message can no longer be opened: only its entry ID is compared.
+            bool Deleted = (messageFlags == EEventMask.fnevObjectDeleted);
+            IMAPIMessage NewMessage = Deleted ? null : newMessageID.OpenMessage();
             if (messageFlags == EEventMask.fnevObjectCreated)
             {
                 if (NewMessage.Subject == null || NewMessage.Subject.Length < 1)
@@ -208,13 +211,13 @@ namespace Infinity
             }
 
             // A message that still has no text is ignored.
-            if (NewMessage.Subject == null || NewMessage.Subject.Length < 1)
+            if (!Deleted && (NewMessage.Subject == null || NewMessage.Subject.Length < 1))
             {
                 return;
             }
 
-            bool IsRead = ((NewMessage.Flags & EMessageFlags.MSGFLAG_READ) == EMessageFlags.MSGFLAG_READ);
-            bool FromMe = ((NewMessage.Flags & EMessageFlags.MSGFLAG_FROMME) == EMessageFlags.MSGFLAG_FROMME);
+            bool IsRead = !Deleted && ((NewMessage.Flags & EMessageFlags.MSGFLAG_READ) == EMessageFlags.MSGFLAG_READ);
+            bool FromMe = !Deleted && ((NewMessage.Flags & EMessageFlags.MSGFLAG_FROMME) == EMessageFlags.MSGFLAG_FROMME);
 
             bool ContactMatch = false;
             bool Updated = false;
@@ -223,7 +226,7 @@ namespace Infinity
                 bool MessageMatch = false;
                 foreach (AMessage CM in Contact.Messages)
                 {
-                    if (CompareBytes(CM.EntryID.AsByteArray, NewMessage.EntryID.AsByteArray))
+                    if (CompareBytes(CM.EntryID.AsByteArray, newMessageID.AsByteArray))
                     {
                         // Only the first difference found is applied, checked in this order: read
                         // state, then delivery time, then text. A read-state change adjusts
@@ -275,6 +278,8 @@ namespace Infinity
                     {
                         Contact.Messages.Remove(DAM);
                         DAM = null;
+                        Updated = true;
+                        if (Contact.Messages.Count > 0) UpdateMessageView(Contact, null, false);
                     }
                     break;
                 }
@@ -539,7 +544,7 @@ namespace Infinity
                     IMAPIContact[] Recipients = msg.Recipients;
                     // "\r\n" is folded to "\n" first, so that existing CRLF pairs are not doubled
                     // when every "\n" becomes "\r\n".
-                    string Subject = msg.Subject.Replace("\r\n", "\n").Replace("\n", "\r\n");
+                    string Subject = (msg.Subject ?? "").Replace("\r\n", "\n").Replace("\n", "\r\n");
                     DateTime LocalTime = msg.LocalDeliveryTime;
 
                     // A sent message can have no sender. An empty placeholder sender lets it pass
@@ -674,12 +679,17 @@ namespace Infinity
         {
             if (pSMS == null) return;
 
-            // Writers wait for each other through UpdatingView. Loader calls also wait while the
-            // page is loading.
-            while (UpdatingView || (CheckView && Infinity.pSMS.IsSMSLoading))
-                System.Threading.Thread.Sleep(20);
+            // Writers wait for each other through UpdatingView, tested and set as one step under
+            // the lock so that two loader threads never both pass. Loader calls also wait while
+            // the page is loading.
+            for (bool Claimed = false; !Claimed; )
+            {
+                lock (ViewLock)
+                    if (!(UpdatingView || (CheckView && Infinity.pSMS.IsSMSLoading)))
+                        Claimed = UpdatingView = true;
+                if (!Claimed) System.Threading.Thread.Sleep(20);
+            }
 
-            UpdatingView = true;
             ASubPage S = pSMS.sSMS;
 
             if (S.Movable.Count < 1)

@@ -70,6 +70,7 @@ namespace Microsoft.Wireless
             result = SimGetRecordInfo(hSim, (IntPtr)SERVICE_PROVIDER, ref record);
             if (result != IntPtr.Zero)
             {
+                SimDeinitialize(hSim);
                 throw new Exception("Could not read the service provider information from the SIM");
             }
 
@@ -80,6 +81,7 @@ namespace Microsoft.Wireless
             result = SimReadRecord(hSim, (IntPtr)SERVICE_PROVIDER, record.dwRecordType, IntPtr.Zero, data, (IntPtr)data.Length, ref bytesRead);
             if (result != IntPtr.Zero)
             {
+                SimDeinitialize(hSim);
                 throw new Exception("Could not read the service provider from the SIM");
             }
 

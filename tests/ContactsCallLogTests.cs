@@ -47,6 +47,7 @@ namespace Infinity.Tests
                 rows.Select(r => ProgramFixture.Field<object>(r, "DType") + ":" + ProgramFixture.Field<string>(r, "SecondLine")).ToArray());
             string log = Path.Combine(ProgramFixture.Device, "calllog.txt");
             int calls = File.ReadAllLines(log).Length;
+            p.Run(() => InfinityForm.frmM.CurrentPage.Position());
             p.Tap(rows[0]);
             string[] lines = File.ReadAllLines(log);
             Assert.Equal(calls + 1, lines.Length);

@@ -47,6 +47,20 @@ namespace Infinity.Tests
             Assert.Contains(Stored(), s => s.StartsWith("wClock@" + clock.Left + "," + top + ","));
             pDesktop reloaded = p.Run(() => new pDesktop());
             Assert.Equal(top, p.Run(() => reloaded.SubPages.List[reloaded.SubPageID("000")].Movable.List.OfType<APlugin>().First(w => w.Name == "wClock").Top));
+
+            // The emptied page left of home, with an empty page beyond it: that one goes, this one stays.
+            p.Run(() =>
+            {
+                ASubPage far = new ASubPage();
+                far.Name = "-002";
+                frmMain.pDesktop.SubPages.InsertAt(0, far);
+                frmMain.pDesktop.CurSPage = frmMain.pDesktop.SubPageID("-001");
+                APlugin.EditMode = true;
+                frmMain.pDesktop.LongTap();
+            });
+            Assert.Equal("-001", p.SubPage);
+            Assert.Equal(-1, p.Run(() => frmMain.pDesktop.SubPageID("-002")));
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\syvarel\Infinity\Desktop\-001", false);
         }
 
         [Fact]
@@ -117,8 +131,12 @@ namespace Infinity.Tests
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(png));
             using (Bitmap b = new Bitmap(8, 8)) b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
             p.Tap(ProgramFixture.Field<CButton>(page, "btnImagePath"));
-            foreach (string folder in (ProgramFixture.Device + "/pics/../pics/icon.png").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            // A folder gone before it is tapped opens empty.
+            string gone = System.IO.Path.Combine(ProgramFixture.Device, "pics", "gone");
+            System.IO.Directory.CreateDirectory(gone);
+            foreach (string folder in (ProgramFixture.Device + "/pics/gone/../../pics/icon.png").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
             {
+                if (folder == "gone") System.IO.Directory.Delete(gone);
                 AControl item = p.Run(() => InfinityForm.frmM.CurrentSubpage.Movable.List.First(c => c != null && c.GetType().Name == "CFilebrowserItem" && ProgramFixture.Field<string>(c, "LinkName") == folder));
                 p.Run(() => item.OnMouseUp(new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 0, 0, 0), true));
                 p.Settle();

@@ -81,6 +81,8 @@ namespace Infinity.Tests
             Registry.LocalMachine.DeleteSubKeyTree(@"System\State\Shell\Notifications\" + other, false);
             Registry.LocalMachine.CreateSubKey(@"System\State\Shell\Notifications\" + sms + @"\7").Close();
             Registry.LocalMachine.CreateSubKey(@"System\State\Shell\Notifications\" + other + @"\8").Close();
+            // A key whose name is no class id is counted and skipped.
+            Registry.LocalMachine.CreateSubKey(@"System\State\Shell\Notifications\Volume\9").Close();
             Open();
             pNotifications.CBar bar = Bar("barNotifications");
             ProgramFixture.WaitFor(() => p.Run(() => { Notifications.ReloadNotifications(); return bar.Movable.List.Count(m => m != null && m.GetType().Name == "CNotification") == 2; }), 10000);
@@ -94,6 +96,7 @@ namespace Infinity.Tests
             TapChild(bar, "New text message", -5);
             Assert.Null(Registry.LocalMachine.OpenSubKey(@"System\State\Shell\Notifications\" + sms + @"\7"));
             Assert.Equal("", File.ReadAllText(Path.Combine(ProgramFixture.Device, "notifications.txt")));
+            Registry.LocalMachine.DeleteSubKeyTree(@"System\State\Shell\Notifications\Volume", false);
         }
 
         void Select(string tile)
@@ -116,6 +119,14 @@ namespace Infinity.Tests
             ProgramFixture.WaitFor(() => InfinityForm.MyEvents.VolumeMode == 1);
             Select("volNormal");
             ProgramFixture.WaitFor(() => InfinityForm.MyEvents.VolumeMode == 0);
+
+            // Without the ring category's level, the packed ringer volume gives it back.
+            Registry.CurrentUser.CreateSubKey(@"ControlPanel\Volume").Close();
+            AVolume.SetRingVolume(4);
+            using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"ControlPanel\SoundCategories\Ring", true))
+                k.DeleteValue("InitVol");
+            Assert.Equal(4, AVolume.GetRingVolume());
+            AVolume.SetRingVolume(3);
         }
 
         [Fact]

@@ -122,9 +122,15 @@ namespace Infinity.Tests
             long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
             AControl stranger = Thread("+4915000000");
             int unread = Of(stranger).UnreadMessages;
+            string last = Last(stranger), before = File.ReadAllText(inbox);
             File.AppendAllText(inbox, "i9\t0\t" + now + "\t+4915000000\t\tIt's me, Bob\n");
             ProgramFixture.WaitFor(() => Last(stranger) == "It's me, Bob");
             Assert.Equal(unread + 1, Of(stranger).UnreadMessages);
+
+            // Deleted from the store, it leaves the thread and its unread count.
+            File.WriteAllText(inbox, before);
+            ProgramFixture.WaitFor(() => Last(stranger) == last);
+            Assert.Equal(unread, Of(stranger).UnreadMessages);
         }
     }
 }

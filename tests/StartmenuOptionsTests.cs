@@ -74,6 +74,20 @@ namespace Infinity.Tests
             using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\syvarel\Infinity\startmenu"))
                 Assert.Equal(new[] { "Calculator.lnk", "Contacts.lnk", "Settings.lnk" }, k.GetValueNames().Select(n => Path.GetFileName((string)k.GetValue(n))).OrderBy(n => n).ToArray());
             Assert.Equal(new[] { "Calculator", "Contacts", "Settings" }, Names().OrderBy(n => n).ToArray());
+
+            // All of them unchecked and OK: the menu is emptied.
+            p.Tap(215, 295);
+            p.Tap(25, 295);
+            foreach (string name in new[] { "Calculator", "Contacts", "Settings" })
+                TapNamed(name);
+            p.Tap(215, 295);
+            Assert.Equal("pStartmenu", p.Page.Name);
+            Assert.Empty(Names());
+
+            // A shortcut whose icon index is no number has no icon.
+            string broken = Path.Combine(ProgramFixture.Device, "Broken.lnk");
+            File.WriteAllText(broken, "23#\\Windows\\app.exe?app.dll,x\r\n");
+            Assert.Null(p.Run(() => ASkin.IconFromFile(broken)));
         }
 
         [Fact]
@@ -128,6 +142,13 @@ namespace Infinity.Tests
             Assert.False(Variables.Animations);
             p.Tap(25, 295);
             Assert.Equal("pCallLog", p.Page.Name);
+
+            // Opened again, the options list each soft key once and keep one handler a button.
+            p.Home();
+            p.Tap(120, 295);
+            p.Tap(25, 295);
+            Assert.Equal(new[] { ASoftkeys.Softkeys.Count, ASoftkeys.Softkeys.Count }, new[] { "drpLeftSoftkey", "drpRightSoftkey" }.Select(d => ProgramFixture.Field<CDropDown>(options, d).Items.Count).ToArray());
+            Assert.All(new[] { "lblExit", "btnTheme", "btnLock" }, b => Assert.Single(ProgramFixture.Field<MouseUpHandler>(ProgramFixture.Field<AControl>(options, b), "MouseUp").GetInvocationList()));
 
             p.Run(() => { Variables.Animations = true; Variables.LeftSoftkey = "sLock"; Functions.SaveOptions(); });
         }

@@ -99,12 +99,12 @@ namespace Infinity
 			// di stays 0 when no softkey matches the saved name, so the first entry is selected
 			// instead of leaving no selection.
 			int c = 0, di = 0;
-			// Load can run again after UnloadPage, so both softkey lists are cleared first.
-			drpLeftSoftkey.Items.Clear();
 			foreach (ASoftkey psoft in ASoftkeys.Softkeys)
 			{
 				if (psoft.Name == Variables.LeftSoftkey)
 					di = c;
+				// This list is not cleared here: a repeated Load follows UnloadPage, whose
+				// Dispose of the drop-down emptied it.
 				drpLeftSoftkey.Items.Add(new CDropDown.CDropDownItem(psoft.Name, psoft.Title));
 				c++;
 			}
@@ -118,7 +118,6 @@ namespace Infinity
 				drpRightSoftkey = new CDropDown();
 
 			c = 0; di = 0;
-			drpRightSoftkey.Items.Clear();
 			foreach (ASoftkey psoft in ASoftkeys.Softkeys)
 			{
 				if (psoft.Name == Variables.RightSoftkey)

@@ -78,7 +78,7 @@ namespace Infinity
         {
             try
             {
-                if ( Name.Length > 0 && c.FileAs.ToUpper() == Name.ToUpper() )
+                if ( c.FileAs.ToUpper() == Name.ToUpper() )
                     return true;
 
                 string Checked = Number;

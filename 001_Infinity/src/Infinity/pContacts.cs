@@ -105,9 +105,9 @@ namespace Infinity
                 {
                     // A header is inserted whenever the upper-cased first character differs from
                     // the previous entry's, so letters group correctly only if
-                    // ContactList.Contacts arrives sorted by FileAs. An empty FileAs adds no
-                    // header.
-                    if (Contact.FileAs.Length > 0 && Contact.FileAs.ToUpper().Substring(0, 1) != Last)
+                    // ContactList.Contacts arrives sorted by FileAs. An empty FileAs throws from
+                    // Substring(0, 1).
+                    if (Contact.FileAs.ToUpper().Substring(0, 1) != Last)
                     {
                         Last = Contact.FileAs.ToUpper().Substring(0, 1);
                         CLetter Letter = new CLetter(Last);
@@ -273,7 +273,7 @@ namespace Infinity
                 string Last = "";
                 foreach (CContact Contact in ContactList.Contacts)
                 {
-                    if (Contact.FileAs.Length > 0 && Contact.FileAs.ToUpper().Substring(0, 1) != Last)
+                    if (Contact.FileAs.ToUpper().Substring(0, 1) != Last)
                     {
                         Last = Contact.FileAs.ToUpper().Substring(0, 1);
                         CLetter Letter = new CLetter(Last);

@@ -388,9 +388,7 @@ namespace Infinity
                 root.Close();
                 root = Functions.RegKeyRead().OpenSubKey("Desktop");
             }
-            root.Close();
 
-            root = Functions.RegKeyRead().OpenSubKey("Desktop");
             RegistryKey registryKeySubpage =
                 root.OpenSubKey(aSubPage.Name, true);
             root.Close();

@@ -414,10 +414,6 @@ namespace Infinity
 
 
         /// <summary>
-        /// Tries four registry values in turn, and the first one that reads 5 or less wins. The
-        /// starting 500 only marks "not found yet". If nothing qualifies, the result is 3.
-        /// </summary>
-        /// <summary>
         /// Turns a packed ringer value as SetRingVolume stores it (level * 858993459) back into
         /// the level 0..5; a missing value keeps i.
         /// </summary>
@@ -426,6 +422,10 @@ namespace Infinity
             return packed == null ? i : (int)((uint)(int)packed / 858993459);
         }
 
+        /// <summary>
+        /// Tries four registry values in turn, and the first one that reads 5 or less wins. The
+        /// starting 500 only marks "not found yet". If nothing qualifies, the result is 3.
+        /// </summary>
         static public int GetRingVolume()
         {
             //volume levels 1..5

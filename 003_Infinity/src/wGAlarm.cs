@@ -110,7 +110,7 @@ namespace Infinity
 
                     if (List[i] == null)
                         break;
-                    if ((object)List[i] == (object)ctrl)
+                    if (List[i] == ctrl)
                     {
                         found = true;
                     }
@@ -122,7 +122,7 @@ namespace Infinity
                 {
                     if (List[i] == null)
                         break;
-                    if ((object)List[i] == (object)ctrl)
+                    if (List[i] == ctrl)
                         return true;
                 }
                 return false;
@@ -131,14 +131,14 @@ namespace Infinity
             {
                 get
                 {
-                    int test = 0;
+                    int c = 0;
                     for (int i = 0; i < List.Length; i++)
                     {
                         if (List[i] == null)
                             break;
-                        test++;
+                        c++;
                     }
-                    return test;
+                    return c;
                 }
             }
             /// <summary>
@@ -149,12 +149,12 @@ namespace Infinity
             public void Sort()
             {
                 ArrayList m = new ArrayList();
-                int TestCount;
-                for (TestCount = 0; TestCount < List.Length; TestCount++)
+                int j;
+                for (j = 0; j < List.Length; j++)
                 {
-                    if (List[TestCount] == null)
+                    if (List[j] == null)
                         break;
-                    m.Add(List[TestCount]);
+                    m.Add(List[j]);
                 }
                 m.Sort();
 
@@ -317,7 +317,7 @@ namespace Infinity
                 MyArrayList m = new MyArrayList();
 
                 Microsoft.Win32.RegistryKey rka;
-                string Name, SL, AL;
+                string AlarmName, SecondLine, AlarmLine;
                 bool Enabled;
                 foreach (string k in rkg.GetSubKeyNames())
                 {
@@ -330,15 +330,15 @@ namespace Infinity
                     rka = rkg.OpenSubKey(k, false);
                     if (rka != null)
                     {
-                        Name = (string)rka.GetValue("Description", "");
-                        SL = (string)rka.GetValue("PluginSecondLine", "");
-                        AL = (string)rka.GetValue("PluginAlarmLine", "");
+                        AlarmName = (string)rka.GetValue("Description", "");
+                        SecondLine = (string)rka.GetValue("PluginSecondLine", "");
+                        AlarmLine = (string)rka.GetValue("PluginAlarmLine", "");
                         // A missing Active value counts as enabled. Convert.ToBoolean throws on
                         // any string other than "True" or "False" in any casing.
                         Enabled = Convert.ToBoolean((string)rka.GetValue("Active", "True"));
                         rka.Close();
 
-                        m.Add(new IAlarm(Name, SL, AL, Enabled));
+                        m.Add(new IAlarm(AlarmName, SecondLine, AlarmLine, Enabled));
                     }
                 }
                 // The new list is filled and sorted before it replaces MyList. Drawing therefore
@@ -373,12 +373,12 @@ namespace Infinity
         /// bytes; an empty array throws when bytes[0] is taken. Adding 1600 years shifts the raw
         /// tick count onto a starting point 1600 years later than DateTime's own start.
         /// </summary>
-        public unsafe bool GetNext(Microsoft.Win32.RegistryKey rk, string Name, ref DateTime value)
+        public unsafe bool GetNext(Microsoft.Win32.RegistryKey rk, string ValueName, ref DateTime value)
         {
             if (rk != null)
             {
                 object o;
-                if ((o = rk.GetValue(Name, null)) != null)
+                if ((o = rk.GetValue(ValueName, null)) != null)
                 {
                     byte[] bytes = (byte[])o;
 
@@ -488,11 +488,11 @@ namespace Infinity
             if (MyList.Count > Count)
                 Count = MyList.Count;
 
-            int t = 17;
+            int RowHeight = 17;
             if (ShowSecondLine)
-                t = 17 + 16;
+                RowHeight = 17 + 16;
 
-            int neededheight = 17 + 14 + Count * t;
+            int neededheight = 17 + 14 + Count * RowHeight;
             if (ShowTimeToNextAlarm)
                 neededheight += 17;
 
@@ -506,24 +506,24 @@ namespace Infinity
 
             if (Icon != null)
             {
-                GDRect t2 = new GDRect(DLeft + TopLeft.X - AScale.Scale(2), DTop + TopLeft.Y - AScale.Scale(12), DLeft + TopLeft.X + AScale.Scale(33), DTop + TopLeft.Y + AScale.Scale(23));
-                Surface.AlphaBlt(ref t2, Icon);
+                GDRect IconRect = new GDRect(DLeft + TopLeft.X - AScale.Scale(2), DTop + TopLeft.Y - AScale.Scale(12), DLeft + TopLeft.X + AScale.Scale(33), DTop + TopLeft.Y + AScale.Scale(23));
+                Surface.AlphaBlt(ref IconRect, Icon);
             }
 
             // The first row starts below the 17-pixel title plus 6 pixels of padding, below the
             // optional 17-pixel time-left row, and below 3 more pixels when second lines are
             // shown. This must match the offsets in DrawText so the icons line up with the text.
             // For example, row 1 with both options on starts at 23 + 17 + 3 + 33 = 76.
-            int t3 = 17 + 6;
-            if (ShowTimeToNextAlarm) t3 += 17;
-            if (ShowSecondLine) t3 += 3;
+            int RowTop = 17 + 6;
+            if (ShowTimeToNextAlarm) RowTop += 17;
+            if (ShowSecondLine) RowTop += 3;
             for (int i = 0; i < MyList.Count; i++)
             {
                 IAlarm alarm = MyList.List[i];
                 if (alarm == null)
                     break;
 
-                GDRect rect = new GDRect(DRight + TopLeft.X - AScale.Scale(22), DTop + TopLeft.Y + AScale.Scale(t3 + i * t), DRight + TopLeft.X - AScale.Scale(6), DTop + TopLeft.Y + AScale.Scale(t3 + i * t + 16));
+                GDRect rect = new GDRect(DRight + TopLeft.X - AScale.Scale(22), DTop + TopLeft.Y + AScale.Scale(RowTop + i * RowHeight), DRight + TopLeft.X - AScale.Scale(6), DTop + TopLeft.Y + AScale.Scale(RowTop + i * RowHeight + 16));
                 // Rows that would extend past the widget's bottom edge are not drawn. This is what
                 // happens when the height has been capped.
                 if (rect.Bottom > DBottom)
@@ -552,14 +552,14 @@ namespace Infinity
                 return;
             }
 
-            int Height = 17;
+            int RowHeight = 17;
             if (ShowSecondLine)
-                Height = 17 + 16;
+                RowHeight = 17 + 16;
 
-            int t = 17 + 6;
+            int RowTop = 17 + 6;
             if (ShowTimeToNextAlarm)
             {
-                rect = new System.Drawing.Rectangle(DLeft + TopLeft.X + AScale.Scale(6), DTop + TopLeft.Y + AScale.Scale(t), DWidth - AScale.Scale(12), AScale.Scale(17));
+                rect = new System.Drawing.Rectangle(DLeft + TopLeft.X + AScale.Scale(6), DTop + TopLeft.Y + AScale.Scale(RowTop), DWidth - AScale.Scale(12), AScale.Scale(17));
                 Gfx.DrawString(Translations[1], SmallFont, Color, rect, sf);
 
                 // Hours are not wrapped at 24, so an alarm 26 hours and 5 minutes away shows as
@@ -571,16 +571,16 @@ namespace Infinity
                 }
                 else
                     Gfx.DrawString("-:--", SmallFont, Color, rect, rsf);
-                t += 17;
+                RowTop += 17;
             }
-            if (ShowSecondLine) t += 3;
+            if (ShowSecondLine) RowTop += 3;
             for (int i = 0; i < MyList.Count; i++)
             {
                 IAlarm alarm = MyList.List[i];
                 if (alarm == null)
                     break;
 
-                rect = new System.Drawing.Rectangle(DLeft + TopLeft.X + AScale.Scale(6), DTop + TopLeft.Y + AScale.Scale(t + i * Height), DWidth - AScale.Scale(30), AScale.Scale(17));
+                rect = new System.Drawing.Rectangle(DLeft + TopLeft.X + AScale.Scale(6), DTop + TopLeft.Y + AScale.Scale(RowTop + i * RowHeight), DWidth - AScale.Scale(30), AScale.Scale(17));
                 if (rect.Bottom > DBottom)
                     break;
                 Gfx.DrawString(alarm.Name, SmallFont, Color, rect, sf);

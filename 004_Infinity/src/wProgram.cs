@@ -22,7 +22,7 @@ namespace Infinity {
             // the end caps around the text have room.
             set {
                 string t = value;
-                Graphics g = ((System.Windows.Forms.Control)AControl.Owner).CreateGraphics();
+                Graphics g = AControl.Owner.CreateGraphics();
                 int w = (int)g.MeasureString(t, TitleFont).Width;
                 // A title of length zero or one skips the loop, so an empty title still gets a
                 // width of eight scaled pixels.
@@ -97,11 +97,11 @@ namespace Infinity {
                 Program = (string)Key.GetValue("Program", Program);
                 // Default title is the file name without its last extension. For example,
                 // "\Windows\Start Menu\Notes.lnk" gives "Notes".
-                string v = Path.GetFileName(Program);
+                string DefaultTitle = Path.GetFileName(Program);
                 // Strips the extension only when the name contains a dot, because Substring with
                 // LastIndexOf returning -1 would throw.
-                if (v.Replace(".", "") != v) v = v.Substring(0, v.LastIndexOf("."));
-                ProgramTitle = (string)Key.GetValue("ProgramTitle", v);
+                if (DefaultTitle.Replace(".", "") != DefaultTitle) DefaultTitle = DefaultTitle.Substring(0, DefaultTitle.LastIndexOf("."));
+                ProgramTitle = (string)Key.GetValue("ProgramTitle", DefaultTitle);
                 // ShowTitle is stored as the text "True" or "False", matching what Save writes
                 // with ToString.
                 ShowTitle = Convert.ToBoolean((string)Key.GetValue("ShowTitle", ShowTitle.ToString()));
@@ -139,23 +139,22 @@ namespace Infinity {
             if (AlphaIcon == null && Program.ToLower().EndsWith(".lnk")) {
                 // The extension is cut by its length, so ".LNK" goes as well as ".lnk".
                 string NoExtension = Program.Substring(0, Program.Length - 4);
-                string Program2 = NoExtension.Substring(NoExtension.LastIndexOf("\\") + 1);
-                string Program3 = Program2;
+                string ShortcutName = NoExtension.Substring(NoExtension.LastIndexOf("\\") + 1);
+                string FolderAndName = ShortcutName;
                 if (Program.ToLower().EndsWith(".lnk")) {
                     try {
                         // For "\Windows\Start Menu\Programs\Games\Solitaire.lnk" this gives
                         // "Games\Solitaire". With only one backslash, LastIndexOf gets -1 as its
                         // start index and throws, so the catch falls back to the bare name.
-                        string defect = NoExtension.Substring(NoExtension.LastIndexOf("\\", NoExtension.LastIndexOf("\\") - 1) + 1);
-                        Program3 = defect;
+                        FolderAndName = NoExtension.Substring(NoExtension.LastIndexOf("\\", NoExtension.LastIndexOf("\\") - 1) + 1);
                     }
                     catch {
-                        Program3 = Program2;
+                        FolderAndName = ShortcutName;
                     }
                 }
 
-                RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Security\\Shell\\StartInfo\\Start\\" + Program3 + ".lnk", false);
-                if (Key == null) Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Security\\Shell\\StartInfo\\Start\\" + Program2 + ".lnk", false);
+                RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Security\\Shell\\StartInfo\\Start\\" + FolderAndName + ".lnk", false);
+                if (Key == null) Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Security\\Shell\\StartInfo\\Start\\" + ShortcutName + ".lnk", false);
 
                 if (Key != null) {
                     string IconPath = (string)Key.GetValue("Icon", "");
@@ -287,7 +286,7 @@ namespace Infinity {
             if (pOptions == null) {
                 pOptions = new wProgramOptions();
                 pOptions.Load();
-                InfinityForm.frmM.Pages.Add((APage)pOptions);
+                InfinityForm.frmM.Pages.Add(pOptions);
             }
             else pOptions.Position();
 

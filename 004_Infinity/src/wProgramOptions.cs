@@ -14,7 +14,7 @@ namespace Infinity {
         public wProgramOptions() {
             Name = "wProgramOptions";
             swProgramOptions.Name = "swProgramOptions";
-            SubPages.Add((ASubPage)swProgramOptions);
+            SubPages.Add(swProgramOptions);
 
             imgLeftButton = SharedGraphics.DockCancel;
             imgRightButton = SharedGraphics.DockOK;
@@ -124,32 +124,32 @@ namespace Infinity {
 
             if (AScale.IsLandscape) swProgramOptions.MovableRect = new Rectangle(0, ASkin.TaskbarHeight, AScale.FullWidth - 60, AScale.FullHeight - ASkin.TaskbarHeight);
             else swProgramOptions.MovableRect = new Rectangle(0, ASkin.TaskbarHeight, AScale.FullWidth, AScale.FullHeight - ASkin.TaskbarHeight - 44);
-            int mrw = swProgramOptions.MovableRect.Width;
+            int ctrlWidth = swProgramOptions.MovableRect.Width;
 
-            lblPath.Rectangle = new Rectangle(7, swProgramOptions.GetNextMovableY + 7, mrw - 14, 25);
+            lblPath.Rectangle = new Rectangle(7, swProgramOptions.GetNextMovableY + 7, ctrlWidth - 14, 25);
             swProgramOptions.Movable.Add(lblPath);
 
-            txtPath.Rectangle = new Rectangle(14, swProgramOptions.GetNextMovableY, mrw - 70, 30);
+            txtPath.Rectangle = new Rectangle(14, swProgramOptions.GetNextMovableY, ctrlWidth - 70, 30);
             swProgramOptions.Movable.Add(txtPath);
 
             // The browse button is aligned to the top of the text box, in the 56 pixels left
             // beside it.
-            btnPath.Rectangle = new Rectangle(mrw - 52, txtPath.Top, 45, 30);
+            btnPath.Rectangle = new Rectangle(ctrlWidth - 52, txtPath.Top, 45, 30);
             swProgramOptions.Movable.Add(btnPath);
 
-            chkTitle.Rectangle = new Rectangle(0, swProgramOptions.GetNextMovableY + 5, mrw, 44);
+            chkTitle.Rectangle = new Rectangle(0, swProgramOptions.GetNextMovableY + 5, ctrlWidth, 44);
             swProgramOptions.Movable.Add(chkTitle);
 
-            txtTitle.Rectangle = new Rectangle(14, swProgramOptions.GetNextMovableY, mrw - 28, 30);
+            txtTitle.Rectangle = new Rectangle(14, swProgramOptions.GetNextMovableY, ctrlWidth - 28, 30);
             swProgramOptions.Movable.Add(txtTitle);
 
-            lblImagePath.Rectangle = new Rectangle(7, swProgramOptions.GetNextMovableY, mrw - 14, 25);
+            lblImagePath.Rectangle = new Rectangle(7, swProgramOptions.GetNextMovableY, ctrlWidth - 14, 25);
             swProgramOptions.Movable.Add(lblImagePath);
 
-            txtImagePath.Rectangle = new Rectangle(14, swProgramOptions.GetNextMovableY, mrw - 70, 30);
+            txtImagePath.Rectangle = new Rectangle(14, swProgramOptions.GetNextMovableY, ctrlWidth - 70, 30);
             swProgramOptions.Movable.Add(txtImagePath);
 
-            btnImagePath.Rectangle = new Rectangle(mrw - 52, txtImagePath.Top, 45, 30);
+            btnImagePath.Rectangle = new Rectangle(ctrlWidth - 52, txtImagePath.Top, 45, 30);
             swProgramOptions.Movable.Add(btnImagePath);
 
             // A blank row that adds bottom padding after the last control.

@@ -98,10 +98,10 @@ namespace Infinity
 
             public void Remove(ITask ctrl)
             {
-                bool do_ = false;
+                bool found = false;
                 for (int i = 0; i < List.Length; i++)
                 {
-                    if (do_)
+                    if (found)
                     {
                         List[i - 1] = List[i];
                     }
@@ -109,7 +109,7 @@ namespace Infinity
                     // move down by one.
                     if (List[i] == null) break;
 
-                    if (List[i] == ctrl) do_ = true;
+                    if (List[i] == ctrl) found = true;
                 }
             }
 
@@ -360,25 +360,25 @@ namespace Infinity
         {
             // At least one row is reserved, so an empty list still has room for the empty-list
             // text.
-            int lc = 1;
-            if (MyList.Count > lc) lc = MyList.Count;
+            int Count = 1;
+            if (MyList.Count > Count) Count = MyList.Count;
 
             // Header of 31 units plus 17 per row. For example, 3 tasks give 31 + 51 = 82. The
             // result is then capped so the box does not reach below the movable area of the
             // subpage.
-            int tas = 31 + (lc * 17);
-            ASubPage SP = InfinityForm.frmM.CurrentSubpage;
-            if (tas + Top > SP.MovableRect.Bottom) tas = SP.MovableRect.Bottom - Top;
+            int neededheight = 31 + (Count * 17);
+            ASubPage SubPage = InfinityForm.frmM.CurrentSubpage;
+            if (neededheight + Top > SubPage.MovableRect.Bottom) neededheight = SubPage.MovableRect.Bottom - Top;
 
             // Height is assigned only when it changes.
-            if (tas != Height) Height = tas;
+            if (neededheight != Height) Height = neededheight;
 
             SharedGraphics.DrawWidgetBoxWithTitle(Surface, SRectangle(TopLeft));
 
             if (Icon != null)
             {
-                GDRect lData = new GDRect(DLeft + TopLeft.X - AScale.Scale(2), DTop + TopLeft.Y - AScale.Scale(12), DLeft + TopLeft.X + AScale.Scale(33), DTop + TopLeft.Y + AScale.Scale(23));
-                Surface.AlphaBlt(ref lData, Icon);
+                GDRect IconRect = new GDRect(DLeft + TopLeft.X - AScale.Scale(2), DTop + TopLeft.Y - AScale.Scale(12), DLeft + TopLeft.X + AScale.Scale(33), DTop + TopLeft.Y + AScale.Scale(23));
+                Surface.AlphaBlt(ref IconRect, Icon);
             }
 
             for (int k = 0; k < MyList.Count; k++)
@@ -388,22 +388,22 @@ namespace Infinity
 
                 // The icon column is 6 units wide. Rows start 23 units below the top, each 17
                 // tall, the same geometry DrawText uses.
-                GDRect lData = new GDRect(DLeft + TopLeft.X + AScale.Scale(3), DTop + TopLeft.Y + AScale.Scale(23 + k * 17), DLeft + TopLeft.X + AScale.Scale(9), DTop + TopLeft.Y + AScale.Scale(23 + (k + 1) * 17));
+                GDRect rect = new GDRect(DLeft + TopLeft.X + AScale.Scale(3), DTop + TopLeft.Y + AScale.Scale(23 + k * 17), DLeft + TopLeft.X + AScale.Scale(9), DTop + TopLeft.Y + AScale.Scale(23 + (k + 1) * 17));
                 // Stops at the first row that would end below the box, which happens when the
                 // height was capped above.
-                if (lData.Bottom > DBottom) return;
+                if (rect.Bottom > DBottom) return;
 
                 if (t.Importance == 0)
                 {
-                    Surface.AlphaBlt(ref lData, Low);
+                    Surface.AlphaBlt(ref rect, Low);
                 }
                 else if (t.Importance == 1)
                 {
-                    Surface.AlphaBlt(ref lData, Normal);
+                    Surface.AlphaBlt(ref rect, Normal);
                 }
                 else if (t.Importance == 2)
                 {
-                    Surface.AlphaBlt(ref lData, High);
+                    Surface.AlphaBlt(ref rect, High);
                 }
             }
         }
@@ -411,13 +411,13 @@ namespace Infinity
         public override void DrawText(Graphics Gfx, Point TopLeft)
         {
             // The header title sits right of the 35-unit icon area.
-            Rectangle lRect = new Rectangle(DLeft + TopLeft.X + AScale.Scale(35), DTop + TopLeft.Y, DWidth - AScale.Scale(23), AScale.Scale(23));
-            Gfx.DrawString(Translations[0], BigFont, Color, (RectangleF)lRect, sf);
+            Rectangle rect = new Rectangle(DLeft + TopLeft.X + AScale.Scale(35), DTop + TopLeft.Y, DWidth - AScale.Scale(23), AScale.Scale(23));
+            Gfx.DrawString(Translations[0], BigFont, Color, rect, sf);
 
             if (MyList.Count < 1)
             {
-                lRect = new Rectangle(DLeft + TopLeft.X + AScale.Scale(6), DTop + TopLeft.Y + AScale.Scale(23), DWidth - AScale.Scale(12), AScale.Scale(17));
-                Gfx.DrawString(Translations[1], SmallFont, Color, (RectangleF)lRect, sf);
+                rect = new Rectangle(DLeft + TopLeft.X + AScale.Scale(6), DTop + TopLeft.Y + AScale.Scale(23), DWidth - AScale.Scale(12), AScale.Scale(17));
+                Gfx.DrawString(Translations[1], SmallFont, Color, rect, sf);
                 return;
             }
 
@@ -426,19 +426,18 @@ namespace Infinity
                 ITask t = MyList.List[k];
                 if (t == null) return;
 
-                lRect = new Rectangle(DLeft + TopLeft.X + AScale.Scale(11), DTop + TopLeft.Y + AScale.Scale(23 + k * 17), DWidth - AScale.Scale(17), AScale.Scale(17));
-                if(lRect.Bottom > DBottom) return;
+                rect = new Rectangle(DLeft + TopLeft.X + AScale.Scale(11), DTop + TopLeft.Y + AScale.Scale(23 + k * 17), DWidth - AScale.Scale(17), AScale.Scale(17));
+                if(rect.Bottom > DBottom) return;
 
-                Gfx.DrawString(t.Name, SmallFont, Color, (RectangleF)lRect, sf);
+                Gfx.DrawString(t.Name, SmallFont, Color, rect, sf);
 
                 // A date is shown only when it is today or later. A past or missing date prints
                 // nothing.
-                int com = t.DueDate.CompareTo(DateTime.Now.Date);
-                if (com >= 0)
+                if (t.DueDate.CompareTo(DateTime.Now.Date) >= 0)
                 {
                     // Drawn in the same rectangle as the name but right-aligned through rsf, so a
                     // long name can run under the date.
-                    Gfx.DrawString(t.DueDate.ToShortDateString(), SmallFont, Color, (RectangleF)lRect, rsf);
+                    Gfx.DrawString(t.DueDate.ToShortDateString(), SmallFont, Color, rect, rsf);
                 }
             }
         }

@@ -453,9 +453,9 @@ namespace Infinity
             /// raw codes share one image, and any code not listed maps to 999, which is also used
             /// as a file name.
             /// </summary>
-            private int ParseWeatherCode(int snake)
+            private int ParseWeatherCode(int input)
             {
-                switch (snake)
+                switch (input)
                 {
                     case 0:
                         return 0;

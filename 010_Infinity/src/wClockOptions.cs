@@ -179,34 +179,34 @@ namespace Infinity
       else
         swClockOptions.MovableRect = new Rectangle(0, ASkin.TaskbarHeight, AScale.FullWidth, AScale.FullHeight - ASkin.TaskbarHeight - 44);
 
-      int i = swClockOptions.MovableRect.Width;
+      int ctrlWidth = swClockOptions.MovableRect.Width;
 
-      lblLayout.Rectangle = new Rectangle(7, swClockOptions.GetNextMovableY + 7, i - 14, 25);
+      lblLayout.Rectangle = new Rectangle(7, swClockOptions.GetNextMovableY + 7, ctrlWidth - 14, 25);
 
       swClockOptions.Movable.Add(lblLayout);
 
       imgLayout.Top = swClockOptions.GetNextMovableY + 7;
 
       // Centres the preview using the width set by the layout selection.
-      imgLayout.Left = i / 2 - imgLayout.Width / 2;
+      imgLayout.Left = ctrlWidth / 2 - imgLayout.Width / 2;
 
       swClockOptions.Movable.Add(imgLayout);
 
-      drpLayout.Rectangle = new Rectangle(21, swClockOptions.GetNextMovableY + 7, i - 42, 30);
+      drpLayout.Rectangle = new Rectangle(21, swClockOptions.GetNextMovableY + 7, ctrlWidth - 42, 30);
 
       swClockOptions.Movable.Add(drpLayout);
 
-      lblDatePattern.Rectangle = new Rectangle(7, swClockOptions.GetNextMovableY + 7, i - 14, 25);
+      lblDatePattern.Rectangle = new Rectangle(7, swClockOptions.GetNextMovableY + 7, ctrlWidth - 14, 25);
 
       swClockOptions.Movable.Add(lblDatePattern);
 
-      drpDatePattern.Rectangle = new Rectangle(21, swClockOptions.GetNextMovableY, i - 42, 30);
+      drpDatePattern.Rectangle = new Rectangle(21, swClockOptions.GetNextMovableY, ctrlWidth - 42, 30);
 
       swClockOptions.Movable.Add(drpDatePattern);
 
       chkWeather.Top = swClockOptions.GetNextMovableY + 7;
 
-      chkWeather.Width = i;
+      chkWeather.Width = ctrlWidth;
 
       swClockOptions.Movable.Add(chkWeather);
 

@@ -32,7 +32,7 @@ namespace Infinity
             {
                 AScale.SetRatio();
                 AScale.SetLandscape();
-                // Host mend: X has no device taskbar and its work area leaves (next to) none, so the
+                // X has no device taskbar and its work area leaves (next to) none, so the
                 // overlay taskbar takes the device's height.
                 if (Variables.TaskbarHeight < AScale.Scale(18))
                     Variables.TaskbarHeight = AScale.Scale(ASkin.TaskbarHeight);

@@ -245,7 +245,7 @@ namespace Infinity
                                 {
                                     // Images are loaded only if they are not already loaded, so
                                     // repeated calls from page changes do not reload them. Load
-                                    // errors leave the image empty. Host mend: libgdiplus takes '/' only.
+                                    // errors leave the image empty. libgdiplus takes '/' only.
                                     if (((CImage)Item).BImage == null)
                                     {
                                         ((CImage)Item).BImage = new Bitmap(Item.Name.Replace('\\', '/'));

@@ -122,7 +122,7 @@ namespace Infinity
         private static int GetCurrentThreadID()
         {
             // Read TLS data at SYSHANDLE_OFFSET
-            uint dwTlsPtr = (uint)(AHook.GetCPUArchitecture() == PROCESSOR_ARCHITECTURE.PROCESSOR_ARCHITECTURE_ARM ? PUserKDataARM : PUserKDataX86);
+            uint dwTlsPtr = AHook.GetCPUArchitecture() == PROCESSOR_ARCHITECTURE.PROCESSOR_ARCHITECTURE_ARM ? PUserKDataARM : PUserKDataX86;
             IntPtr ptr_threadID = new IntPtr((int)dwTlsPtr + SYSHANDLE_OFFSET);
             return Marshal.ReadInt32(ptr_threadID, SH_CURTHREAD * 4);
         }

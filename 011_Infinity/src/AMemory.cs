@@ -28,7 +28,7 @@ namespace Infinity
         {
             bool value = true;
             // dwLength must be the struct size, which is 8 uints × 4 bytes = 32.
-            memStatus.dwLength = (uint)32;
+            memStatus.dwLength = 32;
             try
             {
                 // The catch turns a failed P/Invoke into a false result instead of an exception.
@@ -47,13 +47,12 @@ namespace Infinity
 
             if (GetMemoryStatus(ref memStatus))
             {
-                Double avail1 = (Double)memStatus.dwAvailPhys;
-                Double total = (Double)memStatus.dwTotalPhys;
+                Double avail = memStatus.dwAvailPhys;
+                Double total = memStatus.dwTotalPhys;
                 // For example, 20 of 64 MB available gives 31.3%. When the call fails, the result
                 // is "0.0%" rather than an error.
-                Double avail = (avail1 / total) * 100;
-                String value = avail.ToString("0.0") + "%";
-                return value;
+                Double percent = (avail / total) * 100;
+                return percent.ToString("0.0") + "%";
             }
             else
                 return (0).ToString("0.0") + "%";
@@ -65,13 +64,12 @@ namespace Infinity
 
             if (GetMemoryStatus(ref memStatus))
             {
-                Double avail1 = (Double)memStatus.dwAvailPhys;
-                Double total = (Double)memStatus.dwTotalPhys;
+                Double avail = memStatus.dwAvailPhys;
+                Double total = memStatus.dwTotalPhys;
                 // Rounded to whole percent, unlike FreeRAMPercent. For example, 20 of 64 MB gives
                 // "69%".
-                Double avail = (1 - (avail1 / total)) * 100;
-                String value = avail.ToString("0") + "%";
-                return value;
+                Double percent = (1 - (avail / total)) * 100;
+                return percent.ToString("0") + "%";
             }
             else
                 return (0).ToString("0.0") + "%";
@@ -83,10 +81,9 @@ namespace Infinity
 
             if (GetMemoryStatus(ref memStatus))
             {
-                Double avail = (Double)memStatus.dwAvailPhys;
+                Double avail = memStatus.dwAvailPhys;
                 // Bytes to megabytes. For example, 20971520 gives "20.0 Mb".
-                Double value = (avail / 1024d / 1024d);
-                return value.ToString("0.0") + " Mb";
+                return (avail / 1024d / 1024d).ToString("0.0") + " Mb";
             }
             else
                 return "unknown";

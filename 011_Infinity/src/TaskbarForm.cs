@@ -264,7 +264,6 @@ namespace Infinity
         }
         private void TaskbarForm_MouseUp(object sender, MouseEventArgs e)
         {
-            Rectangle mRect = new Rectangle(e.X, e.Y, 3, 3);
             // The left 75 scaled pixels act as the start-menu zone. Any pending page scroll offset
             // is zeroed first, so the page does not jump when the menu toggles.
             if (e.X < AScale.Scale(75))
@@ -327,16 +326,15 @@ namespace Infinity
             this.Location = new Point(0, 0);
 
             // The window style and the extended style are written each through its own index.
-            uint styles1 = (uint)WS_POPUP;
-            SetWindowLong(this.Handle, GWL_STYLE, styles1);
-            SetWindowLong(this.Handle, GWL_EXSTYLE, (uint)(WS_EX_ABOVESTARTUP | WS_EX_TOPMOST));
+            SetWindowLong(this.Handle, GWL_STYLE, WS_POPUP);
+            SetWindowLong(this.Handle, GWL_EXSTYLE, WS_EX_ABOVESTARTUP | WS_EX_TOPMOST);
         }
 
         /// <summary>
         /// Left empty so the background is never erased, which avoids flicker. OnPaint covers the
         /// whole client area.
         /// </summary>
-        protected override void OnPaintBackground(PaintEventArgs paintg)
+        protected override void OnPaintBackground(PaintEventArgs e)
         {
         }
         protected override void OnPaint(PaintEventArgs e)
@@ -364,7 +362,7 @@ namespace Infinity
 
             // Copies the composed off-screen buffer to the screen in one blit. The DCs are
             // released in reverse order of acquisition, then the surface is freed.
-            BitBlt(pScreen, 0, 0, this.Width, this.Height, pBuffer, 0, 0, 13369376);
+            BitBlt(pScreen, 0, 0, this.Width, this.Height, pBuffer, 0, 0, 0xCC0020/*SRCCOPY*/);
 
             gs.ReleaseDC(pBuffer);
             e.Graphics.ReleaseHdc(pScreen);

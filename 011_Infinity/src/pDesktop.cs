@@ -134,7 +134,7 @@ namespace Infinity
                             bool Exists = false;
                             for (int iExists = 0; iExists < SubPages.Count; iExists++)
                             {
-                                ASubPage aSubPage = (ASubPage)SubPages.List[iExists];
+                                ASubPage aSubPage = SubPages.List[iExists];
                                 if (aSubPage == null)
                                     break;
                                 int iMin = Convert.ToInt32(aSubPage.Name);
@@ -182,7 +182,7 @@ namespace Infinity
 
                 for (int iSubPage = 0; iSubPage < SubPages.Count; iSubPage++)
                 {
-                    ASubPage aSubPage = (ASubPage)SubPages.List[iSubPage];
+                    ASubPage aSubPage = SubPages.List[iSubPage];
                     if (aSubPage == null)
                         break;
                     int iSP = Convert.ToInt32(aSubPage.Name);
@@ -225,7 +225,7 @@ namespace Infinity
             // first. This falls back to 0 if "000" is absent.
             for (int i = 0; i < SubPages.Count; i++)
             {
-                ASubPage aSubPage = (ASubPage)SubPages.List[i];
+                ASubPage aSubPage = SubPages.List[i];
                 if (aSubPage == null)
                     break;
                 if (aSubPage.Name == "000")
@@ -280,7 +280,7 @@ namespace Infinity
         {
             for (int i = 0; i < SubPages.Count; i++)
             {
-                ASubPage aSubPage = (ASubPage)SubPages.List[i];
+                ASubPage aSubPage = SubPages.List[i];
                 if (aSubPage == null)
                     return;
                 if (AScale.IsLandscape)
@@ -292,7 +292,7 @@ namespace Infinity
 
                 for (int ii = 0; ii < aSubPage.Movable.Count; ii++)
                 {
-                    AControl aControl = (AControl)aSubPage.Movable.List[ii];
+                    AControl aControl = aSubPage.Movable.List[ii];
                     if (aControl == null) break;
                     // Left and top are clamped before bottom and right, so a widget larger than
                     // the area ends up aligned to the bottom-right.
@@ -461,7 +461,7 @@ namespace Infinity
 
                 for (int iSubPage = 0; iSubPage < SubPages.Count; iSubPage++)
                 {
-                    ASubPage aSubPage = (ASubPage)SubPages.List[iSubPage];
+                    ASubPage aSubPage = SubPages.List[iSubPage];
                     if (aSubPage == null)
                         break;
                     int iSP = Convert.ToInt32(aSubPage.Name);
@@ -494,7 +494,7 @@ namespace Infinity
                         int cSubPage = 0;
                         for (int i = 0; i < SubPages.Count; i++)
                         {
-                            ASubPage aSubPage = (ASubPage)SubPages.List[i];
+                            ASubPage aSubPage = SubPages.List[i];
                             if (aSubPage == null)
                                 break;
                             if (aSubPage == this.CurrentSubpage)
@@ -506,7 +506,7 @@ namespace Infinity
                         }
                         try
                         {
-                            if (((ASubPage)SubPages.List[iSubPage + 1]).Movable.Count < 1)
+                            if (SubPages.List[iSubPage + 1].Movable.Count < 1)
                                 SubPages.RemoveAt(iSubPage + 1);
                         }
                         catch { };
@@ -536,7 +536,7 @@ namespace Infinity
                         int cSubPage = 0;
                         for (int i = 0; i < SubPages.Count; i++)
                         {
-                            ASubPage aSubPage = (ASubPage)SubPages.List[i];
+                            ASubPage aSubPage = SubPages.List[i];
                             if (aSubPage == null)
                                 break;
                             if (aSubPage == this.CurrentSubpage)
@@ -551,7 +551,7 @@ namespace Infinity
                             // Mirror of the right-edge case: the empty neighbour to the left is
                             // removed, which shifts this page down one index. Index -1 throws and
                             // is ignored.
-                            if (((ASubPage)SubPages.List[iSubPage - 1]).Movable.Count < 1)
+                            if (SubPages.List[iSubPage - 1].Movable.Count < 1)
                             {
                                 SubPages.RemoveAt(iSubPage - 1);
                                 CurSPage--;

@@ -823,7 +823,7 @@ namespace Infinity
                         // The more and less images are built on the right-hand 22-pixel slice of
                         // the bar image, so they blend into the header.
                         if (imgBar != null)
-                            imgMore.Blt(rect, (GapiSurface)imgBar, new GDRect(imgBar.Width - imgMore.Width, 0, imgBar.Width, imgBar.Height));
+                            imgMore.Blt(rect, imgBar, new GDRect(imgBar.Width - imgMore.Width, 0, imgBar.Width, imgBar.Height));
                         if (img != null)
                             imgMore.AlphaBlt(ref rect, img);
                     }
@@ -837,7 +837,7 @@ namespace Infinity
                         imgLess.FillRect(ASkin.BGColor);
                         GDRect rect = new GDRect(0, 0, imgLess.Width, imgLess.Height);
                         if (imgBar != null)
-                            imgLess.Blt(rect, (GapiSurface)imgBar, new GDRect(imgBar.Width - imgLess.Width, 0, imgBar.Width, imgBar.Height));
+                            imgLess.Blt(rect, imgBar, new GDRect(imgBar.Width - imgLess.Width, 0, imgBar.Width, imgBar.Height));
                         if (img != null)
                             imgLess.AlphaBlt(ref rect, img);
                     }
@@ -853,7 +853,7 @@ namespace Infinity
                         // rectangle takes its size from imgLess, which has the same 22-by-30 size.
                         GDRect rect = new GDRect(0, 0, imgLess.Width, imgLess.Height);
                         if (imgBar != null)
-                            imgCircle.Blt(rect, (GapiSurface)imgBar, new GDRect(imgBar.Width - imgLess.Width - imgCircle.Width, 0, imgBar.Width - imgLess.Width, imgBar.Height));
+                            imgCircle.Blt(rect, imgBar, new GDRect(imgBar.Width - imgLess.Width - imgCircle.Width, 0, imgBar.Width - imgLess.Width, imgBar.Height));
                         if (img != null)
                             imgCircle.AlphaBlt(ref rect, img);
                     }
@@ -863,23 +863,23 @@ namespace Infinity
             public override void DrawGfx(GapiSurface Surface, Point TopLeft)
             {
                 if (imgBar != null)
-                    Surface.Blt(new GDRect(DLeft + TopLeft.X, DTop + TopLeft.Y, DRight + TopLeft.X, DTop + TopLeft.Y + AScale.Scale(30)), (GapiSurface)imgBar);
+                    Surface.Blt(new GDRect(DLeft + TopLeft.X, DTop + TopLeft.Y, DRight + TopLeft.X, DTop + TopLeft.Y + AScale.Scale(30)), imgBar);
 
                 if (Movable.Count > 0 && ShowCircle && imgCircle != null && imgLess != null)
-                    Surface.BltFast(DRight - imgLess.Width - imgCircle.Width + TopLeft.X, DTop + TopLeft.Y, (GapiSurface)imgCircle);
+                    Surface.BltFast(DRight - imgLess.Width - imgCircle.Width + TopLeft.X, DTop + TopLeft.Y, imgCircle);
 
                 // The image drawn here is chosen by collapse state. When the bar is expanded, its
                 // children are drawn 31 scaled pixels below the bar's top.
                 if (Movable.Count > 0 && Collapsed && imgLess != null)
-                    Surface.BltFast(DRight - imgLess.Width + TopLeft.X, DTop + TopLeft.Y, (GapiSurface)imgLess);
+                    Surface.BltFast(DRight - imgLess.Width + TopLeft.X, DTop + TopLeft.Y, imgLess);
                 else if (Movable.Count > 0 && !Collapsed && imgMore != null)
                 {
-                    Surface.BltFast(DRight - imgMore.Width + TopLeft.X, DTop + TopLeft.Y, (GapiSurface)imgMore);
+                    Surface.BltFast(DRight - imgMore.Width + TopLeft.X, DTop + TopLeft.Y, imgMore);
 
                     Point NewPoint = new Point(TopLeft.X, TopLeft.Y + DTop + AScale.Scale(31));
                     for (int i = 0; i < Movable.Count; i++)
                         if (Movable.List[i] != null && Movable.List[i].Visible)
-                            Movable.List[i].DrawGfx((GapiSurface)Surface, NewPoint);
+                            Movable.List[i].DrawGfx(Surface, NewPoint);
                 }
 
                 if (imgLeft != null)

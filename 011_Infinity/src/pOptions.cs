@@ -276,7 +276,7 @@ namespace Infinity
 			AControl.Owner.ShowPage(InfinityForm.frmM.PageID("pTheme"));
         }
 
-        private new void lblExit_MouseUp(object sender, MouseEventArgs e, bool Movable)
+        private void lblExit_MouseUp(object sender, MouseEventArgs e, bool Movable)
 		{
 			// The flag is set before closing, so code that checks it can treat this close as a
 			// real exit.

@@ -40,20 +40,20 @@ namespace Infinity {
 
 			//Background
 			if (Background != null && (CurPage.Name == "pDesktop" || (CurPage.Name == "pLockscreen" && pLockscreen.EditMode))) {
-				GDRect runtimeVar_Rect1 = GDRect;
+				GDRect Rect = GDRect;
 				// Width >= Height means portrait. The "_L" images are for landscape.
 				if (Width >= Height) {
-					Surface.AlphaBlt(ref runtimeVar_Rect1, Background);
+					Surface.AlphaBlt(ref Rect, Background);
 				}
 				else {
-					Surface.AlphaBlt(ref runtimeVar_Rect1, Background_L);
+					Surface.AlphaBlt(ref Rect, Background_L);
 				}
 			} else if (SolidBackground != null && CurPage.Name != "pDesktop") {
-				GDRect runtimeVar_Rect2 = GDRect;
+				GDRect Rect = GDRect;
 				if (Width >= Height) {
-					Surface.AlphaBlt(ref runtimeVar_Rect2, SolidBackground);
+					Surface.AlphaBlt(ref Rect, SolidBackground);
 				} else {
-					Surface.AlphaBlt(ref runtimeVar_Rect2, SolidBackground_L);
+					Surface.AlphaBlt(ref Rect, SolidBackground_L);
 				}
 			}
 
@@ -63,19 +63,19 @@ namespace Infinity {
 				// Buttons are 45 skin units square before scaling. The portrait left button is
 				// placed from the left edge.
 				if (Width >= Height) {
-					GDRect runtimeVar_Rect3 = new GDRect(
+					GDRect Rect = new GDRect(
 						DLeft + AScale.Scale(ASkin.LeftSoftkey.X), DTop + AScale.Scale(ASkin.LeftSoftkey.Y),
 						DLeft + AScale.Scale(ASkin.LeftSoftkey.X + 45), DTop + AScale.Scale(ASkin.LeftSoftkey.Y + 45)
 					);
-					Surface.AlphaBlt(ref runtimeVar_Rect3, CurPage.imgLeftButton);
+					Surface.AlphaBlt(ref Rect, CurPage.imgLeftButton);
 				} else {
 					// In landscape the left button uses TopSoftkey and is placed from the right
 					// edge.
-					GDRect runtimeVar_Rect4 = new GDRect(
+					GDRect Rect = new GDRect(
 						DRight - AScale.Scale(ASkin.TopSoftkey.X), DTop + AScale.Scale(ASkin.TopSoftkey.Y),
 						DRight - AScale.Scale(ASkin.TopSoftkey.X - 45), DTop + AScale.Scale(ASkin.TopSoftkey.Y + 45)
 					);
-					Surface.AlphaBlt(ref runtimeVar_Rect4, CurPage.imgLeftButton);
+					Surface.AlphaBlt(ref Rect, CurPage.imgLeftButton);
 				}
 			}
 
@@ -84,19 +84,19 @@ namespace Infinity {
 				if (Width >= Height) {
 					// Placed from the right edge. With RightSoftkey.X = 50, it spans from DRight -
 					// Scale(50) to DRight - Scale(5).
-					GDRect runtimeVar_Rect5 = new GDRect(
+					GDRect Rect = new GDRect(
 						DRight - AScale.Scale(ASkin.RightSoftkey.X), DTop + AScale.Scale(ASkin.RightSoftkey.Y),
 						DRight - AScale.Scale(ASkin.RightSoftkey.X - 45), DTop + AScale.Scale(ASkin.RightSoftkey.Y + 45)
 					);
-					Surface.AlphaBlt(ref runtimeVar_Rect5, CurPage.imgRightButton);
+					Surface.AlphaBlt(ref Rect, CurPage.imgRightButton);
 				} else {
 					// In landscape the right button uses BottomSoftkey and is placed from the
 					// bottom-right corner.
-					GDRect runtimeVar_Rect6 = new GDRect(
+					GDRect Rect = new GDRect(
 						DRight - AScale.Scale(ASkin.BottomSoftkey.X), DBottom - AScale.Scale(ASkin.BottomSoftkey.Y),
 						DRight - AScale.Scale(ASkin.BottomSoftkey.X - 45), DBottom - AScale.Scale(ASkin.BottomSoftkey.Y - 45)
 					);
-					Surface.AlphaBlt(ref runtimeVar_Rect6, CurPage.imgRightButton);
+					Surface.AlphaBlt(ref Rect, CurPage.imgRightButton);
 				}
 			}
 		}

@@ -109,7 +109,7 @@ namespace Infinity
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && ( (System.Object)components != null))
+            if (disposing && (components != null))
             {
                 components.Dispose();
             }
@@ -285,7 +285,7 @@ namespace Infinity
             Invalidate(Taskbar.DRectangle);
         }
 
-        protected override void OnPaintBackground(PaintEventArgs paintg)
+        protected override void OnPaintBackground(PaintEventArgs e)
         {
 
         }
@@ -364,7 +364,7 @@ namespace Infinity
                     // pixels per ms. For example, Speed 95 over SpeedUnit 50 is 1.9 px/ms, and 30
                     // ms since the last step moves the content 57 px. Without a speed sample yet
                     // (SpeedUnit zero) the step is zero.
-                    double y = SpeedUnit == 0 ? 0 : Speed / (double)SpeedUnit * (double)(NTickCount - LastSpeedCheck);
+                    double y = SpeedUnit == 0 ? 0 : Speed / SpeedUnit * (NTickCount - LastSpeedCheck);
                     // Friction: every 85 ms or more the speed drops to 82 % of its value. From 95
                     // that gives about 78, then 64, then 52.
                     if (NTickCount - LastSpeedReduce >= 85)
@@ -381,8 +381,8 @@ namespace Infinity
                     // step is at least Scale(30) px so the return never crawls.
                     if (y2 + frmM.CurrentSubpage.DGetNextMovableY < AScale.Scale(frmM.CurrentSubpage.MovableRect.Bottom))
                     {
-                        if (y < AScale.Scale(Anim_FrameDuration))
-                            y = AScale.Scale(Anim_FrameDuration);
+                        if (y < AScale.Scale(30))
+                            y = AScale.Scale(30);
                         frmM.CurrentSubpage.MouseMoveTopLeft.Y += (int)(y + 0.5);
                         if (frmM.CurrentSubpage.MouseMoveTopLeft.Y + frmM.CurrentSubpage.DGetNextMovableY >=
                             AScale.Scale(frmM.CurrentSubpage.MovableRect.Bottom))
@@ -396,8 +396,8 @@ namespace Infinity
                     }
                     else if (y2 > 0)
                     {
-                        if (y < AScale.Scale(Anim_FrameDuration))
-                            y = AScale.Scale(Anim_FrameDuration);
+                        if (y < AScale.Scale(30))
+                            y = AScale.Scale(30);
                         frmM.CurrentSubpage.MouseMoveTopLeft.Y -= (int)(y + 0.5);
                         if (frmM.CurrentSubpage.MouseMoveTopLeft.Y <= 0)
                         {
@@ -465,7 +465,7 @@ namespace Infinity
                     if ((LastSpeedCheck < LastSpeed) || (LastSpeed == 0))
                         LastSpeedCheck = LastSpeed;
                     int NTickCount = System.Environment.TickCount;
-                    double y = SpeedUnit == 0 ? 0 : Speed / (double)SpeedUnit * (double)(NTickCount - LastSpeedCheck);
+                    double Step = SpeedUnit == 0 ? 0 : Speed / SpeedUnit * (NTickCount - LastSpeedCheck);
                     if (NTickCount - LastSpeedReduce >= 85)
                     {
                         // Horizontal friction is milder than vertical: 90 % every 85 ms.
@@ -474,7 +474,7 @@ namespace Infinity
                     }
                     // Minimum slide step is Scale(25) px per frame, so a slow release still
                     // finishes the page flip quickly.
-                    if (y < AScale.Scale(25)) y = AScale.Scale(25);
+                    if (Step < AScale.Scale(25)) Step = AScale.Scale(25);
                     LastSpeedCheck = NTickCount;
                     int x = frmM.CurrentSubpage.MouseMoveTopLeft.X;
                     if (x < 0)
@@ -484,7 +484,7 @@ namespace Infinity
                         // springs back.
                         if ((x < -(AScale.DFullWidth / 4)) && (frmM.CurrentPage.CurSPage < frmM.CurrentPage.SubPages.Count - 1))
                         {
-                            frmM.CurrentSubpage.MouseMoveTopLeft.X -= (int)(y + 0.5);
+                            frmM.CurrentSubpage.MouseMoveTopLeft.X -= (int)(Step + 0.5);
                             if (frmM.CurrentSubpage.MouseMoveTopLeft.X <= -AScale.DFullWidth)
                             {
                                 // After a full width of travel, the next subpage becomes current
@@ -496,7 +496,7 @@ namespace Infinity
                         }
                         else
                         {
-                            frmM.CurrentSubpage.MouseMoveTopLeft.X += (int)(y + 0.5);
+                            frmM.CurrentSubpage.MouseMoveTopLeft.X += (int)(Step + 0.5);
                             if (frmM.CurrentSubpage.MouseMoveTopLeft.X >= 0)
                             {
                                 frmM.CurrentSubpage.MouseMoveTopLeft.X = 0;
@@ -510,7 +510,7 @@ namespace Infinity
                         // previous subpage present moves back one subpage.
                         if ((x > AScale.DFullWidth / 4) && (frmM.CurrentPage.CurSPage > 0))
                         {
-                            frmM.CurrentSubpage.MouseMoveTopLeft.X += (int)(y + 0.5);
+                            frmM.CurrentSubpage.MouseMoveTopLeft.X += (int)(Step + 0.5);
                             if (frmM.CurrentSubpage.MouseMoveTopLeft.X >= AScale.DFullWidth)
                             {
                                 frmM.CurrentPage.CurSPage--;
@@ -520,7 +520,7 @@ namespace Infinity
                         }
                         else
                         {
-                            frmM.CurrentSubpage.MouseMoveTopLeft.X -= (int)(y + 0.5);
+                            frmM.CurrentSubpage.MouseMoveTopLeft.X -= (int)(Step + 0.5);
                             if (frmM.CurrentSubpage.MouseMoveTopLeft.X <= 0)
                             {
                                 frmM.CurrentSubpage.MouseMoveTopLeft.X = 0;
@@ -650,7 +650,7 @@ namespace Infinity
                                 int SPL = pDesktop.SubPages.List[pDesktop.CurSPage].MouseMoveTopLeft.X;
                                 if (SPL != 0)
                                 {
-                                    Left += (int)(((double)Each / (double)Display.Width) * (double)SPL * -1.0 + 0.5);
+                                    Left += (int)(((double)Each / Display.Width) * SPL * -1.0 + 0.5);
                                 }
                             }
                             else
@@ -1121,7 +1121,7 @@ namespace Infinity
             LoadingStage++;
             FullInvalidate();
             // Stops loading after stage 30 even if the stage sequence does not end it first.
-            if (LoadingStage > Anim_FrameDuration)
+            if (LoadingStage > 30)
             {
                 IsLoading = false;
                 tmrStart.Enabled = false;
@@ -1195,7 +1195,7 @@ namespace Infinity
                             int SPL = pDesktop.SubPages.List[pDesktop.CurSPage].MouseMoveTopLeft.X;
                             if (SPL != 0)
                             {
-                                Left += (int)(((double)Each / (double)Display.Width) * (double)SPL * -1.0 + 0.5);
+                                Left += (int)(((double)Each / Display.Width) * SPL * -1.0 + 0.5);
                             }
                         }
                         else
@@ -1422,7 +1422,7 @@ namespace Infinity
                     {
                         // This condition is true whenever Pages exists, so in practice every
                         // top-most control, the page indicator included, receives the press.
-                        if ((Pages != null) || (Ctrl != (AControl)Pages))
+                        if ((Pages != null) || (Ctrl != Pages))
                         {
                             Ctrl.OnMouseDown(e, false);
                             Invalidate(Ctrl.DRectangle);
@@ -1588,8 +1588,8 @@ namespace Infinity
                                 x = e.X - SlideStart.X;
                                 // Snaps the dragged widget to a Scale(5) grid by rounding. With a
                                 // 5 px grid, 37 becomes 35 and 38 becomes 40.
-                                gx =  (int)(((double)(SlidePosStart.X + x ) / (double)AScale.Scale(5)) + 0.5) * AScale.Scale(5);
-                                gy =  (int)(((double)(SlidePosStart.Y + y ) / (double)AScale.Scale(5)) + 0.5) * AScale.Scale(5);
+                                gx =  (int)(((double)(SlidePosStart.X + x ) / AScale.Scale(5)) + 0.5) * AScale.Scale(5);
+                                gy =  (int)(((double)(SlidePosStart.Y + y ) / AScale.Scale(5)) + 0.5) * AScale.Scale(5);
                                 // Keeps the whole widget inside the movable area.
                                 if (gx < CurS.DMovableRect.Left)
                                     gx = CurS.DMovableRect.Left;
@@ -1615,8 +1615,8 @@ namespace Infinity
                         // taken off the finger position.
                         y = e.Y - SlideStart.Y - CurS.MouseMoveTopLeft.Y;
                         x = e.X - SlideStart.X - CurS.MouseMoveTopLeft.X;
-                        gx = (int)(((double)(SlidePosStart.X + x) / (double)AScale.Scale(5)) + 0.5) * AScale.Scale(5);
-                        gy = (int)(((double)(SlidePosStart.Y + y) / (double)AScale.Scale(5)) + 0.5) * AScale.Scale(5);
+                        gx = (int)(((double)(SlidePosStart.X + x) / AScale.Scale(5)) + 0.5) * AScale.Scale(5);
+                        gy = (int)(((double)(SlidePosStart.Y + y) / AScale.Scale(5)) + 0.5) * AScale.Scale(5);
                         // The drag starts either after the long tap has fired or when the page
                         // accepts an early drag. The page's DragNDrop decides whether the click is
                         // cancelled.
@@ -2381,32 +2381,30 @@ namespace Infinity
                 if (Ctrl == null) break;
                 Ctrl.MouseUp += new MouseUpHandler(CDropDown_End);
             }
-            int SItems = 0, SlideLeft = 0;
-            int LastHeight = 0;
+            int ItemIndex = 0, ListBottom = 0;
+            int SelectedBottom = 0;
             for (int i = 0; i < frmM.CurrentSubpage.Movable.Count; i++)
             {
                 CDropDown.CDropDownItem Ctrl = (CDropDown.CDropDownItem)frmM.CurrentSubpage.Movable.List[i];
                 if (Ctrl == null) break;
                 Ctrl.MouseUp += new MouseUpHandler(CDropDown_End);
-                // SlideLeft ends up holding the bottom of the last item, and LastHeight the bottom
-                // of the selected one.
-                if (SItems == DDown.SelectedIndex)
+                if (ItemIndex == DDown.SelectedIndex)
                 {
                     Ctrl.Selected = true;
-                    LastHeight = Ctrl.Top + Ctrl.Height;
+                    SelectedBottom = Ctrl.Top + Ctrl.Height;
                 }
-                SlideLeft = Ctrl.Top + Ctrl.Height;
-                SItems++;
+                ListBottom = Ctrl.Top + Ctrl.Height;
+                ItemIndex++;
             }
             // If the selected item lies below the visible area, the list scrolls so it sits about
             // 60 units above the bottom. A list that is short below it is scrolled to its end
             // instead.
-            if (LastHeight > frmM.CurrentSubpage.MovableRect.Height + frmM.CurrentSubpage.MovableRect.Top)
+            if (SelectedBottom > frmM.CurrentSubpage.MovableRect.Height + frmM.CurrentSubpage.MovableRect.Top)
             {
-                frmM.CurrentSubpage.MouseMoveTopLeft = new Point(0, AScale.Scale(((LastHeight - 60) -
+                frmM.CurrentSubpage.MouseMoveTopLeft = new Point(0, AScale.Scale(((SelectedBottom - 60) -
                     frmM.CurrentSubpage.MovableRect.Top) * -1));
-                if (SlideLeft - LastHeight < frmM.CurrentSubpage.MovableRect.Height + frmM.CurrentSubpage.MovableRect.Top)
-                    frmM.CurrentSubpage.MouseMoveTopLeft = new Point(0, AScale.Scale((SlideLeft - frmM.CurrentSubpage.MovableRect.Height -
+                if (ListBottom - SelectedBottom < frmM.CurrentSubpage.MovableRect.Height + frmM.CurrentSubpage.MovableRect.Top)
+                    frmM.CurrentSubpage.MouseMoveTopLeft = new Point(0, AScale.Scale((ListBottom - frmM.CurrentSubpage.MovableRect.Height -
                         frmM.CurrentSubpage.MovableRect.Top) * -1));
             }
             else
@@ -2425,17 +2423,17 @@ namespace Infinity
                 CDropDown DDown = droppedDown;
                 if (sender is CDropDown.CDropDownItem)
                 {
-                    int SItems = 0;
+                    int ItemIndex = 0;
                     for (int i = 0; i < frmM.CurrentSubpage.Movable.Count; i++)
                     {
                         CDropDown.CDropDownItem Ctrl = (CDropDown.CDropDownItem)frmM.CurrentSubpage.Movable.List[i];
                         if (Ctrl == null) break;
                         if (Ctrl == sender)
                         {
-                            DDown.SelectedIndex = SItems;
+                            DDown.SelectedIndex = ItemIndex;
                             break;
                         }
-                        SItems++;
+                        ItemIndex++;
                     }
                 }
                 if (DDown.Background != null)
@@ -2475,7 +2473,7 @@ namespace Infinity
                             int SPL = pDesktop.SubPages.List[pDesktop.CurSPage].MouseMoveTopLeft.X;
                             if (SPL != 0)
                             {
-                                Left += (int)(((double)Each / (double)Display.Width) * (double)SPL * -1.0 + 0.5);
+                                Left += (int)(((double)Each / Display.Width) * SPL * -1.0 + 0.5);
                             }
                         }
                         else

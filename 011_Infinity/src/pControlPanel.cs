@@ -119,7 +119,7 @@ namespace Infinity
                     // drawn, not even the icon, while the shared button is null.
                     Surface.BltFast(DLeft + (DWidth / 2) - (pStartmenu.CStartmenuItem.Button.Width / 2) + TopLeft.X, DTop + TopLeft.Y, pStartmenu.CStartmenuItem.Button);
 
-                    int HHeight = pStartmenu.CStartmenuItem.Button.Height;
+                    int ButtonHeight = pStartmenu.CStartmenuItem.Button.Height;
 
                     if (Icon != null)
                     {
@@ -127,9 +127,9 @@ namespace Infinity
                         // tile.
                         GDRect IconRect = new GDRect(
                             DLeft + TopLeft.X + (DWidth / 2) - (AScale.Scale(45) / 2),
-                            DTop + TopLeft.Y + (HHeight / 2) - (AScale.Scale(45) / 2),
+                            DTop + TopLeft.Y + (ButtonHeight / 2) - (AScale.Scale(45) / 2),
                             DLeft + TopLeft.X + (DWidth / 2) + (AScale.Scale(45) / 2),
-                            DTop + TopLeft.Y + (HHeight / 2) + (AScale.Scale(45) / 2));
+                            DTop + TopLeft.Y + (ButtonHeight / 2) + (AScale.Scale(45) / 2));
                         Surface.AlphaBlt(ref IconRect, Icon);
                     }
                 }
@@ -198,10 +198,10 @@ namespace Infinity
                 RegistryKey Start = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Security\\Shell\\StartInfo\\Start\\Settings", false);
                 if (Start != null)
                 {
-                    RegistryKey ID2 = Start.OpenSubKey("Personal\\MyCpl.cpl," + ID.ToString(), false);
-                    if (ID2 != null)
+                    RegistryKey Entry = Start.OpenSubKey("Personal\\MyCpl.cpl," + ID.ToString(), false);
+                    if (Entry != null)
                     {
-                        string File = (string)ID2.GetValue("Icon", "");
+                        string File = (string)Entry.GetValue("Icon", "");
                         if (File.Length > 0)
                         {
                             Group = 0;
@@ -211,10 +211,10 @@ namespace Infinity
                         }
                     }
 
-                    ID2 = Start.OpenSubKey("System\\MyCpl.cpl," + ID.ToString(), false);
-                    if (ID2 != null)
+                    Entry = Start.OpenSubKey("System\\MyCpl.cpl," + ID.ToString(), false);
+                    if (Entry != null)
                     {
-                        string File = (string)ID2.GetValue("Icon", "");
+                        string File = (string)Entry.GetValue("Icon", "");
                         if (File.Length > 0)
                         {
                             Group = 1;
@@ -222,10 +222,10 @@ namespace Infinity
                         }
                     }
 
-                    ID2 = Start.OpenSubKey("Connections\\MyCpl.cpl," + ID.ToString(), false);
-                    if (ID2 != null)
+                    Entry = Start.OpenSubKey("Connections\\MyCpl.cpl," + ID.ToString(), false);
+                    if (Entry != null)
                     {
-                        string File = (string)ID2.GetValue("Icon", "");
+                        string File = (string)Entry.GetValue("Icon", "");
                         if (File.Length > 0)
                         {
                             Group = 2;
@@ -235,10 +235,10 @@ namespace Infinity
 
                     // An entry directly under Settings leaves Group as resolved above, from the
                     // registry value or the caller's default.
-                    ID2 = Start.OpenSubKey("MyCpl.cpl," + ID.ToString(), false);
-                    if (ID2 != null)
+                    Entry = Start.OpenSubKey("MyCpl.cpl," + ID.ToString(), false);
+                    if (Entry != null)
                     {
-                        string File = (string)ID2.GetValue("Icon", "");
+                        string File = (string)Entry.GetValue("Icon", "");
                         if (File.Length > 0)
                         {
                             return new CSettingsItem("MyCpl.cpl," + ID.ToString(), File, Name);
@@ -393,7 +393,7 @@ namespace Infinity
                     break;
                 }
 
-                int iPerRow = (int)(sPersonal.MovableRect.Width / Item.Width);
+                int iPerRow = sPersonal.MovableRect.Width / Item.Width;
 
                 Item.Top = Top;
                 Item.Left = (i % iPerRow) * Item.Width;
@@ -417,7 +417,7 @@ namespace Infinity
                     break;
                 }
 
-                int iPerRow = (int)(sSystem.MovableRect.Width / Item.Width);
+                int iPerRow = sSystem.MovableRect.Width / Item.Width;
 
                 Item.Top = Top;
                 Item.Left = (i % iPerRow) * Item.Width;
@@ -443,7 +443,7 @@ namespace Infinity
                     return;
                 }
 
-                int iPerRow = (int)(sConnections.MovableRect.Width / Item.Width);
+                int iPerRow = sConnections.MovableRect.Width / Item.Width;
 
                 Item.Top = Top;
                 Item.Left = (i % iPerRow) * Item.Width;

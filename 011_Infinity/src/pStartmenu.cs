@@ -409,7 +409,7 @@ namespace Infinity
 				ArrayList Remove = new ArrayList();
 				for (int j = 0; j < sStartmenu.Movable.List.Length; j++)
 				{
-					AControl C = (AControl)sStartmenu.Movable.List[j];
+					AControl C = sStartmenu.Movable.List[j];
 					if (C == null)
 						break;
 					if (C is pStartmenu.CStartmenuItem)
@@ -439,7 +439,7 @@ namespace Infinity
 
 			for (int j = 0; j < sStartmenu.Movable.List.Length; j++)
 			{
-				AControl C = (AControl)sStartmenu.Movable.List[j];
+				AControl C = sStartmenu.Movable.List[j];
 				if (C != null)
 					C.Dispose();
 			}
@@ -459,12 +459,12 @@ namespace Infinity
 
 				foreach (string S in Items)
 				{
-					string T = (string)Reg.GetValue(S);
+					string FileName = (string)Reg.GetValue(S);
 
-					if (File.Exists(T))
+					if (File.Exists(FileName))
 					{
 						CStartmenuItem Item = new CStartmenuItem();
-						Item.Load(T);
+						Item.Load(FileName);
 						Item.MouseUp += new MouseUpHandler(CStartmenuItem_MouseUp);
 
 						sStartmenu.Movable.Add(Item);
@@ -496,18 +496,18 @@ namespace Infinity
 			int iTop = sStartmenu.MovableRect.Top + 8;
 			for (int j = 0; j < sStartmenu.Movable.List.Length; j++)
 			{
-				AControl C = (AControl)sStartmenu.Movable.List[j];
+				AControl C = sStartmenu.Movable.List[j];
 				if (C == null)
 					return;
 				// Columns = floor(area width / cell width). For example, 240 / 80 gives 3 columns,
 				// and a new row starts after every third item.
-				int TempWidthOfItems =  (int)((double)sStartmenu.MovableRect.Width / (double)C.Width);
+				int Columns =  (int)((double)sStartmenu.MovableRect.Width / C.Width);
 				C.Top = iTop;
-				C.Left = (iCount % TempWidthOfItems) * C.Width;
+				C.Left = (iCount % Columns) * C.Width;
 				iCount++;
 				if (C is CSpacer)
 					C.Top += 86;
-				else if (iCount % TempWidthOfItems == 0)
+				else if (iCount % Columns == 0)
 				{
 					iTop += C.Height;
 				}
@@ -520,35 +520,35 @@ namespace Infinity
 
 			if (Reg != null)
 			{
-				RegistryKey sk1 = Reg.OpenSubKey("startmenu", true);
-				if (sk1 == null)
+				RegistryKey MenuKey = Reg.OpenSubKey("startmenu", true);
+				if (MenuKey == null)
 				{
-					sk1 = Reg.CreateSubKey("startmenu");
+					MenuKey = Reg.CreateSubKey("startmenu");
 					Reg.Flush();
 				}
 
 				// Old values are deleted first so that a shorter list leaves no stale entries
 				// behind.
-				foreach (string S in sk1.GetValueNames())
+				foreach (string S in MenuKey.GetValueNames())
 				{
-                    sk1.DeleteValue(S, false);
+                    MenuKey.DeleteValue(S, false);
 				}
 
-				sk1.Flush();
+				MenuKey.Flush();
 
 				// The list index becomes the value name, so the order on screen is the order
 				// saved. The loop stops at the first empty slot or non-item.
 				for (int j = 0; j < sStartmenu.Movable.List.Length; j++)
 				{
-					AControl C = (AControl)sStartmenu.Movable.List[j];
+					AControl C = sStartmenu.Movable.List[j];
 					if (C == null || !(C is pStartmenu.CStartmenuItem))
 						break;
-					sk1.SetValue(j.ToString("000"), ((CStartmenuItem)C).Program);
-					sk1.Flush();
+					MenuKey.SetValue(j.ToString("000"), ((CStartmenuItem)C).Program);
+					MenuKey.Flush();
 				}
 
-				sk1.Flush();
-				sk1.Close();
+				MenuKey.Flush();
+				MenuKey.Close();
 				Reg.Close();
 			}
 		}
@@ -622,7 +622,7 @@ namespace Infinity
 			// item on a lower row. If neither exists, it stays at the end.
 			for (int j = 0; j < sStartmenu.Movable.Count; j++)
 			{
-				AControl C = (AControl)sStartmenu.Movable.List[j];
+				AControl C = sStartmenu.Movable.List[j];
 				if (C == null || C is CSpacer)
 					break;
 				if (C != DroppedControl)
@@ -653,14 +653,14 @@ namespace Infinity
 			int iTop = sStartmenu.MovableRect.Top + 8;
 			for (int j = 0; j < sStartmenu.Movable.List.Length; j++)
 			{
-				AControl C = (AControl)sStartmenu.Movable.List[j];
+				AControl C = sStartmenu.Movable.List[j];
 				if (C == null)
 					break;
-				int TempWidthOfItems = (int)((double)sStartmenu.MovableRect.Width / (double)C.Width);
+				int Columns = (int)((double)sStartmenu.MovableRect.Width / C.Width);
 				C.Top = iTop;
-				C.Left = (iCount % TempWidthOfItems) * C.Width;
+				C.Left = (iCount % Columns) * C.Width;
 				iCount++;
-				if (iCount % TempWidthOfItems == 0)
+				if (iCount % Columns == 0)
 				{
 					iTop += C.Height;
 				}
@@ -680,7 +680,7 @@ namespace Infinity
 				bool Load = false;
 				for (int j = 0; j < sStartmenu.Movable.List.Length; j++)
 				{
-					AControl C = (AControl)sStartmenu.Movable.List[j];
+					AControl C = sStartmenu.Movable.List[j];
 					if (C == null)
 						break;
 
@@ -711,7 +711,7 @@ namespace Infinity
 
 				for (int j = 0; j < sStartmenu.Movable.List.Length; j++)
 				{
-					AControl C = (AControl)sStartmenu.Movable.List[j];
+					AControl C = sStartmenu.Movable.List[j];
 					if (C == null)
 						break;
 					if (!(C is pStartmenu.CStartmenuItem))
@@ -751,7 +751,7 @@ namespace Infinity
 			ArrayList Files = new ArrayList();
 			for (int j = 0; j < sStartmenu.Movable.List.Length; j++)
 			{
-				AControl C = (AControl)sStartmenu.Movable.List[j];
+				AControl C = sStartmenu.Movable.List[j];
 				if (C == null || !(C is pStartmenu.CStartmenuItem))
 					break;
 				Files.Add(((CStartmenuItem)C).Program);
@@ -806,24 +806,23 @@ namespace Infinity
 					{
 						foreach (string S in Files)
 						{
-							// DoAdd becomes true when S is already in the list, so only paths not
-							// yet present are added.
-							bool DoAdd = false;
+							// Only paths not yet in the list are added.
+							bool Exists = false;
 							for (int j = 0; j < sStartmenu.Movable.List.Length; j++)
 							{
-								AControl C = (AControl)sStartmenu.Movable.List[j];
+								AControl C = sStartmenu.Movable.List[j];
 								if (C == null)
 									break;
 								if (!(C is pStartmenu.CStartmenuItem))
 									break;
 								if (((pStartmenu.CStartmenuItem)C).Program == S)
 								{
-									DoAdd = true;
+									Exists = true;
 									break;
 								}
 							}
 
-							if (!DoAdd)
+							if (!Exists)
 							{
 								CStartmenuItem Item = new CStartmenuItem();
 								Item.Load(S);
@@ -836,7 +835,7 @@ namespace Infinity
 						// items still to be checked. Items missing from the selection are removed.
 						for (int j = sStartmenu.Movable.List.Length - 1; j >= 0; j--)
 						{
-							AControl C = (AControl)sStartmenu.Movable.List[j];
+							AControl C = sStartmenu.Movable.List[j];
 							if (C != null && C is pStartmenu.CStartmenuItem)
 							{
 								bool DoRemove = true;
@@ -857,16 +856,16 @@ namespace Infinity
 						int iTop = sStartmenu.MovableRect.Top + 8;
 						for (int j = 0; j < sStartmenu.Movable.List.Length; j++)
 						{
-							AControl C = (AControl)sStartmenu.Movable.List[j];
+							AControl C = sStartmenu.Movable.List[j];
 							if (C == null)
 								break;
-							int TempWidthOfItems = (int)((double)sStartmenu.MovableRect.Width / (double)C.Width);
+							int Columns = (int)((double)sStartmenu.MovableRect.Width / C.Width);
 							C.Top = iTop;
 							if (C is CSpacer)
 								C.Top += 86;
-							C.Left = (iCount % TempWidthOfItems) * C.Width;
+							C.Left = (iCount % Columns) * C.Width;
 							iCount++;
-							if (iCount % TempWidthOfItems == 0)
+							if (iCount % Columns == 0)
 							{
 								iTop += C.Height;
 							}

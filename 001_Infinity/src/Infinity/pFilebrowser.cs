@@ -1109,7 +1109,7 @@ namespace Infinity
 
             public void Load(String s)
             {
-                // Host mend: Mono gives "\/etc" at the root and "\tmp/sub" below it.
+                // Mono gives "\/etc" at the root and "\tmp/sub" below it.
                 s = s.Replace('/', '\\').Replace("\\\\", "\\");
                 if (Directory.Exists(s))
                     IsFolder = true;

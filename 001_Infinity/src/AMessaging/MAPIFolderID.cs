@@ -38,9 +38,9 @@ namespace AMessaging
 
         public bool Equals(IMAPIFolderID folder)
         {
-            // The cast picks EntryID's IEntryID comparison, so two folder ids are equal when their
-            // entry ids are.
-            return base.Equals((IEntryID)folder);
+            // EntryID's IEntryID comparison decides, so two folder ids are equal when their entry
+            // ids are.
+            return base.Equals(folder);
         }
 
         #endregion

@@ -115,7 +115,7 @@ namespace AMessaging
 
         public bool Equals(IMAPIMessageID id)
         {
-            return base.Equals((IEntryID)id);
+            return base.Equals(id);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace AMessaging
         /// </summary>
         public bool Equals(IMAPIMsgStoreID id)
         {
-            return base.Equals((IEntryID)id);
+            return base.Equals(id);
         }
     }
 }

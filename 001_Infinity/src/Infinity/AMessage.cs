@@ -21,7 +21,7 @@ namespace Infinity
         {
             MAPIMessage = msg;
             // The cast through IMAPIProp is needed to reach EntryID.
-            EntryID = ((AMessaging.IMAPIProp)msg).EntryID;
+            EntryID = msg.EntryID;
             Sender = msg.Sender;
             if (Sender == null)
             {

@@ -58,7 +58,7 @@ namespace Infinity {
 				if ( _SubPageChanged != null )
 					_SubPageChanged();
 				if ( InfinityForm.Pages != null ) {
-					try{((Control)AControl.Owner).Invalidate(InfinityForm.Pages.DRectangle);}catch{}
+					try{AControl.Owner.Invalidate(InfinityForm.Pages.DRectangle);}catch{}
 				}
 			}
 		}

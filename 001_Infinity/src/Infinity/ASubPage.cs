@@ -274,7 +274,7 @@ namespace Infinity
         {
             for (int i = 0; i < Movable.List.Length; i++)
             {
-                AControl Control = (AControl)Movable.List[i];
+                AControl Control = Movable.List[i];
                 if (Control == null)
                 {
                     break;
@@ -284,7 +284,7 @@ namespace Infinity
             Movable.Clear(true);
             for (int i = 0; i < Sticky.Count; i++)
             {
-                AControl Control = (AControl)Sticky.List[i];
+                AControl Control = Sticky.List[i];
                 if (Control == null)
                 {
                     break;
@@ -294,7 +294,7 @@ namespace Infinity
             Sticky.Clear(true);
             for (int i = 0; i < TopMost.Count; i++)
             {
-                AControl Control = (AControl)TopMost.List[i];
+                AControl Control = TopMost.List[i];
                 if (Control == null)
                 {
                     break;

@@ -292,7 +292,7 @@ namespace Infinity
                                                                             // = 11140.95 truncates to 11140, packed as 11140 |
                                                                             // 11140 << 16. Value 100 is not incremented and
                                                                             // gives 65535 in each half.
-                                                                            ushort usVolume = (ushort)(((double)0xFFFF) * Value / (double)100);
+                                                                            ushort usVolume = (ushort)(((double)0xFFFF) * Value / 100);
                                                                             uiVolume = (((uint)usVolume) & 0xFFFF) | (((uint)usVolume) << 16);
                                                                         }
 
@@ -390,7 +390,7 @@ namespace Infinity
                 waveOutGetVolume(IntPtr.Zero, ref uiVolume);
                 uint cLeft = uiVolume & 0xffff;
                 uint cRight = (uiVolume & 0xffff0000) >> 16; ;
-                Volume = (int)((double)100 * (Math.Min(cLeft, cRight) / (double)(0xffff)));
+                Volume = (int)(100 * (Math.Min(cLeft, cRight) / (double)(0xffff)));
             }
             catch (Exception)
             {

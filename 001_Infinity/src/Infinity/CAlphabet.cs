@@ -54,7 +54,7 @@ namespace Infinity
 
             // TextHeight is static but measured again on each construction, using the owner's
             // Graphics. This requires AControl.Owner to be a Control.
-            TextHeight = SharedFunctions.GetTextHeight(((Control)AControl.Owner).CreateGraphics(), "A", Font, DWidth, true);
+            TextHeight = SharedFunctions.GetTextHeight(AControl.Owner.CreateGraphics(), "A", Font, DWidth, true);
             MouseDown += new MouseDownHandler(CAlphabet_MouseDown);
 
             Color = CustomColor.GetBrush("CAlphabet", ASkin.ForeColor2);

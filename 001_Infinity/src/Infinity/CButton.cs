@@ -87,7 +87,7 @@ namespace Infinity
                 Rectangle r = SRectangle(TopLeft);
                 r.X += AScale.Scale(7);         // Clear Area for the Image at the left
                 r.Width -= AScale.Scale(14);	// Clear Area for the right side
-                Gfx.DrawString(Text, Font, Color, (RectangleF)r, sf);
+                Gfx.DrawString(Text, Font, Color, r, sf);
             }
         }
         /// <summary>

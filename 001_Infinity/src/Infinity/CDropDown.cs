@@ -421,7 +421,7 @@ namespace Infinity
             sf.Alignment = StringAlignment.Near;
             sf.LineAlignment = StringAlignment.Center;
             if (Items.Count > 0 && selIndex > -1 && Items[selIndex] != null && ((CDropDownItem)Items[selIndex]).DText != null)
-                Gfx.DrawString(((CDropDownItem)Items[selIndex]).DText, fnt, Color, (RectangleF)rectTemp, sf);
+                Gfx.DrawString(((CDropDownItem)Items[selIndex]).DText, fnt, Color, rectTemp, sf);
         }
     }
 }

@@ -170,7 +170,7 @@ namespace Infinity {
             // The foreground window is polled at most once every 200 ms rather than on every
             // frame. Between polls the cached result is used.
             if (System.Environment.TickCount - LastForeground > 200) {
-                IsForeground = (IntPtr)GetForegroundWindow() == InfinityForm.hWnd;
+                IsForeground = GetForegroundWindow() == InfinityForm.hWnd;
                 LastForeground = System.Environment.TickCount;
             }
             if (!IsForeground) {

@@ -251,7 +251,7 @@ namespace Infinity
             // The background thread waits 1.5 s and then shows the taskbar window again while the
             // contact dialog is open.
             new Thread(WaitThread).Start();
-            ((PimItem)Contact.Contact).ShowDialog();
+            Contact.Contact.ShowDialog();
             Variables.DontUpdate = false;
         }
 

@@ -206,12 +206,12 @@ namespace AMessaging
         public IMAPIFolder CreateFolder(string name, bool openIfExist)
         {
             // The id is read back from the returned folder to build the wrapper.
-            cemapi.IMAPIFolder parent = folder.CreateFolder(name, openIfExist);
+            cemapi.IMAPIFolder created = folder.CreateFolder(name, openIfExist);
 
             PropTags[] props = { PropTags.PR_ENTRYID };
-            IMAPIFolderID id = new MAPIFolderID(parent.GetProps(props)[0].AsBinary,
+            IMAPIFolderID id = new MAPIFolderID(created.GetProps(props)[0].AsBinary,
                 parentStore);
-            return new MAPIFolder(parentStore, parent, id);
+            return new MAPIFolder(parentStore, created, id);
         }
 
         public DeleteFolderResult DeleteFolder(IMAPIFolderID folderId, bool delSubFolders,

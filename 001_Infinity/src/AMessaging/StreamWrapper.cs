@@ -27,11 +27,11 @@ namespace AMessaging
 			// The native call writes the byte count into this 4-byte block, so it has to be
 			// unmanaged memory and freed afterwards, also when the call fails.
 			IntPtr cb = Marshal.AllocHGlobal(4);
-			byte[] write = new byte[count];
+			byte[] data = new byte[count];
 			int read;
 			try
 			{
-				s.Read(write, count, cb);
+				s.Read(data, count, cb);
 				read = Marshal.ReadInt32(cb);
 			}
 			finally
@@ -41,7 +41,7 @@ namespace AMessaging
 
 			// All count bytes are copied even when fewer were read, so buffer must have room for
 			// count bytes after offset.
-			write.CopyTo(buffer, offset);
+			data.CopyTo(buffer, offset);
 
 			return read;
 		}

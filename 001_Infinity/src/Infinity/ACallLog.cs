@@ -14,7 +14,7 @@ namespace Infinity
 		static extern int PhoneCloseCallLog(IntPtr pHandle);
 
 		[DllImport("phone.dll", SetLastError = true)]
-		static extern int PhoneGetCallLogEntry(IntPtr pHandke, ref CALLLOGENTRY pEntry);
+		static extern int PhoneGetCallLogEntry(IntPtr pHandle, ref CALLLOGENTRY pEntry);
 
 		[DllImport("Phone.dll")]
 		static extern IntPtr PhoneSeekCallLog(IntPtr hdb, CALLLOGSEEK seek, uint iRecord, ref uint piRecord);

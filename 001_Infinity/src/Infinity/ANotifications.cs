@@ -210,13 +210,12 @@ namespace Infinity
                                 {
                                     Guid clsid = new Guid(sKey);
                                     uint ID = Convert.ToUInt32(sSubKeys[0]);
-                                    int markshit = 0;
-                                    markshit = SHNotificationGetData(ref clsid, ID, ref shInfo);
+                                    int result = SHNotificationGetData(ref clsid, ID, ref shInfo);
                                     string text = StripHTML(Marshal.PtrToStringUni(shInfo.pszHTML));
                                     string title = StripHTML(Marshal.PtrToStringUni(shInfo.pszTitle));
                                     // Entries are added only when the call returns 0 and both
                                     // title and text are non-empty after tag stripping.
-                                    if (markshit == 0 && title != null && title.Length > 0 && text != null && text.Length > 0 && title.ToLower() != "htc volume control" && title.ToLower() != "bluetooth")
+                                    if (result == 0 && title != null && title.Length > 0 && text != null && text.Length > 0 && title.ToLower() != "htc volume control" && title.ToLower() != "bluetooth")
                                     {
                                         Notifications.Add(shInfo);
                                     }
@@ -251,8 +250,7 @@ namespace Infinity
                 return;
             }
 
-            int returner = 0;
-            returner = SHNotificationUpdate(SHNUM_PRIORITY | SHNUM_DURATION | SHNUM_ICON | SHNUM_HTML | SHNUM_TITLE, ref shInfo);
+            SHNotificationUpdate(SHNUM_PRIORITY | SHNUM_DURATION | SHNUM_ICON | SHNUM_HTML | SHNUM_TITLE, ref shInfo);
         }
 
         /// <summary>

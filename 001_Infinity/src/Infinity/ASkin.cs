@@ -88,8 +88,7 @@ namespace Infinity
             try
             {
                 string[] x = s.Split(',');
-                Point P = new Point(Convert.ToInt32(x[0]), Convert.ToInt32(x[1]));
-                return P;
+                return new Point(Convert.ToInt32(x[0]), Convert.ToInt32(x[1]));
             }
             catch
             {
@@ -105,8 +104,7 @@ namespace Infinity
             try
             {
                 string[] x = s.Split(',');
-                Color c = Color.FromArgb(Convert.ToInt32(x[0]), Convert.ToInt32(x[1]), Convert.ToInt32(x[2]));
-                return c;
+                return Color.FromArgb(Convert.ToInt32(x[0]), Convert.ToInt32(x[1]), Convert.ToInt32(x[2]));
             }
             catch
             {
@@ -293,7 +291,7 @@ namespace Infinity
                         // rows 0..1280 fill 640 rows, capped at the image height.
                         if (FImage.Width > AScale.DFullWidth)
                         {
-                            double ReMul = (double)FImage.Width / (double)AScale.DFullWidth;
+                            double ReMul = (double)FImage.Width / AScale.DFullWidth;
                             nh = (int)((nImage.Height * ReMul) + 0.5);
                             if (nh > FImage.Height)
                                 nh = FImage.Height;
@@ -697,7 +695,7 @@ namespace Infinity
                             }
             }
 
-            int PrivateExtractIcons = 0;
+            int IconCount = 0;
 
             // One-slot output arrays; ExtractIconEx fills at most one large and one small handle.
             IntPtr[] Icons = new IntPtr[1]; Icons[0] = IntPtr.Zero;
@@ -711,22 +709,21 @@ namespace Infinity
                 {
                     // ExtractIconEx takes the large array first, so Icons2 receives the large icon
                     // when large is true and the small one otherwise; only Icons2 is returned.
-                    PrivateExtractIcons = ExtractIconEx(file, IconIndex, Icons2, Icons, 1);
+                    IconCount = ExtractIconEx(file, IconIndex, Icons2, Icons, 1);
                 }
                 else
                 {
-                    PrivateExtractIcons = ExtractIconEx(file, IconIndex, Icons, Icons2, 1);
+                    IconCount = ExtractIconEx(file, IconIndex, Icons, Icons2, 1);
                 }
 
                 // If the function succeeds, the return value is the number of icons successfully
                 // extracted from the given file.
-                if (PrivateExtractIcons > 0 && Icons2[0] != IntPtr.Zero)
+                if (IconCount > 0 && Icons2[0] != IntPtr.Zero)
                 {
                     //You must use this handle only once within your application. If you need to use the same image several
                     //times, you must create a private copy of the returned icons. For example, the following function creates
                     //a new icon from a handle.
-                    Icon clone = (Icon)Icon.FromHandle(Icons2[0]).Clone();
-                    return clone;
+                    return (Icon)Icon.FromHandle(Icons2[0]).Clone();
                 }
                 else return null;
             }
@@ -741,13 +738,13 @@ namespace Infinity
                 // This step is required to make sure no resources are kept in memory for any
                 // longer than necessary.
 
-                foreach (IntPtr Icon4 in Icons2)
-                    if (Icon4 != IntPtr.Zero)
-                        DestroyIcon(Icon4);
+                foreach (IntPtr Handle in Icons2)
+                    if (Handle != IntPtr.Zero)
+                        DestroyIcon(Handle);
 
-                foreach (IntPtr Icon3 in Icons)
-                    if (Icon3 != IntPtr.Zero)
-                        DestroyIcon(Icon3);
+                foreach (IntPtr Handle in Icons)
+                    if (Handle != IntPtr.Zero)
+                        DestroyIcon(Handle);
             }
             return null;
         }

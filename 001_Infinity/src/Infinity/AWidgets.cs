@@ -42,10 +42,6 @@ namespace Infinity
                     string name = Path.GetFileNameWithoutExtension(s);
                     Type t = a.GetType("Infinity." + name);
                     ac = (APlugin)Activator.CreateInstance(t);
-                    // Reading and writing back WidgetHasOptions runs both accessors inside the
-                    // try, so a plug-in whose accessors throw is discarded.
-                    bool b = ac.WidgetHasOptions;
-                    ac.WidgetHasOptions = b;
                 }
                 catch { ac = null; }
                 if (ac != null)

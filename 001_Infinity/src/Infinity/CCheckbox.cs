@@ -105,39 +105,39 @@ namespace Infinity
 				fnt = SharedFunctions.GetFontSize(new Size(DWidth - AScale.Scale(44), DHeight - AScale.Scale(8)), text, origFnt);
 				// The height of one line at the fitted font is the threshold for deciding that
 				// text has spilled onto a second line.
-				int seth = SharedFunctions.GetTextHeight(Owner.CreateGraphics(), "Lg", fnt, DWidth);
-				if (SharedFunctions.GetTextHeight(Owner.CreateGraphics(), text, fnt, DWidth - AScale.Scale(44)) > seth)
+				int LineHeight = SharedFunctions.GetTextHeight(Owner.CreateGraphics(), "Lg", fnt, DWidth);
+				if (SharedFunctions.GetTextHeight(Owner.CreateGraphics(), text, fnt, DWidth - AScale.Scale(44)) > LineHeight)
 				{
 					// Greedy wrap: words are added to the current line until it would exceed one
 					// line. A break then replaces the space after the last line that fit. For
 					// example, if "Enable sound alerts" is too wide, the text becomes "Enable
 					// sound\nalerts".
-					string[] strings = text.Split(new char[] { ' ' });
-					string s = "";
+					string[] Words = text.Split(new char[] { ' ' });
+					string Line = "";
 					// Where the space before word i stands in text.
 					int End = -1;
-					for (int i = 0; i < strings.Length; i++)
+					for (int i = 0; i < Words.Length; i++)
 					{
-						string s2 = "";
+						string Candidate = "";
 						if (i > 0)
 						{
-							s2 = s + string.Format(" {0}", strings[i]);
+							Candidate = Line + string.Format(" {0}", Words[i]);
 						}
 						else
 						{
-							s2 = strings[i];
+							Candidate = Words[i];
 						}
-						if (SharedFunctions.GetTextHeight(Owner.CreateGraphics(), s2, fnt, DWidth - AScale.Scale(44)) > seth)
+						if (SharedFunctions.GetTextHeight(Owner.CreateGraphics(), Candidate, fnt, DWidth - AScale.Scale(44)) > LineHeight)
 						{
 							if (i > 0)
 								text = text.Remove(End, 1).Insert(End, "\n");
-							s = strings[i];
+							Line = Words[i];
 						}
 						else
 						{
-							s = s2;
+							Line = Candidate;
 						}
-						End += 1 + strings[i].Length;
+						End += 1 + Words[i].Length;
 					}
 				}
 			}

@@ -142,16 +142,14 @@ namespace Infinity
             }
             set
             {
-                string temp = value;
                 // Text that does not parse as an Int32 resets the value to MinValue instead of
                 // throwing.
                 try
                 {
-                    Value = Convert.ToInt32(temp);
+                    Value = Convert.ToInt32(value);
                 }
                 catch
                 {
-                    temp = MinValue.ToString();
                     Value = MinValue;
                 }
             }

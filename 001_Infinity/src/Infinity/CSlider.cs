@@ -107,9 +107,8 @@ namespace Infinity
             // The position maps to 0..Max, not Min..Max, and is floored to a Step. For example,
             // with x 75, Max 100, width 149 and Step 5: 50.3 becomes 50. Step 0 would divide by
             // zero.
-            double ott = (double)x * (double)Max / SlideWidth;
-            int otti = (int)(ott / Step) * Step;
-            Value = otti;
+            double Position = (double)x * Max / SlideWidth;
+            Value = (int)(Position / Step) * Step;
         }
         public override void DrawGfx(GapiDrawNet.GapiSurface Surface, Point TopLeft)
         {
@@ -121,16 +120,16 @@ namespace Infinity
             {
                 // The fill width is the Value/Max fraction of the track, rounded. Max 0 makes this
                 // divide by zero.
-                GapiDrawNet.GDRect testRect = new GapiDrawNet.GDRect(0, 0, (int)((double)Value / (double)Max * Slide2.Width + 0.5), Slide2.Height);
-                Surface.BltFast(DLeft + TopLeft.X, DTop + TopLeft.Y + AScale.Scale(8), Slide2, testRect);
+                GapiDrawNet.GDRect FilledRect = new GapiDrawNet.GDRect(0, 0, (int)((double)Value / Max * Slide2.Width + 0.5), Slide2.Height);
+                Surface.BltFast(DLeft + TopLeft.X, DTop + TopLeft.Y + AScale.Scale(8), Slide2, FilledRect);
             }
 
             // The knob is 21 scaled pixels wide, centred on the same rounded Value/Max position
             // along the inset track.
             GapiDrawNet.GDRect r = new GapiDrawNet.GDRect(
-                SlideLeft + (int)((double)Value / (double)Max * SlideWidth + 0.5) - AScale.Scale(10) + TopLeft.X,
+                SlideLeft + (int)((double)Value / Max * SlideWidth + 0.5) - AScale.Scale(10) + TopLeft.X,
                 DTop + TopLeft.Y + AScale.Scale(6),
-                SlideLeft + (int)((double)Value / (double)Max * SlideWidth + 0.5) + AScale.Scale(11) + TopLeft.X,
+                SlideLeft + (int)((double)Value / Max * SlideWidth + 0.5) + AScale.Scale(11) + TopLeft.X,
                 DTop + TopLeft.Y + DHeight - AScale.Scale(4));
             Surface.AlphaBlt(ref r, Slide3);
         }

@@ -252,15 +252,15 @@ namespace Infinity
 				}
 				try
 				{
-					string tte = "";
+					string BeforeCursor = "";
 					if (this.PasswortChar.Trim().Length < 1)
-						tte = this._Text.Substring(0, CursorPos);
+						BeforeCursor = this._Text.Substring(0, CursorPos);
 					else
 					{
 						for (int i = 0; i < CursorPos; i++)
-							tte += PasswortChar;
+							BeforeCursor += PasswortChar;
 					}
-					int Left = (int)Gfx.MeasureString(tte, Font).Width;
+					int Left = (int)Gfx.MeasureString(BeforeCursor, Font).Width;
 					Gfx.DrawLine(new Pen(ForegroundColor), DLeft + AScale.Scale(2) + Left + TopLeft.X, DTop + AScale.Scale(7) + TopLeft.Y, DLeft + AScale.Scale(2) + Left + TopLeft.X, DTop + AScale.Scale(7) + TopLeft.Y + (DHeight - AScale.Scale(13)));
 				}
 				catch

@@ -7,19 +7,19 @@ namespace Infinity
         /// <summary>
         /// Created and added to the pages on the first Show, then reused for every later call.
         /// </summary>
-        private static pWidgetBrowser fb = null;
+        private static pWidgetBrowser wb = null;
         /// <summary>
         /// shows the widgetbrowser
         /// </summary>
         public static void Show(pWidgetBrowser.Delegate fDelegate)
         {
-            if (fb == null)
+            if (wb == null)
             {
-                fb = new pWidgetBrowser();
-                fb.Load();
-                InfinityForm.frmM.Pages.Add(fb);
+                wb = new pWidgetBrowser();
+                wb.Load();
+                InfinityForm.frmM.Pages.Add(wb);
             }
-            fb.Show(fDelegate);
+            wb.Show(fDelegate);
             AControl.Owner.ShowPage(InfinityForm.frmM.PageID("pWidgetBrowser"),0);
         }
     }

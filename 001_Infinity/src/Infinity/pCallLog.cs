@@ -25,7 +25,7 @@ namespace Infinity
                 sCallLog.MovableRect = new System.Drawing.Rectangle( 0, ASkin.TaskbarHeight, AScale.FullWidth, AScale.FullHeight - ASkin.TaskbarHeight - 44 );
 
             // Row height of 45 matches the CCallLogEntry height and its 45-pixel artwork.
-            sCallLog.ItemHeight = AScale.Scale( (int)45 );
+            sCallLog.ItemHeight = AScale.Scale( 45 );
             SubPages.Add( sCallLog );
         }
 
@@ -81,11 +81,10 @@ namespace Infinity
                 if ( c.FileAs.ToUpper() == Name.ToUpper() )
                     return true;
 
-                string Checked = Number;
                 // Spaces are removed and a leading "+" becomes "00"; if the result starts with
                 // "00" and is longer than 5 characters, the first 5 characters are dropped.
                 // Example: "+44 7700 900123" becomes "00447700900123", then "700900123".
-                string tChecked = Checked.Replace( " ", "" ).Replace( "+", "00" );
+                string tChecked = Number.Replace( " ", "" ).Replace( "+", "00" );
                 if ( tChecked.StartsWith( "00" ) && ( tChecked.Length > 5 ) ) tChecked = tChecked.Substring( 5 );
                 if ( tChecked.Length < 1 ) return false;
                 foreach ( string CNumber in c.Numbers )

@@ -109,13 +109,13 @@ namespace Infinity
                 // The knob position is mirrored from the touch X, so moving the finger right
                 // lowers SlideLeft, and the value is converted to logical units.
                 SlideLeft = (AScale.DFullWidth - e.X) / AScale.Ratio;
-                    int rest = SlideLeft - AScale.FullWidth / 2;
-                    if (rest < 0)
+                    int Distance = SlideLeft - AScale.FullWidth / 2;
+                    if (Distance < 0)
                     {
-                        rest *= -1;
+                        Distance *= -1;
                     }
                     // Unlock fires once the knob is within 28 logical units of either edge.
-                    if (rest > AScale.FullWidth / 2 - 28)
+                    if (Distance > AScale.FullWidth / 2 - 28)
                     {
                         Owner.Unlock();
                     }
@@ -299,7 +299,7 @@ namespace Infinity
             }
             // When another window is to regain focus, the page is switched by calling ShowPage
             // with false.
-            if (Lockscreen.LastWindow != IntPtr.Zero && (IntPtr)Lockscreen.LastWindow != InfinityForm.hWnd)
+            if (Lockscreen.LastWindow != IntPtr.Zero && Lockscreen.LastWindow != InfinityForm.hWnd)
             {
                 Owner.ShowPage(OldPage, false);
             }
@@ -386,46 +386,46 @@ namespace Infinity
 
         public static RegistryKey RegKeyStore()
         {
-            RegistryKey OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\Infinity", true);
-            if (OpenWebInfo == null)
+            RegistryKey Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\Infinity", true);
+            if (Key == null)
             {
-                OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
-                if (OpenWebInfo == null)
+                Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
+                if (Key == null)
                 {
-                    OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software", true);
-                    OpenWebInfo.CreateSubKey("syvarel");
-                    OpenWebInfo.Flush();
-                    OpenWebInfo.Close();
-                    OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
+                    Key = Registry.CurrentUser.OpenSubKey("Software", true);
+                    Key.CreateSubKey("syvarel");
+                    Key.Flush();
+                    Key.Close();
+                    Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
                 }
-                OpenWebInfo.CreateSubKey("Infinity");
-                OpenWebInfo.Flush();
-                OpenWebInfo.Close();
-                OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\Infinity", true);
+                Key.CreateSubKey("Infinity");
+                Key.Flush();
+                Key.Close();
+                Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\Infinity", true);
             }
-            return OpenWebInfo;
+            return Key;
         }
 
         public static RegistryKey RegKeyRead()
         {
-            RegistryKey OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\Infinity", false);
-            if (OpenWebInfo == null)
+            RegistryKey Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\Infinity", false);
+            if (Key == null)
             {
-                OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
-                if (OpenWebInfo == null)
+                Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
+                if (Key == null)
                 {
-                    OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software", true);
-                    OpenWebInfo.CreateSubKey("syvarel");
-                    OpenWebInfo.Flush();
-                    OpenWebInfo.Close();
-                    OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
+                    Key = Registry.CurrentUser.OpenSubKey("Software", true);
+                    Key.CreateSubKey("syvarel");
+                    Key.Flush();
+                    Key.Close();
+                    Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel", true);
                 }
-                OpenWebInfo.CreateSubKey("Infinity");
-                OpenWebInfo.Flush();
-                OpenWebInfo.Close();
-                OpenWebInfo = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\Infinity", false);
+                Key.CreateSubKey("Infinity");
+                Key.Flush();
+                Key.Close();
+                Key = Registry.CurrentUser.OpenSubKey("Software\\syvarel\\Infinity", false);
             }
-            return OpenWebInfo;
+            return Key;
         }
 
         /// <summary>

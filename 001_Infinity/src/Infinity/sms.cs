@@ -161,7 +161,7 @@ namespace Infinity
         /// </summary>
         private static void SMSStore_MessageEvent(IMAPIMessageID newMessageID, IMAPIMessageID oldMessageID, EEventMask messageFlags)
         {
-            AMessage DAM = null;
+            AMessage DeletedMessage = null;
             // A deleted message can no longer be opened: only its entry ID is compared.
             bool Deleted = (messageFlags == EEventMask.fnevObjectDeleted);
             IMAPIMessage NewMessage = Deleted ? null : newMessageID.OpenMessage();
@@ -262,7 +262,7 @@ namespace Infinity
                         else if (messageFlags == EEventMask.fnevObjectDeleted)
                         {
                             if (CM.Read == false) Contact.UnreadMessages--;
-                            DAM = CM;
+                            DeletedMessage = CM;
                         }
 
                         MessageMatch = true;
@@ -274,10 +274,10 @@ namespace Infinity
                 // removing inside it would break the enumeration.
                 if (MessageMatch)
                 {
-                    if (DAM != null)
+                    if (DeletedMessage != null)
                     {
-                        Contact.Messages.Remove(DAM);
-                        DAM = null;
+                        Contact.Messages.Remove(DeletedMessage);
+                        DeletedMessage = null;
                         Updated = true;
                         if (Contact.Messages.Count > 0) UpdateMessageView(Contact, null, false);
                     }
@@ -474,39 +474,38 @@ namespace Infinity
 
                 foreach (string n in c.Numbers)
                 {
-                    bool Match = false;
-                    string n2 = n.Replace(" ", "").Replace("+", "00");
-                    if (n2.StartsWith("00") && n2.Length > 5)
+                    bool Failed = false;
+                    string number = n.Replace(" ", "").Replace("+", "00");
+                    if (number.StartsWith("00") && number.Length > 5)
                     {
-                        n2 = n2.Substring(5);
+                        number = number.Substring(5);
                     }
-                    // n4 is the shorter string and n3 the longer, so the shorter is aligned
-                    // against the tail of the longer. "700900123" against "07700900123" gives Diff
-                    // = 2 and compares the last nine characters.
-                    string n3 = address;
-                    string n4 = n2;
-                    if (address.Length < n2.Length)
+                    // The shorter number is aligned against the tail of the longer one.
+                    // "700900123" against "07700900123" gives Diff = 2 and compares the last nine
+                    // characters.
+                    string longer = address;
+                    string shorter = number;
+                    if (address.Length < number.Length)
                     {
-                        n3 = n2;
-                        n4 = address;
+                        longer = number;
+                        shorter = address;
                     }
-                    if (n4.Length >= 1 && n3.Length >= 1)
+                    if (shorter.Length >= 1 && longer.Length >= 1)
                     {
-                        int Diff = (n3.Length - n4.Length);
+                        int Diff = (longer.Length - shorter.Length);
 
-                        for (int s = n4.Length - 1; s >= 0; s--)
+                        for (int s = shorter.Length - 1; s >= 0; s--)
                         {
-                            if (n4.Substring(s, 1).ToLower() != n3.Substring(s + Diff, 1).ToLower())
+                            if (shorter.Substring(s, 1).ToLower() != longer.Substring(s + Diff, 1).ToLower())
                             {
-                                // Despite its name, Match marks a mismatch. The numbers agree only
-                                // when it stays false, so a shorter number matches any longer
-                                // number ending with it.
-                                Match = true;
+                                // The numbers agree only when no character differs, so a shorter
+                                // number matches any longer number ending with it.
+                                Failed = true;
                                 break;
                             }
                         }
 
-                        if (Match == false)
+                        if (Failed == false)
                         {
                             return true;
                         }

@@ -2139,20 +2139,20 @@ namespace Infinity
                     if (!(Taskbar == null) && !(Dock == null))
                         if (!Taskbar.Visible || !Dock.Visible)
                         {
-                            bool Inv2 = false;
+                            bool ShowBars = false;
                             if (!Taskbar.Visible)
                             {
                                 Taskbar.Visible = true;
-                                Inv2 = true;
+                                ShowBars = true;
                             }
                             // The SMS view keeps the dock hidden because its input box sits at the
                             // bottom.
                             if ((frmM.CurrentSubpage != null) && (frmM.CurrentSubpage.Name != "sSMSView") && !Dock.Visible)
                             {
                                 Dock.Visible = true;
-                                Inv2 = true;
+                                ShowBars = true;
                             }
-                            if (Inv2)
+                            if (ShowBars)
                                 DoInvalidate();
                         }
             }

@@ -195,27 +195,27 @@ namespace Infinity
                 iMax++;
                 iMin--;
 
-                ASubPage subPageAdd = new ASubPage();
-                subPageAdd.Name = iMax.ToString("000");
+                ASubPage subPageRight = new ASubPage();
+                subPageRight.Name = iMax.ToString("000");
                 if (AScale.IsLandscape)
-                    subPageAdd.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
+                    subPageRight.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
                         AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 8);
                 else
-                    subPageAdd.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
+                    subPageRight.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
                         AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 68);
-                SubPages.Add(subPageAdd);
+                SubPages.Add(subPageRight);
 
-                ASubPage subPageAdd2 = new ASubPage();
-                subPageAdd2.Name = iMin.ToString("000");
+                ASubPage subPageLeft = new ASubPage();
+                subPageLeft.Name = iMin.ToString("000");
                 if (AScale.IsLandscape)
-                    subPageAdd2.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
+                    subPageLeft.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth - 60,
                         AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 8);
                 else
-                    subPageAdd2.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
+                    subPageLeft.MovableRect = new Rectangle(0, Infinity.ASkin.TaskbarHeight + 8, AScale.FullWidth,
                         AScale.FullHeight - Infinity.ASkin.TaskbarHeight - 68);
                 // The left spare is inserted at index 0, which keeps the list ordered by page
                 // number.
-                SubPages.InsertAt(0, subPageAdd2);
+                SubPages.InsertAt(0, subPageLeft);
             }
 
             int SubPageFirst = 0;

@@ -127,12 +127,12 @@ namespace Infinity
             // The phone state key is opened a second time because the signal values are needed
             // even when barOperator is null. The operator-name block above only runs when the bar
             // exists.
-            RegistryKey rk1 = Registry.LocalMachine.OpenSubKey("System\\State\\Phone", false);
-            if (rk1 != null)
+            RegistryKey PhoneKey = Registry.LocalMachine.OpenSubKey("System\\State\\Phone", false);
+            if (PhoneKey != null)
             {
-                int Signal = (int)rk1.GetValue("Signal Strength Raw", 200);
-                NetInt = (int)rk1.GetValue("Cellular System Available", 1);
-                Connected = ((int)rk1.GetValue("Cellular System Connected", 0) > 0);
+                int Signal = (int)PhoneKey.GetValue("Signal Strength Raw", 200);
+                NetInt = (int)PhoneKey.GetValue("Cellular System Available", 1);
+                Connected = ((int)PhoneKey.GetValue("Cellular System Connected", 0) > 0);
                 // Raw readings above 100 are shown as frame 39. The same value is used when the
                 // key is missing, and the default of 200 when the value is absent lands here too.
                 if (Signal > 100)
@@ -140,7 +140,7 @@ namespace Infinity
                 else
                     InfinityForm.Taskbar.Signal = Signal;
 
-                rk1.Close();
+                PhoneKey.Close();
             }
             else
                 InfinityForm.Taskbar.Signal = 39;
@@ -989,9 +989,9 @@ namespace Infinity
                     if (Movable.List[i] == null)
                         return this; 
 
-                    Rectangle c1 = new Rectangle(Movable.List[i].DLeft, Movable.List[i].DTop + DTop + AScale.Scale(31), Movable.List[i].DWidth, Movable.List[i].DHeight);
-                    Rectangle c2 = new Rectangle(e.X, e.Y, 1, 1);
-                    if (c2.IntersectsWith(c1))
+                    Rectangle ChildRect = new Rectangle(Movable.List[i].DLeft, Movable.List[i].DTop + DTop + AScale.Scale(31), Movable.List[i].DWidth, Movable.List[i].DHeight);
+                    Rectangle TouchRect = new Rectangle(e.X, e.Y, 1, 1);
+                    if (TouchRect.IntersectsWith(ChildRect))
                         return Movable.List[i];
                 }
 

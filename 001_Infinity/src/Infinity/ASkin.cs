@@ -577,10 +577,10 @@ namespace Infinity
                             }
                             else
                             {
-                                string file2 = ss[1].Substring(ss[1].LastIndexOf(",") + 1);
+                                string IndexText = ss[1].Substring(ss[1].LastIndexOf(",") + 1);
                                 // The index after the last comma must be numeric; otherwise the
                                 // exception is not caught here and reaches IconFromFile.
-                                IconIndex = Convert.ToInt32(file2);
+                                IconIndex = Convert.ToInt32(IndexText);
 
                                 string icofile = ss[1].Substring(0, ss[1].LastIndexOf(","));
                                 if (icofile.StartsWith("\\"))
@@ -631,9 +631,9 @@ namespace Infinity
                                 else
                                     if (tmp.Replace(",", "") != tmp)
                                     {
-                                        string[] ss2 = tmp.Split(',');
-                                        if (System.IO.File.Exists(ss2[0]))
-                                            return ExtractIconFromExe(ss2[0], large, Convert.ToInt32(ss2[1]));
+                                        string[] FileAndIndex = tmp.Split(',');
+                                        if (System.IO.File.Exists(FileAndIndex[0]))
+                                            return ExtractIconFromExe(FileAndIndex[0], large, Convert.ToInt32(FileAndIndex[1]));
                                     }
                                     else
                                     {
@@ -647,8 +647,8 @@ namespace Infinity
                             }
                             else
                             {
-                                string file2 = ss[1].Substring(ss[1].LastIndexOf(",") + 1);
-                                IconIndex = Convert.ToInt32(file2);
+                                string IndexText = ss[1].Substring(ss[1].LastIndexOf(",") + 1);
+                                IconIndex = Convert.ToInt32(IndexText);
 
                                 string icofile = ss[1].Substring(0, ss[1].LastIndexOf(","));
                                 if (icofile.StartsWith("\\"))

@@ -366,7 +366,7 @@ namespace Infinity
             // Header of 31 units plus 17 per row. For example, 3 tasks give 31 + 51 = 82. The
             // result is then capped so the box does not reach below the movable area of the
             // subpage.
-            int neededheight = 31 + (Count * 17);
+            int neededheight = 31 + (Count * ITask.Height);
             ASubPage SubPage = InfinityForm.frmM.CurrentSubpage;
             if (neededheight + Top > SubPage.MovableRect.Bottom) neededheight = SubPage.MovableRect.Bottom - Top;
 
@@ -388,7 +388,7 @@ namespace Infinity
 
                 // The icon column is 6 units wide. Rows start 23 units below the top, each 17
                 // tall, the same geometry DrawText uses.
-                GDRect rect = new GDRect(DLeft + TopLeft.X + AScale.Scale(3), DTop + TopLeft.Y + AScale.Scale(23 + k * 17), DLeft + TopLeft.X + AScale.Scale(9), DTop + TopLeft.Y + AScale.Scale(23 + (k + 1) * 17));
+                GDRect rect = new GDRect(DLeft + TopLeft.X + AScale.Scale(3), DTop + TopLeft.Y + AScale.Scale(23 + k * ITask.Height), DLeft + TopLeft.X + AScale.Scale(9), DTop + TopLeft.Y + AScale.Scale(23 + (k + 1) * ITask.Height));
                 // Stops at the first row that would end below the box, which happens when the
                 // height was capped above.
                 if (rect.Bottom > DBottom) return;
@@ -416,7 +416,7 @@ namespace Infinity
 
             if (MyList.Count < 1)
             {
-                rect = new Rectangle(DLeft + TopLeft.X + AScale.Scale(6), DTop + TopLeft.Y + AScale.Scale(23), DWidth - AScale.Scale(12), AScale.Scale(17));
+                rect = new Rectangle(DLeft + TopLeft.X + AScale.Scale(6), DTop + TopLeft.Y + AScale.Scale(23), DWidth - AScale.Scale(12), AScale.Scale(ITask.Height));
                 Gfx.DrawString(Translations[1], SmallFont, Color, rect, sf);
                 return;
             }
@@ -426,7 +426,7 @@ namespace Infinity
                 ITask t = MyList.List[k];
                 if (t == null) return;
 
-                rect = new Rectangle(DLeft + TopLeft.X + AScale.Scale(11), DTop + TopLeft.Y + AScale.Scale(23 + k * 17), DWidth - AScale.Scale(17), AScale.Scale(17));
+                rect = new Rectangle(DLeft + TopLeft.X + AScale.Scale(11), DTop + TopLeft.Y + AScale.Scale(23 + k * ITask.Height), DWidth - AScale.Scale(17), AScale.Scale(ITask.Height));
                 if(rect.Bottom > DBottom) return;
 
                 Gfx.DrawString(t.Name, SmallFont, Color, rect, sf);
